@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DisableIfWebGL : MonoBehaviour
+{
+  public GameObject[] objs;
+  public VolumetricLight[] volLights;
+
+  void Awake()
+  {
+  }
+
+}

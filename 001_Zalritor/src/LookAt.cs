@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class LookAt : MonoBehaviour
+{
+  public Transform lookAtTF;
+
+  void Update()
+  {
+    transform.LookAt(lookAtTF);
+  }
+
+}

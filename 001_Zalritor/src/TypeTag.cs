@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class TypeTag : MonoBehaviour {
+	public string ttag=string.Empty;
+}

@@ -1,0 +1,79 @@
+/*
+ * Each physics step reads the wheel's ground contact and compares its forward and sideways slip
+ * with a slip limit. Above the limit it has the sibling WheelEffects emit tyre smoke and start the
+ * skid sound; below it, the sound stops and the skid trail ends. The audio flag is static, so all
+ * wheels share one playing state.
+ */
+using UnityEngine;
+using UnityEngine.Assertions;
+
+namespace Zalritor {
+
+public class Skidmarks : MonoBehaviour {
+
+	[SerializeField] private float m_SlipLimit;
+
+	public static bool PlayingAudio;
+	public bool isMudWater;
+	
+	public float	skidmarkWidth	= 1;
+	public int		maxMarks		= 64;
+	public float	groundOffset	= 0.02f;
+	public float	minDistance		= 1;
+	public float	addVelocityPos	= 0.05f;
+	public Material mat;
+	
+	private int		indexShift;
+	private int		numMarks;
+	private Mesh	mesh;
+	private GameObject	meshObj;
+	private int	cframe;
+	private WheelEffects wheelFX;
+	private bool updated;
+	
+	private Transform	tf, worldTF;
+	private Vector3		prevPos;
+	private PlayerEntity car;
+	private WheelCollider wheelCol;
+
+		void Start () {
+			// The component removes itself when the game settings turn skidmarks off; with no Game
+			// instance it stays active.
+			if (Game.s && !Game.s.skidmarksEnabled) {
+				Destroy(this);
+				return;
+			}
+
+		tf = transform;
+		car = tf.root.GetComponent<PlayerEntity>();
+		wheelCol = GetComponent<WheelCollider>();
+		wheelFX = GetComponent<WheelEffects>();
+	}
+	
+		void FixedUpdate () {
+			WheelHit hit;
+			WheelCollider wheelcollider = wheelCol;
+			wheelcollider.GetGroundHit (out hit);
+			
+			// Either slip axis alone can trigger the effect, e.g. sidewaysSlip -0.6 with a limit
+			// of 0.5 counts because the absolute value is compared.
+			if (Mathf.Abs (hit.forwardSlip) >= m_SlipLimit || Mathf.Abs (hit.sidewaysSlip) >= m_SlipLimit) {
+				wheelFX.EmitTyreSmoke();
+				
+				// The shared flag keeps several skidding wheels from starting the sound again
+				// while it is already playing.
+				if (!PlayingAudio) {
+					wheelFX.PlayAudio();
+				}
+				return;
+			}
+			
+			if (PlayingAudio) {
+				wheelFX.StopAudio();
+			}
+			
+			wheelFX.EndSkidTrail ();
+		}
+}
+
+}
