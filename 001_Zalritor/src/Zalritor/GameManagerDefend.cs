@@ -4,7 +4,7 @@ using Photon;
 using ExitGames.Client.Photon; //needed for hashtable CustomProperties
 
 namespace Zalritor {
-	public class GameManagerDefend : MonoBehaviour{
+	public class GameManagerDefend : UnityEngine.MonoBehaviour{
 
 		public List<Building> testDefendTargets;//ability to test defend game
 		public string victimName = "Cow";

@@ -17,7 +17,7 @@ namespace Zalritor{
 		[HideInInspector]public bool isBot;
 		[HideInInspector]public bool isEnemy;
 		private bool _isOutOfBounds;
-		[HideInInspector]public bool isOutOfBounds{
+		public bool isOutOfBounds{
 			get{return _isOutOfBounds;}
 			set{
 				if (_isOutOfBounds == false && value != false){

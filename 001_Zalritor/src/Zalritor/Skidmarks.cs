@@ -6,6 +6,7 @@
  */
 using UnityEngine;
 using UnityEngine.Assertions;
+using UnityStandardAssets.Vehicles.Car;
 
 namespace Zalritor {
 

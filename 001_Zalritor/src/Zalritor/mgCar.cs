@@ -1286,7 +1286,7 @@ namespace Zalritor
                 string wrongWayMsg = "WRONG WAY!";
                 if (g.lastInformMsg != wrongWayMsg)
                 {
-                    g.inform(wrongWayMsg, 0.5f, Color.red);
+                    g.StartCoroutine(g.inform(wrongWayMsg, 0.5f, Color.red, false));
                 }//end if
             }//end if
             

@@ -159,7 +159,7 @@ namespace Zalritor
 
         bool isGUIenabled()
         {
-            return isEnabled && !Game.optionsMenuVisible && g.client.cFreezeMode == CFreezeMode.None && mouseAimEnabled;
+            return isEnabled && !Game.optionsMenuVisible && g.client.cFreezeMode == (int)CFreezeMode.None && mouseAimEnabled;
         }
 
 

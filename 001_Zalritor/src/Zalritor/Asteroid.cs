@@ -1,0 +1,14 @@
+// Stand-in for the game's missing Asteroid: a shootable rock, destroyed once its health is used up.
+using UnityEngine;
+
+namespace Zalritor {
+    public class Asteroid : MonoBehaviour {
+        public float health = 20f;
+
+        public void doHit(float damage) {
+            health -= damage;
+            if (health > 0) return;
+            Destroy(gameObject);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the game's BezierControlPointMode: whether a spline's handles around a joining point are kept in line.
+namespace Zalritor
+{
+	public enum BezierControlPointMode
+	{
+		Free,
+		Aligned
+	}
+}

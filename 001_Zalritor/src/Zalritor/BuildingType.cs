@@ -1,0 +1,10 @@
+// Stand-in for the game's BuildingType: which zone pool a map building is taken from.
+namespace Zalritor
+{
+	public enum BuildingType
+	{
+		Standard,
+		VictimHome,
+		CenterTerrain
+	}
+}

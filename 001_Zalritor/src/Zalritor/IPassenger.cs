@@ -1,0 +1,6 @@
+// Stand-in for the game's missing IPassenger: something a vehicle carries in its hold zone and can make jump out.
+namespace Zalritor {
+    public interface IPassenger {
+        void jumpOutOfHoldZone(bool doRemoveFromList);
+    }
+}

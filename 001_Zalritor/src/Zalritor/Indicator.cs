@@ -1,0 +1,7 @@
+// Stand-in for the game's missing Indicator: the base component of the HUD indicators (ModernIndicator).
+using UnityEngine;
+
+namespace Zalritor {
+    public class Indicator : MonoBehaviour {
+    }
+}

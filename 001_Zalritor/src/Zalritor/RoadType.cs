@@ -1,0 +1,11 @@
+// Stand-in for the game's RoadType: how MapManager lays roads on new terrain tiles.
+namespace Zalritor
+{
+	public enum RoadType
+	{
+		None,
+		Infinite,
+		Circuit,
+		City
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for the game's missing SuspensionOffroadCar: the off-road car's suspension component (fetched by OffroadCarController, not yet used).
+using UnityEngine;
+
+namespace Zalritor {
+    public class SuspensionOffroadCar : MonoBehaviour {
+    }
+}
