@@ -67,10 +67,9 @@ namespace Zalritor.Host {
 			for (; logShown < EngineHost.log.Count; logShown++) output.WriteLine("  log " + EngineHost.log[logShown]);
 		}
 
+		// a button's label: the texts it holds
 		static string label(Button b) {
-			Transform t = b.transform.Find("Text");
-			Text txt = t == null ? null : t.GetComponent<Text>();
-			return txt == null ? "" : txt.text;
+			return string.Join(" | ", b.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => t.Length > 0));
 		}
 
 		// a uGUI button by object name or label, else OnMouseUp to a named object, else an IMGUI button by its text

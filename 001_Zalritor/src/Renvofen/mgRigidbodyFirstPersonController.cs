@@ -26,7 +26,7 @@ namespace Renvofen
 
 		void Update ()
 		{
-			if (Input.GetButtonDown("Jump")) {
+			if (Input.GetKeyDown(KeyCode.Space)) {
 				jump = true;
 			}
 			if (Cursor.lockState != CursorLockMode.Locked) {
@@ -45,7 +45,8 @@ namespace Renvofen
 		void FixedUpdate ()
 		{
 			Vector3 move = tf.forward * Input.GetAxis("Vertical") * forwardSpeed + tf.right * Input.GetAxis("Horizontal") * strafeSpeed;
-			bool grounded = Physics.Raycast(tf.position, Vector3.down, groundCheckDist);
+			RaycastHit hit;
+			bool grounded = Physics.Raycast(tf.position, Vector3.down, out hit, groundCheckDist);
 			if (grounded) {
 				if (move.sqrMagnitude > 0.01f) { // without input the ground's friction stops it (and pushes carry on)
 					rb.velocity = new Vector3(move.x, rb.velocity.y, move.z);

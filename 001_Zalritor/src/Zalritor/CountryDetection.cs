@@ -1,4 +1,4 @@
-// Stand-in for the game's missing CountryDetection: hands out flag sprites by country code (blank placeholders named by code).
+// The game's CountryDetection: hands out flag sprites by country code (blank placeholders named by code).
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     internal static class Geom
     {
-        internal static Vector3 comp(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-
         // Slab test of a ray against an axis-aligned box; gives the entry/exit parameters within [0, max].
         internal static bool rayAabb(Vector3 o, Vector3 d, Vector3 lo, Vector3 hi, float max, out float t0, out float t1)
         {

@@ -248,6 +248,9 @@ namespace UnityEngine
             }
             if (!trigger && !(e.rb != null && e.rb.dynamic()) && !(o.rb != null && o.rb.dynamic())) return;
 
+            // Bodies may have moved out of an earlier contact this step.
+            if (e.rb != null && e.rb.dynamic()) e.s = e.c.shape();
+            if (o.rb != null && o.rb.dynamic()) o.s = o.c.shape();
             Vector3 n; float depth;
             if (!Geom.contact(ref e.s, e.c, ref o.s, o.c, out n, out depth, scratch)) return;
             Contact ct = new Contact { a = e.c, b = o.c, ra = e.rb, rb = o.rb, n = n, pts = scratch.ToArray() };

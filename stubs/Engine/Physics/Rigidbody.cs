@@ -1,6 +1,5 @@
 // Stand-in for Unity's Rigidbody (UnityEngine): plain rigid-body integration of forces, gravity, drag and constraints.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

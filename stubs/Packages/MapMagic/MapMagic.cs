@@ -1,4 +1,4 @@
-// Stand-in for MapMagic 1.x (the modified copy with (Terrain, Chunk) events): terrain tiles pinned or around the camera, heights from plain noise, the graph's generators run per chunk.
+// Stand-in for MapMagic 1.x (the modified copy with (Terrain, Chunk) events): terrain tiles pinned or around the camera, heights from plain noise passed through the graph's generators.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -102,7 +102,12 @@ namespace MapMagic
 
             public void DrawIcon(Layout layout, string label = null, bool debug = false, bool setRectOnly = false, bool show = true) { }
 
-            public void SetObject(Chunk chunk, object obj) { if (chunk != null) chunk.results[this] = obj; }
+            public void SetObject(Chunk chunk, object obj)
+            {
+                if (chunk == null) return;
+                chunk.results[this] = obj;
+                if (type == InoutType.Map && obj is Matrix) chunk.lastMap = (Matrix)obj;
+            }
         }
     }
 
@@ -126,7 +131,7 @@ namespace MapMagic
         public bool start;
         public bool stop;
         internal bool done, generated, pinned;
-        internal Matrix heights;
+        internal Matrix heights, lastMap;
         internal readonly Dictionary<Generator.Output, object> results = new Dictionary<Generator.Output, object>();
 
         internal Chunk(Coord coord) { this.coord = coord; }
@@ -268,6 +273,7 @@ namespace MapMagic
             c.locked = true;
             c.done = c.generated = c.start = c.stop = false;
             c.results.Clear();
+            c.lastMap = null;
             raise(OnGenerateStarted, c.terrain, c);
             if (c.terrain == null) { c.locked = false; return; }
 
@@ -293,10 +299,12 @@ namespace MapMagic
         {
             c.generated = false;
             if (c.stop || c.terrain == null) { c.locked = false; return; }
+            // The terrain takes the last map the graph output for this chunk, else the noise heights.
+            Matrix src = c.lastMap != null && c.lastMap.rect.offset.Equals(c.rect.offset) && c.lastMap.rect.size.Equals(c.rect.size) ? c.lastMap : c.heights;
             int res = c.rect.size.x;
             float[,] h = new float[res, res];
             for (int z = 0; z < res; z++)
-                for (int x = 0; x < res; x++) h[z, x] = c.heights[c.rect.offset.x + x, c.rect.offset.z + z];
+                for (int x = 0; x < res; x++) h[z, x] = src[c.rect.offset.x + x, c.rect.offset.z + z];
             c.terrain.terrainData.SetHeights(0, 0, h);
             c.locked = false;
             c.done = true;
