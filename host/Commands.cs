@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -21,6 +22,7 @@ namespace Zalritor.Host {
 			line = line.Trim();
 			if (line.Length == 0 || line[0] == '#') return true;
 			output.WriteLine("> " + line);
+			if (!line.StartsWith("add ") && !line.StartsWith("set ")) play();
 			int sp = line.IndexOf(' ');
 			string cmd = sp < 0 ? line : line.Substring(0, sp), rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
 			try {
@@ -33,7 +35,7 @@ namespace Zalritor.Host {
 					case "key": EngineHost.setKey(parseKey(beforeLast(rest)), last(rest) == "down"); break;
 					case "axis": EngineHost.setAxis(beforeLast(rest), num(last(rest))); break;
 					case "mouse": mouse(rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)); break;
-					case "load": EngineHost.loadSceneNow(rest); break;
+					case "load": if (EngineHost.sceneNames.Contains(rest)) EngineHost.loadSceneNow(rest); else output.WriteLine("no scene " + rest); break;
 					case "room": room(beforeLast(rest), last(rest)); break;
 					case "find": find(rest); break;
 					case "add": add(first(rest), after(rest)); break;
@@ -113,7 +115,7 @@ namespace Zalritor.Host {
 			GameObject g = GameObject.Find(name);
 			if (g == null) { output.WriteLine("not found: " + name); return; }
 			Vector3 p = g.transform.position;
-			output.WriteLine(g.name + " active=" + g.activeInHierarchy + " tag=" + g.tag + " position=" + vec(p));
+			output.WriteLine(g.name + " active=" + g.activeInHierarchy + " tag=" + g.tag + " position=" + vec(p) + " rotation=" + vec(g.transform.rotation.eulerAngles) + " scale=" + vec(g.transform.localScale));
 			foreach (Component c in g.GetComponents<Component>()) {
 				if (c == null || c is Transform) continue;
 				output.WriteLine("  " + c.GetType().Name + ": " + members(c, BindingFlags.Instance));
@@ -145,6 +147,8 @@ namespace Zalritor.Host {
 			if (o != null) return o ? o.name : "null";
 			if (v is string) return "\"" + ((string)v).Replace("\n", "\\n") + "\"";
 			if (v is Vector3) return vec((Vector3)v);
+			Material m = v as Material;
+			if (m != null) return m.name + "{color=" + m.color + " tint=" + m.GetColor("_TintColor") + " texture=" + value(m.mainTexture) + "}";
 			if (v is float) return ((float)v).ToString(CultureInfo.InvariantCulture);
 			IEnumerable e = v as IEnumerable;
 			if (e != null) return "[" + string.Join(", ", e.Cast<object>().Take(10).Select(value)) + (e.Cast<object>().Count() > 10 ? ", ..." : "") + "]";
@@ -155,20 +159,53 @@ namespace Zalritor.Host {
 			return "(" + string.Join(",", new[] { v.x, v.y, v.z }.Select(f => f.ToString("0.###", CultureInfo.InvariantCulture))) + ")";
 		}
 
+		// Objects `add` makes wait inactive until the next command other than add/set, so that `set` fills
+		// their fields before Awake/OnEnable, as a scene's serialized values are.
+		static readonly System.Collections.Generic.List<GameObject> placed = new System.Collections.Generic.List<GameObject>();
+
+		public static GameObject named(string name) {
+			return GameObject.Find(name) ?? placed.Find(g => g && g.name == name);
+		}
+
+		static void play() {
+			GameObject[] now = placed.ToArray();
+			placed.Clear();
+			foreach (GameObject g in now) if (g) g.SetActive(true);
+		}
+
 		static void add(string name, string component) {
-			GameObject g = GameObject.Find(name) ?? new GameObject(name);
+			GameObject g = named(name);
+			if (g == null) {
+				g = new GameObject(name);
+				g.SetActive(false);
+				placed.Add(g);
+			}
 			Scenes.add(g, component);
 		}
 
 		// set NAME COMPONENT FIELD VALUE
 		static void set(string rest) {
 			string[] a = rest.Split(new[] { ' ' }, 4);
-			GameObject g = GameObject.Find(a[0]);
+			GameObject g = named(a[0]);
 			if (g == null) throw new ArgumentException("no object named " + a[0]);
 			Type t = Scenes.findType(a[1]);
 			Component c = t == null ? null : g.GetComponent(t);
 			if (c == null) throw new ArgumentException(a[0] + " has no " + a[1]);
-			Scenes.setField(c, a[2], a.Length > 3 ? a[3] : "");
+			string v = a.Length > 3 ? a[3] : "";
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			FieldInfo f = t.GetField(a[2], all);
+			PropertyInfo p = f == null ? t.GetProperty(a[2], all) : null;
+			if (f != null && typeof(UnityEvent).IsAssignableFrom(f.FieldType) || p != null && typeof(UnityEvent).IsAssignableFrom(p.PropertyType)) {
+				// an event: VALUE is "OBJECT METHOD", a call the event makes, as the inspector wires it
+				UnityEvent e = (UnityEvent)(f != null ? f.GetValue(c) : p.GetValue(c));
+				if (e == null) f.SetValue(c, e = (UnityEvent)Activator.CreateInstance(f.FieldType));
+				GameObject target = named(beforeLast(v));
+				if (target == null) throw new ArgumentException("no object named " + beforeLast(v));
+				string method = last(v);
+				e.AddListener(() => target.SendMessage(method));
+				return;
+			}
+			Scenes.setField(c, a[2], v);
 		}
 
 		static KeyCode parseKey(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }

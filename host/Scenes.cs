@@ -8,10 +8,9 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Zalritor;
 
 namespace Zalritor.Host {
-	public static class Scenes {
+	public static partial class Scenes {
 		public static GameSettings settings;
 
 		// The GameSettings asset: its defaults, then the `field = value` lines of GameSettings.data.
@@ -33,6 +32,7 @@ namespace Zalritor.Host {
 			EngineHost.registerScene("Preload", buildPreload);
 			EngineHost.registerScene("Splash", buildSplash);
 			registerPrefabs();
+			registerMap();
 		}
 
 		public static void registerPrefabs() {
@@ -226,7 +226,13 @@ namespace Zalritor.Host {
 			}
 			if (type == typeof(List<string>)) return new List<string>(Array.ConvertAll(s.Split(','), x => x.Trim()));
 			if (typeof(UnityEngine.Object).IsAssignableFrom(type)) {
-				GameObject g = GameObject.Find(s);
+				if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && type != typeof(UnityEngine.Object)) {
+					UnityEngine.Object asset = (UnityEngine.Object)Activator.CreateInstance(type, true); // a blank asset (clip, texture) of that name
+					asset.name = s;
+					return asset;
+				}
+				GameObject g = Commands.named(s);
+				if (g == null) EngineHost.prefabs.TryGetValue(s, out g); // a prefab asset, as the inspector may hold
 				if (g == null) throw new ArgumentException("no object named " + s);
 				if (type == typeof(GameObject)) return g;
 				if (type == typeof(Transform)) return g.transform;

@@ -226,7 +226,7 @@ namespace Zalritor {
 			print (killer.player.nickname + " killsWon=" + killer.player.killsWon);
 
 			// give xp earned to player:
-			int xpEarned = killer.getXPEarnedForKill(killed);
+			int xpEarned = killed.getXPEarnedForKill(killer);
 			killer.player.addXPearned(xpEarned);
 			g.addTeamKill(playerKiller.teamNameEnum);
 			

@@ -77,7 +77,7 @@ public class CarManager : MonoBehaviour {
             foreach (PlayerEntity c in this.cars){
                 if ((c.player == null) && (!c.isPickUp)){
                     // eject this player because he is null:
-                    this.exitPlayer(c.player.netID, 0);
+                    this.exitPlayer(c.netID, 0);
                 }
             }
             yield return new WaitForSeconds(3.0f);
@@ -192,10 +192,10 @@ public class CarManager : MonoBehaviour {
     // internally used:
     private mgCar getCarByNetID (int _carNetID) {
         // Every entry is cast to mgCar, so every entry must be one, and an entry matches when its
-        // player's netID equals the id given.
+        // netID equals the id given.
         foreach (PlayerEntity _carX in this.cars) {
             mgCar _car = (mgCar)_carX;
-            if (_car.player.netID == _carNetID){
+            if (_car.netID == _carNetID){
                 return _car;
             }
         }

@@ -248,6 +248,7 @@ namespace Zalritor {
         #region Awake
         private void Awake() {
             s = this;
+            inEditorTestMapMode = startInEditorTestMapMode;
             new ClientData();
             title = GameData.s.settings.title;
             gameVersion = GameData.s.settings.gameVersion;

@@ -459,7 +459,7 @@ namespace Zalritor {
                         hitRB = hit.rigidbody;
                         tf.position = newPos;
                         if (hitRB != null && hit.collider.tag == "Blood" && hitPlayer) {
-                            hitPlayer.curEntity.bulletForce((Vector3)impactDir * impactForce, hit.point - hitRB.position, hit.collider);
+                            hitPlayer.curEntity.bulletForce((Vector3)impactDir * impactForce, hit.point, hit.collider);
                         }
                         if (!hitPlayer) {
                             Building building = hit.transform.GetComponentInParent<Building>();

@@ -74,9 +74,13 @@ namespace UnityEngine
             return null;
         }
 
+        // an array of the asked type, as Unity's is (callers cast it: (PlayerEntity[])FindObjectsOfType(typeof(PlayerEntity)))
         public static Object[] FindObjectsOfType(Type type)
         {
-            return new List<Object>(EngineHost.liveOfType(type)).ToArray();
+            List<Object> found = new List<Object>(EngineHost.liveOfType(type));
+            Object[] r = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(r);
+            return r;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

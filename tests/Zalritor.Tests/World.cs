@@ -1,0 +1,65 @@
+// Starts the game as the host does (fresh engine, PlayerPrefs folder, PHP server stand-in, settings, scenes),
+// then runs the host's own typed commands and keeps what they print.
+using System;
+using System.IO;
+using PhpServerStandIn;
+using UnityEngine;
+using Xunit;
+using Zalritor;
+using Zalritor.Host;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class World : IDisposable {
+	public readonly PhpServer server = new PhpServer();
+	public readonly StringWriter output = new StringWriter();
+	public readonly string prefs;
+
+	public World(string firstScene = "Preload", string prefsFolder = null) {
+		EngineHost.reset();
+		freshStatics(typeof(Game).Assembly);
+		prefs = prefsFolder ?? Path.Combine(Path.GetTempPath(), "zalritor-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(prefs);
+		EngineHost.prefsFolder = prefs;
+		EngineHost.echo = false;
+		GameSettings settings = Scenes.loadSettings(Path.Combine(AppContext.BaseDirectory, "GameSettings.data"));
+		settings.host = server.start();
+		Scenes.registerAll(settings);
+		Commands.output = output;
+		EngineHost.loadSceneNow(firstScene);
+	}
+
+	// the game's static fields as a new process has them: their values as first initialized, collections copied anew
+	static System.Collections.Generic.List<Tuple<System.Reflection.FieldInfo, object>> firstStatics;
+	static void freshStatics(System.Reflection.Assembly game) {
+		const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+		if (firstStatics == null) {
+			firstStatics = new System.Collections.Generic.List<Tuple<System.Reflection.FieldInfo, object>>();
+			foreach (Type t in game.GetTypes()) {
+				if (t.IsGenericTypeDefinition) continue;
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+				foreach (var f in t.GetFields(all))
+					if (!f.IsLiteral && !f.IsInitOnly) firstStatics.Add(Tuple.Create(f, f.GetValue(null)));
+			}
+		}
+		foreach (var s in firstStatics) {
+			object v = s.Item2;
+			if (v is Array) v = ((Array)v).Clone();
+			else if (v is System.Collections.ICollection && v.GetType().IsGenericType && v.GetType().GetConstructor(new[] { v.GetType() }) != null)
+				v = Activator.CreateInstance(v.GetType(), v);
+			s.Item1.SetValue(null, v);
+		}
+	}
+
+	// runs host commands, one per line; returns what they printed
+	public string run(params string[] lines) {
+		int start = output.GetStringBuilder().Length;
+		foreach (string line in lines) Commands.run(line);
+		return output.ToString().Substring(start);
+	}
+
+	public void Dispose() {
+		server.Dispose();
+		EngineHost.reset();
+	}
+}
