@@ -102,7 +102,7 @@ namespace Zalritor.Host {
 		static void room(string name, string map) {
 			ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable();
 			props.Add("levelName", map);
-			props.Add("roomNicknames", string.Empty);
+			props.Add("roomNicknames", name + " host  [1],"); // its one player, as the Find tab lists them
 			props.Add("roomLogins", string.Empty);
 			props.Add("levelReq", 0);
 			props.Add("netVersion", Game.netVersion);
@@ -112,7 +112,7 @@ namespace Zalritor.Host {
 		}
 
 		static void find(string name) {
-			GameObject g = GameObject.Find(name);
+			GameObject g = named(name);
 			if (g == null) { output.WriteLine("not found: " + name); return; }
 			Vector3 p = g.transform.position;
 			output.WriteLine(g.name + " active=" + g.activeInHierarchy + " tag=" + g.tag + " position=" + vec(p) + " rotation=" + vec(g.transform.rotation.eulerAngles) + " scale=" + vec(g.transform.localScale));
@@ -143,28 +143,31 @@ namespace Zalritor.Host {
 
 		static string value(object v) {
 			if (v == null) return "null";
+			Material m = v as Material;
+			if (m) return m.name + "{color=" + col(m.color) + (m.GetColor("_TintColor").a > 0 ? " tint=" + col(m.GetColor("_TintColor")) : "") + (m.mainTexture ? " texture=" + m.mainTexture.name : "") + "}";
 			UnityEngine.Object o = v as UnityEngine.Object;
 			if (o != null) return o ? o.name : "null";
 			if (v is string) return "\"" + ((string)v).Replace("\n", "\\n") + "\"";
 			if (v is Vector3) return vec((Vector3)v);
-			Material m = v as Material;
-			if (m != null) return m.name + "{color=" + m.color + " tint=" + m.GetColor("_TintColor") + " texture=" + value(m.mainTexture) + "}";
 			if (v is float) return ((float)v).ToString(CultureInfo.InvariantCulture);
 			IEnumerable e = v as IEnumerable;
 			if (e != null) return "[" + string.Join(", ", e.Cast<object>().Take(10).Select(value)) + (e.Cast<object>().Count() > 10 ? ", ..." : "") + "]";
 			return Convert.ToString(v, CultureInfo.InvariantCulture);
 		}
 
+		static string col(Color c) { return vec(new Vector3(c.r, c.g, c.b)).TrimEnd(')') + "," + c.a.ToString("0.###", CultureInfo.InvariantCulture) + ")"; }
+
 		static string vec(Vector3 v) {
 			return "(" + string.Join(",", new[] { v.x, v.y, v.z }.Select(f => f.ToString("0.###", CultureInfo.InvariantCulture))) + ")";
 		}
 
 		// Objects `add` makes wait inactive until the next command other than add/set, so that `set` fills
-		// their fields before Awake/OnEnable, as a scene's serialized values are.
-		static readonly System.Collections.Generic.List<GameObject> placed = new System.Collections.Generic.List<GameObject>();
+		// their fields before Awake/OnEnable, as a scene's serialized values are. They stay known by name
+		// when inactive, so that `find` and `set` reach them.
+		static readonly System.Collections.Generic.List<GameObject> placed = new System.Collections.Generic.List<GameObject>(), made = new System.Collections.Generic.List<GameObject>();
 
 		public static GameObject named(string name) {
-			return GameObject.Find(name) ?? placed.Find(g => g && g.name == name);
+			return GameObject.Find(name) ?? made.Find(g => g && g.name == name);
 		}
 
 		static void play() {
@@ -179,8 +182,18 @@ namespace Zalritor.Host {
 				g = new GameObject(name);
 				g.SetActive(false);
 				placed.Add(g);
+				made.RemoveAll(x => !x);
+				made.Add(g);
 			}
-			Scenes.add(g, component);
+			Component c = Scenes.add(g, component);
+			// as Unity's serializer leaves a placed component: arrays, lists, strings and events empty, not null
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+				Type t = f.FieldType;
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.GetValue(c) != null) continue;
+				if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t == typeof(string)) f.SetValue(c, "");
+				else if (typeof(UnityEventBase).IsAssignableFrom(t) && !t.IsAbstract || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(c, Activator.CreateInstance(t));
+			}
 		}
 
 		// set NAME COMPONENT FIELD VALUE
@@ -196,13 +209,21 @@ namespace Zalritor.Host {
 			FieldInfo f = t.GetField(a[2], all);
 			PropertyInfo p = f == null ? t.GetProperty(a[2], all) : null;
 			if (f != null && typeof(UnityEvent).IsAssignableFrom(f.FieldType) || p != null && typeof(UnityEvent).IsAssignableFrom(p.PropertyType)) {
-				// an event: VALUE is "OBJECT METHOD", a call the event makes, as the inspector wires it
+				// an event: VALUE is "OBJECT METHOD [ARGUMENT]", a call the event makes, as the inspector wires it
 				UnityEvent e = (UnityEvent)(f != null ? f.GetValue(c) : p.GetValue(c));
 				if (e == null) f.SetValue(c, e = (UnityEvent)Activator.CreateInstance(f.FieldType));
 				GameObject target = named(beforeLast(v));
-				if (target == null) throw new ArgumentException("no object named " + beforeLast(v));
 				string method = last(v);
-				e.AddListener(() => target.SendMessage(method));
+				object arg = null;
+				if (target == null && beforeLast(v).Contains(" ")) {
+					string call = beforeLast(v);
+					float number;
+					target = named(beforeLast(call));
+					method = last(call);
+					arg = float.TryParse(last(v), NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : last(v);
+				}
+				if (target == null) throw new ArgumentException("no object in " + v);
+				e.AddListener(() => { if (arg == null) target.SendMessage(method); else target.SendMessage(method, arg); });
 				return;
 			}
 			Scenes.setField(c, a[2], v);

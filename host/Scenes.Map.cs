@@ -49,12 +49,12 @@ namespace Zalritor.Host {
 				EngineHost.prefab("PickupCar", g => buildVehicle(g, parts, false, true)),
 				EngineHost.prefab("PickupJet", g => buildVehicle(g, parts, true, true))
 			};
-			mapPrefabs = new MapPrefabs { skidChunk = skidChunk, nameText = nameText };
+			mapPrefabs = new MapPrefabs { skidChunk = skidChunk, nameText = nameText, player = EngineHost.prefab("NetPlayer", buildNetPlayer) };
 			EngineHost.registerScene(singlePlayerMap, buildFarm);
 		}
 
 		public class VehicleParts { public GameObject bullet, explosion, orb, smoke; }
-		public class MapPrefabs { public GameObject skidChunk, nameText; }
+		public class MapPrefabs { public GameObject skidChunk, nameText, player; }
 		public static GameObject[] vacantCars;
 		public static MapPrefabs mapPrefabs;
 
@@ -85,7 +85,7 @@ namespace Zalritor.Host {
 				GameObject info = obj(t, cam.transform);
 				info.transform.localPosition = new Vector3(0, t == "infoTxt" ? 1 : -1, 5);
 				info.AddComponent<TextMesh>();
-				info.AddComponent<MeshRenderer>();
+				info.AddComponent<MeshRenderer>().material = new Material((Shader)null); // Game.inform colours the copies' material
 				info.SetActive(false);
 			}
 
@@ -107,6 +107,7 @@ namespace Zalritor.Host {
 			game.playerResetEnabled = true;
 			GameManager gm = put<GameManager>(gameObj);
 			gm.customSkin = new GUISkin();
+			gm.playerPrefab = mapPrefabs.player; // online: the room's player (Scenes.Arena)
 			put<CarManager>(gameObj).carPrefabs = vacantCars;
 			BotManager bots = put<BotManager>(gameObj);
 			bots.totalBots = 2;
@@ -145,9 +146,9 @@ namespace Zalritor.Host {
 			deck.isTrigger = true;
 			deck.size = new Vector3(20, 10, 120);
 			obj("spawnPos", b.transform).transform.localPosition = new Vector3(60, 0.3f, -50);
-			// the client's team spot: 100 units ahead of the client's start, facing it
+			// the client's team spot: 200 units ahead of the client's start, facing it
 			GameObject botSpawn = obj("BotSpawn-" + team);
-			botSpawn.transform.position = new Vector3(0, 0.3f, team == "red" ? 40 : -160);
+			botSpawn.transform.position = new Vector3(0, 0.3f, team == "red" ? 140 : -260);
 			botSpawn.transform.rotation = Quaternion.LookRotation(team == "red" ? Vector3.back : Vector3.forward);
 			return botSpawn.transform;
 		}
@@ -211,9 +212,10 @@ namespace Zalritor.Host {
 			car.carType = jet ? CarType.Jet : CarType.Car;
 			car.typeNum = jet ? 2 : 1;
 			car.isPickUp = pickUp;
-			car.throttleCoef = jet ? 40 : 0.1f;
-			car.rotSpeedToVelCoef = 0.01f;
-			car.groundFrict = 0.995f;
+			car.throttleCoef = jet ? 40 : 0.4f;
+			car.turboThrottleCoef = jet ? 30 : 0.3f;
+			car.rotSpeedToVelCoef = 0.005f;
+			car.groundFrict = 0.98f;
 			car.fx_explode = parts.explosion;
 			car.deathOrbPrefab = parts.orb;
 			GameObject com = obj("CenterOfMass", t);
@@ -314,7 +316,7 @@ namespace Zalritor.Host {
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			for (Type t = o.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(flags)) {
-					if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
 					Type ft = f.FieldType;
 					if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
 					else if (ft == typeof(string)) f.SetValue(o, "");

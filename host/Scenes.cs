@@ -33,6 +33,12 @@ namespace Zalritor.Host {
 			EngineHost.registerScene("Splash", buildSplash);
 			registerPrefabs();
 			registerMap();
+			registerWorld();
+			registerSoccer();
+			registerVoxel();
+			registerRace();
+			registerArena();
+			registerGarage();
 		}
 
 		public static void registerPrefabs() {
@@ -140,6 +146,9 @@ namespace Zalritor.Host {
 			GameObject photon = obj("Photon");
 			photon.AddComponent<phpLogin>();
 			photon.AddComponent<MainMenu>();
+			obj("CountryDetection").AddComponent<CountryDetection>();
+			buildMainMenu();
+			buildSplashGarage(ui, game);
 		}
 
 		// ---- building blocks ----
@@ -219,7 +228,8 @@ namespace Zalritor.Host {
 				return new Vector3(c[0], c[1], c.Length > 2 ? c[2] : 0);
 			}
 			if (type.IsArray) {
-				string[] parts = s.Length == 0 ? new string[0] : s.Split(',');
+				Type e = type.GetElementType();
+				string[] parts = s.Length == 0 ? new string[0] : s.Split(e == typeof(Vector3) || e == typeof(Vector2) ? ';' : ','); // vectors: "x,y,z;x,y,z"
 				Array a = Array.CreateInstance(type.GetElementType(), parts.Length);
 				for (int i = 0; i < parts.Length; i++) a.SetValue(convert(parts[i].Trim(), type.GetElementType()), i);
 				return a;
@@ -227,7 +237,8 @@ namespace Zalritor.Host {
 			if (type == typeof(List<string>)) return new List<string>(Array.ConvertAll(s.Split(','), x => x.Trim()));
 			if (typeof(UnityEngine.Object).IsAssignableFrom(type)) {
 				if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && type != typeof(UnityEngine.Object)) {
-					UnityEngine.Object asset = (UnityEngine.Object)Activator.CreateInstance(type, true); // a blank asset (clip, texture) of that name
+					UnityEngine.Object asset = type == typeof(Material) ? new Material((Shader)null) // a blank asset (clip, texture, material) of that name
+						: (UnityEngine.Object)Activator.CreateInstance(type, true);
 					asset.name = s;
 					return asset;
 				}

@@ -1,5 +1,5 @@
 /*
- * Removes this object on Awake when Game's average FPS is below minFPS.
+ * Removes this object on Awake when a Game exists and its average FPS is below minFPS.
  */
 using UnityEngine;
 
@@ -8,7 +8,7 @@ public class ActiveFPS : MonoBehaviour {
 	public int minFPS = 40;
 	
 	void Awake () {
-		if(Zalritor.Game.s.fpsAvg < minFPS){
+		if(Zalritor.Game.s != null && Zalritor.Game.s.fpsAvg < minFPS){
 			Destroy(this.gameObject);
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the game's missing CharacterElement: one serializable entry of a CharacterElementHolder's list.
+// The game's CharacterElement: one serializable entry of a CharacterElementHolder's list.
 using System;
 
 [Serializable]

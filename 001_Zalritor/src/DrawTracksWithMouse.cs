@@ -23,7 +23,7 @@ public class DrawTracksWithMouse : MonoBehaviour
 	
 	/// <summary>
 	/// The setter updates drawMat only once Start has created it; before that, only the field
-	/// changes.
+	/// changes, and Start passes the field on.
 	/// </summary>
 	public float BrushSize
 	{
@@ -57,6 +57,8 @@ public class DrawTracksWithMouse : MonoBehaviour
 		//create materials
 		drawMat = new Material(drawShader);
 		drawMat.SetVector("_Color", Color.red);
+		BrushSize = _brushSize;
+		BrushPressure = _brushPressure;
 		mudMat = GetComponent<MeshRenderer>().material;
 		//create texture
 		splatMap = new RenderTexture(1024, 1024, 0, RenderTextureFormat.ARGBHalf);
@@ -97,4 +99,6 @@ public class DrawTracksWithMouse : MonoBehaviour
 			}
 		}
 	}// onupdate
+
+	void OnDestroy() { Destroy(splatMap); }
 }

@@ -1,6 +1,6 @@
 /*
  * Every findDelay seconds, stores the Enemy-tagged object nearest the main camera in the static
- * closestEnemy; the enemy list is gathered only once, at Start.
+ * closestEnemy; the enemy list is gathered again at each search, so destroyed enemies drop out.
  */
 using UnityEngine;
 
@@ -11,11 +11,11 @@ public class EnemyFinder : MonoBehaviour {
 	public float findDelay = 0.25f;
 
 	void Start () {
-		enemies = GameObject.FindGameObjectsWithTag("Enemy");
 		InvokeRepeating("findClosestEnemy",0,findDelay);
 	}	
 
 	public void findClosestEnemy () {
+		enemies = GameObject.FindGameObjectsWithTag("Enemy");
 		float sqrDist;
 		float closestDist = float.MaxValue; 
 		Vector3 currentPos = Camera.main.transform.position;

@@ -15,8 +15,8 @@ class FollowYpos : MonoBehaviour {
 	void Start () {
 		tf = transform;
 		localPos = tf.position;
-		// The parent's height is read once, at Start.
-		difY = followObj.parent.localPosition.y;
+		// The parent's height is read once, at Start (none without a parent).
+		difY = followObj.parent ? followObj.parent.localPosition.y : 0f;
 	}
 	
 	// Update is called once per frame

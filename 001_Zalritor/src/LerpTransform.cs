@@ -28,6 +28,7 @@ public class LerpTransform : MonoBehaviour {
 			prevAmount = amount;
 		}
 	}
+	void OnDestroy() { if (origTF) Destroy(origTF.gameObject); }
 	Transform copyTrans(Transform t) {
 		// The dummy sits at the scene root, so its local values match the source's.
 		Transform newTF = new GameObject("dummy").transform;

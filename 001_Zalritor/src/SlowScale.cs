@@ -1,6 +1,6 @@
 /*
- * Scales the object uniformly from its starting X scale to goalScale over one second, since Lerp
- * takes elapsed seconds: 1 to 0.01 gives 0.505 at 0.5 s.
+ * Scales the object uniformly from its starting X scale to goalScale over secs seconds: with secs 2,
+ * 1 to 0.01 gives 0.505 at 1 s.
  */
 using UnityEngine;
 
@@ -21,7 +21,7 @@ public class SlowScale : MonoBehaviour
 
   void FixedUpdate()
   {
-    newScale = Mathf.Lerp(startScale, goalScale, Time.time - startTime);
+    newScale = Mathf.Lerp(startScale, goalScale, (Time.time - startTime) / secs);
     transform.localScale = Vector3.one * newScale;
   }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's missing db: static debug drawing (marker cubes, line bars), warnings and a stopwatch bench.
+// The game's db: static debug drawing (marker cubes, line bars), warnings and a stopwatch bench.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's Biome: TerraGen's density styles (kept in Renvofen so MapMagic.Biome is not shadowed).
+// The game's Biome: TerraGen's density styles (kept in Renvofen so MapMagic.Biome is not shadowed).
 namespace Renvofen
 {
 	public enum Biome

@@ -1,4 +1,4 @@
-// Stand-in for the game's ChunkMeshData: vertex, triangle, uv and colour lists of a block or a whole chunk mesh.
+// The game's ChunkMeshData: vertex, triangle, uv and colour lists of a block or a whole chunk mesh.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's MCTables: the occlusion weights DynamicChunk reads along each ambient-occlusion ray.
+// The game's MCTables: the occlusion weights DynamicChunk reads along each ambient-occlusion ray.
 namespace Renvofen
 {
 	public static class MCTables

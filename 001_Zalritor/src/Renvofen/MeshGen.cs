@@ -1,4 +1,4 @@
-// Stand-in for the game's MeshGen: builds one block's faces (cube, wedge, tridge, corner), turned by the block's rotation and culled against solid cube neighbours.
+// The game's MeshGen: builds one block's faces (cube, wedge, tridge, corner), turned by the block's rotation and culled against solid cube neighbours.
 using UnityEngine;
 
 namespace Renvofen

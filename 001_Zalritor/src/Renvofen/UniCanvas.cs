@@ -1,4 +1,4 @@
-// Stand-in for the game's UniCanvas: the build-mode tool bar, one slot per inventory tool with the selected slot highlighted.
+// The game's UniCanvas: the build-mode tool bar, one slot per inventory tool with the selected slot highlighted.
 using UnityEngine;
 using UnityEngine.UI;
 

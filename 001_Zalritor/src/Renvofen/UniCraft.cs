@@ -99,7 +99,7 @@ namespace Renvofen {
         }
 
         public void enableWalls (bool _bool) {
-            wallsParent.gameObject.SetActive (_bool);
+            if (wallsParent != null) wallsParent.gameObject.SetActive (_bool); // an infinite world has no walls
             GameObject.Find ("uniGround").SetActive (false);
         }
 
@@ -227,7 +227,7 @@ namespace Renvofen {
 
                 print("Connecting ALL blocks in curBlueprint: "+curBlueprint+"" );
 
-                allConnectedBlocks = curBlueprint.blocks; // for taking ALL blocks in curBlueprint
+                allConnectedBlocks = new List<Block> (curBlueprint.blocks); // for taking ALL blocks in curBlueprint (a copy: removeBlock below takes them out of curBlueprint)
             }
 
             Transform newTrans = chunkManager.buildChunkfabFromBlocks (allConnectedBlocks).transform;
@@ -418,7 +418,7 @@ namespace Renvofen {
                 }
             } else {
 
-                if(TerraGen.s.enabled) TerraGen.s.modDensityAt (pos, -2);
+                if (terraGenSculptEnabled && TerraGen.s.enabled) TerraGen.s.modDensityAt (pos, -2);
 
             }
 

@@ -283,9 +283,11 @@ namespace Renvofen
 
 				// get SuperWheels from the driver's chunk tf, parent them to the car tf
 				Chunk targetChunk = uc.chunkManager.getChunkContaining(curDriverBlock.position);
-				SuperWheel[] wheels = targetChunk.tf.GetComponentsInChildren<SuperWheel>();
+				// (a wheel block's SuperWheel waits inactive until it is on its car: it finds the car when it wakes)
+				SuperWheel[] wheels = targetChunk.tf.GetComponentsInChildren<SuperWheel>(true);
 				foreach( SuperWheel sw in wheels ) {
 					sw.transform.parent = entryCar.tf;
+					sw.gameObject.SetActive(true);
 				}
 
 				entryCar.init();
@@ -311,15 +313,18 @@ namespace Renvofen
 			isInCar = true;
 			txtPressKey.text = string.Empty;
 
+			// off before Player.init looks for the scene's PlayerEntity, so that it finds the car, not this one
+			Camera.main.transform.parent = null;
+			gameObject.SetActive(false);
+
 			g.client = entryCar.gameObject.AddComponent<Player>();
 			g.client.init(true, 0, 0, Game.chosenCarNum, false);
 			uniCanvas.enterCar();
 
-			Camera.main.transform.parent = null;
 			entryCar.tf.GetComponent<CarCam>().enabled = true;
+			g.cam.startCam(); // the chase camera (Player.init made it g.cam) opens its view and follows, as GameManager.startClient does
 			
 			uc.startTestMode();
-			gameObject.SetActive(false);
 		}
 
 		public bool addToInventory (UniTool _uniTool)

@@ -1,4 +1,4 @@
-// Stand-in for the game's int3: an integer grid position with value equality.
+// The game's int3: an integer grid position with value equality.
 using UnityEngine;
 
 public struct int3

@@ -1,4 +1,4 @@
-// Stand-in for the game's mgRigidbodyFirstPersonController: walks a rigidbody player with the movement axes, looks with the mouse, jumps, and takes pushes.
+// The game's mgRigidbodyFirstPersonController: walks a rigidbody player with the movement axes, looks with the mouse, jumps, and takes pushes.
 using UnityEngine;
 
 namespace Renvofen

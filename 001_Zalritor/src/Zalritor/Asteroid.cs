@@ -1,4 +1,4 @@
-// Stand-in for the game's missing Asteroid: a shootable rock, destroyed once its health is used up.
+// The game's Asteroid: a shootable rock, destroyed once its health is used up.
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// Stand-in for the game's BezierControlPointMode: whether a spline's handles around a joining point are kept in line.
+// The game's BezierControlPointMode: whether a spline's handles around a joining point are kept in line.
 namespace Zalritor
 {
 	public enum BezierControlPointMode

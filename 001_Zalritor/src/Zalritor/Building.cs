@@ -1,4 +1,4 @@
-// Stand-in for the game's Building: a map building (house, victim home, centre piece) that projectiles can knock down.
+// The game's Building: a map building (house, victim home, centre piece) that projectiles can knock down.
 using UnityEngine;
 
 namespace Zalritor

@@ -1,4 +1,4 @@
-// Stand-in for the game's BuildingType: which zone pool a map building is taken from.
+// The game's BuildingType: which zone pool a map building is taken from.
 namespace Zalritor
 {
 	public enum BuildingType

@@ -50,13 +50,9 @@ namespace Zalritor
 
             txtClock.text = string.Empty;
 
-            // The click listener is attached only when the button starts out visible. Otherwise
-            // the button is hidden.
-            if (Game.fullscreenBtnEnabled && !Screen.fullScreen)
-            {
-                bFullscreen.onClick.AddListener(() => { setFullScreen(); });
-            }
-            else
+            // The click listener serves the button whenever it shows; it starts hidden in fullscreen.
+            bFullscreen.onClick.AddListener(() => { setFullScreen(); });
+            if (!Game.fullscreenBtnEnabled || Screen.fullScreen)
             {
                 bFullscreen.gameObject.SetActive(false);
             }

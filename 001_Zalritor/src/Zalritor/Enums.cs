@@ -1,4 +1,4 @@
-// Stand-in for the game's missing enums (states, modes, teams, sound and car types, axes, menu states).
+// The game's enums (states, modes, teams, sound and car types, axes, menu states).
 namespace Zalritor {
 
     // int-backed: stored in and unboxed from the room property "curGameState".

@@ -322,6 +322,8 @@ namespace Zalritor {
                 baseRed = GameObject.Find("BaseTeam-red").gameObject;
                 distBetweenBases = Vector3.Distance(baseBlue.transform.position, baseRed.transform.position);
             }
+            if (PlayerPrefs.HasKey("musicVol")) musicVol = PlayerPrefs.GetFloat("musicVol"); // the volumes kept by setMusicVol and setSfxVol
+            if (PlayerPrefs.HasKey("sfxVol")) sfxVol = PlayerPrefs.GetFloat("sfxVol");
             if (snd_music) {
                 if (!Application.isEditor || allowMusicInEditor) {
                     src_music = gameObject.AddComponent<AudioSource>();
@@ -463,6 +465,7 @@ namespace Zalritor {
 
         public void applyPlayerPreferredScreenResolutionToFullScreen() {
             var index = playerPreferredScreenResolutionIndexPlusOne - 1;
+            if (index < 0 || index >= s.screenResolutions.Length) { Screen.fullScreen = true; return; } // no 16:9 resolution: keep the window's size
             Screen.SetResolution(s.screenResolutions[index].width, s.screenResolutions[index].height, true);
         }
         #endregion Start

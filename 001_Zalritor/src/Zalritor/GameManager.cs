@@ -312,6 +312,9 @@ namespace Zalritor
 
             mgChat.s.startRemoveLobbyPlayer();	//crush this chat instance right away so no lags
 
+            if (Game.playMode == PlayMode.Race)
+                return; //GameManagerRace.Start creates or joins the race room
+
             if (MainMenu.pIsHost)
             {
                 int maxPlayers_set = Game.maxPlayers;
@@ -537,7 +540,7 @@ namespace Zalritor
                 }
             }
 
-            if(botManager && g.otherPlayers.Count==0)
+            if(botManager && g.otherPlayers.Count==0 && Game.playMode != PlayMode.Race) //the race brings its bots at the start (StartRace)
             {
                 print("startPlayer() > g.otherPlayers.Count==0 so spawnBots()");
                 botManager.startSpawnBots();
@@ -601,8 +604,8 @@ namespace Zalritor
             {
                 g.baseBlue.transform.position = GameObject.Find("BaseTeam-blue-pos" + basePosNum_blue).transform.position;
                 g.baseBlue.transform.rotation = GameObject.Find("BaseTeam-blue-pos" + basePosNum_blue).transform.rotation;
-                g.baseRed.transform.position = GameObject.Find("BaseTeam-red-pos" + basePosNum_blue).transform.position;
-                g.baseRed.transform.rotation = GameObject.Find("BaseTeam-red-pos" + basePosNum_blue).transform.rotation;
+                g.baseRed.transform.position = GameObject.Find("BaseTeam-red-pos" + basePosNum_red).transform.position;
+                g.baseRed.transform.rotation = GameObject.Find("BaseTeam-red-pos" + basePosNum_red).transform.rotation;
             }
 
             //flags available to arena games only
@@ -994,7 +997,7 @@ namespace Zalritor
             if (Game.playMode == PlayMode.Race)
             {
                 print("car.rankWon=" + car.player.rankWon);
-                g.client.addXPearned(getMyRankPointsEarned(g.client.rankWon));
+                g.client.addXPearned(getMyRankPointsEarned(g.client.drivingCar.rankWon));
                 print("-- RACE MODE -->>> saveClientXP  client.xpEarned:" + g.client.getXPearned());
             }
 
@@ -1374,15 +1377,7 @@ namespace Zalritor
             {
                 int xpX = playerX.getXPearned();
                 int xpY = playerY.getXPearned();
-                if(xpY - xpX == 0)
-                {
-                    int compare = xpY - xpX;
-                    return (compare != 0) ? compare : 1;
-                }
-                else
-                {
-                    return xpY - xpX;
-                }
+                return xpY - xpX; // most XP first; 0 for a tie, as a consistent comparer must
             }
         }
 

@@ -121,6 +121,7 @@ namespace Zalritor {
       }
 
       ////////////////////////////////
+      if (g.client == null) startClient("red"); //online the client's car comes with its Photon player; the countdown holds it on the grid
       createCarInfoFor(g.client.drivingCar);
 
       //START COUNTDOWN?  SP or MasterClient
@@ -147,7 +148,7 @@ namespace Zalritor {
       finishBox = shortCutObj.GetComponentInChildren<FinishBox>();
 
       if (Game.chosenPhase == Game.kPhaseFreeRoam) {
-        g.client.gameObject.GetComponent<NetCar>().startRace();
+        g.client.drivingCar.netcar.startRace(); //the NetCar is on the car (online the Player is apart from it)
         return;
       } else {
 
@@ -226,7 +227,7 @@ namespace Zalritor {
           g.startTimeRaceCountdown = PhotonNetwork.time;
           if (g.startTimeRaceCountdown > 0) {
             print("__NEW startTime:" + g.startTimeRaceCountdown);
-            PhotonNetwork.room.CustomProperties["startTime"] = g.startTimeRaceCountdown;
+            PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
             PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.CustomProperties);
             break;
           }
@@ -290,7 +291,7 @@ namespace Zalritor {
           print("Start Race!");
           raceStarted = true;
           if (Game.isSinglePlayer || PhotonNetwork.isMasterClient || g.curTimeLeft < -1) {
-            g.client.gameObject.GetComponent<NetCar>().startRace();
+            g.client.drivingCar.netcar.startRace(); //the NetCar is on the car (online the Player is apart from it)
           }
           g.canvasGame.txtClock.text = string.Empty;
           g.curTimeLeft=0;
@@ -310,7 +311,7 @@ namespace Zalritor {
     public void StartRace() {
       //CLIENT sends msg across wire for startClient.. wait a second
       print("GameManagerRace:StartRace() > startClient() , startSpawnBots()");
-      startClient("red");
+      if (Game.isSinglePlayer) startClient("red"); else g.client.curEntity.stopFreezeMode(); //online startClient ran on joining
       botManager.startSpawnBots();
 
       StartCoroutine (g.setGameState(GameState.Racing));
@@ -356,7 +357,7 @@ namespace Zalritor {
 
     public void updateCarInfo(mgCar _car) {
       print("========= updateCarInfo ============" + _car.player.actorID);
-      CarInfo cinfo = getCarByActorID(_car.player.actorID);
+      CarInfo cinfo = getCarByActorID(_car.player.photonID); // CarInfos are keyed by photonID (createCarInfoFor)
 
       cinfo.killsWon = _car.player.killsWon;
       cinfo.rankWon = _car.rankWon;
@@ -397,7 +398,7 @@ namespace Zalritor {
         }
 
         //CREATE CAR INFO IF MISSING
-        if (getCarByActorID(curPlayer.ID) == null) {
+        if (getCarByActorID(curCar.player.photonID) == null) {
           createCarInfoFor(curCar);
         }
 
@@ -439,6 +440,11 @@ namespace Zalritor {
       if (!Game.isSinglePlayer) {
         updateCarInfoPhotonPlayers();
       }
+      foreach (Player p in g.getAllPlayers()) {  // bots (and the single player) have no Photon properties: their cars hold the result
+        if (p.drivingCar == null || !(p.isBot || Game.isSinglePlayer)) continue;
+        if (getCarByActorID(p.photonID) == null) createCarInfoFor(p.drivingCar);
+        updateCarInfo(p.drivingCar);
+      }
 
       int n = 0;
 
@@ -470,10 +476,10 @@ namespace Zalritor {
         sortedPlayerListResults[n] = new Hashtable();
         sortedPlayerListResults[n]["name"] = playerName;
         sortedPlayerListResults[n]["rankWonElapsedTime"] = secsToFinish;
+        sortedPlayerListResults[n]["xp"] = xpEarnedTxt;   // the shared results screen parses both for every row
+        sortedPlayerListResults[n]["total"] = string.Empty + xpTotal;
         if (!cInfo.isBot) {
           sortedPlayerListResults[n]["kills"] = killsWonTxt;
-          sortedPlayerListResults[n]["xp"] = xpEarnedTxt;
-          sortedPlayerListResults[n]["total"] = string.Empty + xpTotal;
           sortedPlayerListResults[n]["level"] = curLevelTxt;
         }
         sortedPlayerListResults[n]["isClient"] = cInfo.isClient;
@@ -611,7 +617,8 @@ namespace Zalritor {
 
       string playerTxt = string.Empty;
       foreach (PhotonPlayer p in PhotonNetwork.playerList) {
-        CarInfo cInfo = getCarByActorID(p.ID);
+        Player pl = g.getPlayerWithActorID(p.ID);
+        CarInfo cInfo = pl ? getCarByActorID(pl.photonID) : null;
         int pLvl = 0;
         if (cInfo != null) {
           pLvl = cInfo.curLevel;

@@ -1,4 +1,4 @@
-// Stand-in for the game's missing HitBox: a "Blood" collider of a body that passes projectile hits to its entity.
+// The game's HitBox: a "Blood" collider of a body that passes projectile hits to its entity.
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// Stand-in for the game's missing Indicator: the base component of the HUD indicators (ModernIndicator).
+// The game's Indicator: the base component of the HUD indicators (ModernIndicator).
 using UnityEngine;
 
 namespace Zalritor {

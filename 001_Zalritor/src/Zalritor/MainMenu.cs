@@ -225,7 +225,7 @@ namespace Zalritor {
 				//check the countdown to the race
 				int race = 0; //0 is lobbying still
 				if (room.CustomProperties ["countdownToRace"] != null) {
-					double r = (double)room.CustomProperties ["countdownToRace"];
+					double r = Convert.ToDouble (room.CustomProperties ["countdownToRace"]); //published as an int
 					race = (int)r;
 					if (race < 11) //too close to the race start
 						continue; //don't add it
@@ -241,7 +241,7 @@ namespace Zalritor {
 					continue;// is a higher net version on server so skip
 
 				//check if for lobby or in a race
-				GameState curGameState = (GameState)room.CustomProperties ["curGameState"];
+				GameState curGameState = (GameState)(room.CustomProperties ["curGameState"] ?? GameState.Zero); //race rooms publish none
 				if (curGameState == GameState.None) {
 					continue; //sanity check: skip since false gamestate
 				}
@@ -575,7 +575,7 @@ namespace Zalritor {
 						continue; //is full
 					if (l == -1 || l > phpLogin.curLevel)
 						continue; //is too high level
-					if ((double)room.CustomProperties ["countdownToRace"] != 0) {
+					if (Convert.ToDouble (room.CustomProperties ["countdownToRace"]) != 0) {
 						r = room;
 						Game.chosenMapName = r.CustomProperties ["levelName"] as string;
 						break;

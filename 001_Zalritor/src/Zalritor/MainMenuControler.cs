@@ -157,6 +157,15 @@ namespace Zalritor
 				print("WARNING: panel is null> " + panel);
 				return;
 			}
+			if (!cPanel) cPanel = mainPanel;	// Start returns before setting it when already logged in
+			if (panel == cPanel) return;
+			fromPanel = cPanel;
+			toPanel = panel;
+			_isAnimating = true;
+			toPanel.gameObject.SetActive(true);
+			setMainXValue(fromPanel.rect.width);	// the current panel moves out,
+			setSettingsXValue(0);					// the new one takes its place
+			doneAnim();
 		}
 		void setMainXValue(float val)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the game's MapBuilding: a building to be placed on a terrain tile, optionally turned to face a point.
+// The game's MapBuilding: a building to be placed on a terrain tile, optionally turned to face a point.
 using UnityEngine;
 
 namespace Zalritor

@@ -68,6 +68,7 @@ namespace Zalritor{
     Game g;
 
     bool hasBuiltTerrainExtensions;
+    bool hasStartedGame;
 
     /* Current code:  For now we can only create one Infinite terrain */
     private void OnEnable(){
@@ -334,13 +335,16 @@ namespace Zalritor{
 
 
     void terrainIsReadyToBeVisible(TerrainManager tm){
-      if (tm.tp.zone.trees.Length > 0){
+      if (tm.tp.zone.trees.Length > 0 && tm.treeGrid != null){ // a tile without roads was never painted, so it has no tree grid
         tm.placeTrees();
       }
       tm.applySetMeOnGroundObjs();
 
       tm.setVisible(true);
-      Game.s.gameManager.startGame();
+      if (!hasStartedGame){ // once, when the first tile is ready, not once per tile
+        hasStartedGame = true;
+        Game.s.gameManager.startGame();
+      }
 
     }
 
@@ -393,11 +397,11 @@ namespace Zalritor{
 
     public TilePos getTilePosFor(Transform terrainTF){
       Vector3 intPos = terrainTF.position - worldTF.position;
-      return (new TilePos(Mathf.RoundToInt(intPos.x/terrainSize/2), Mathf.RoundToInt(intPos.z/terrainSize/2)));
+      return (new TilePos(Mathf.RoundToInt(intPos.x/terrainSize), Mathf.RoundToInt(intPos.z/terrainSize)));
     }
 
     public TilePos getTilePosAtWorldPos(Vector3 worldPos){
-      return new TilePos(Mathf.RoundToInt(worldPos.x/terrainSize/2), Mathf.RoundToInt(worldPos.z/terrainSize/2));
+      return new TilePos(Mathf.FloorToInt(worldPos.x/terrainSize), Mathf.FloorToInt(worldPos.z/terrainSize)); // the tile whose square holds the point
     }
 
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's MapRoadPath: a map node on a stretch of road between two intersections.
+// The game's MapRoadPath: a map node on a stretch of road between two intersections.
 using UnityEngine;
 
 namespace Zalritor

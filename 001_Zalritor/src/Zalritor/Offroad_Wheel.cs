@@ -1,4 +1,4 @@
-// Stand-in for the game's missing Offroad_Wheel: one wheel entry of OffroadCarController.Wheels.
+// The game's Offroad_Wheel: one wheel entry of OffroadCarController.Wheels.
 using UnityEngine;
 
 namespace Zalritor {

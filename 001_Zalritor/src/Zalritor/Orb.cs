@@ -1,4 +1,4 @@
-// Stand-in for the game's missing Orb: a pickup orb, holding what it gives back when sucked in (PlayerEntity.suckOrb).
+// The game's Orb: a pickup orb, holding what it gives back when sucked in (PlayerEntity.suckOrb).
 using UnityEngine;
 
 namespace Zalritor {

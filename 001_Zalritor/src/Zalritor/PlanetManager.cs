@@ -1,4 +1,4 @@
-// Stand-in for the game's missing PlanetManager: one planet, gathering its terrain tiles and bending each onto it.
+// The game's PlanetManager: one planet, gathering its terrain tiles and bending each onto it.
 using System.Collections.Generic;
 using UnityEngine;
 

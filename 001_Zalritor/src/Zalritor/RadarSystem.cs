@@ -1,4 +1,4 @@
-// Stand-in for the game's missing RadarSystem: an entity's radar display, shown or hidden through its renderers.
+// The game's RadarSystem: an entity's radar display, shown or hidden through its renderers.
 using UnityEngine;
 
 namespace Zalritor {

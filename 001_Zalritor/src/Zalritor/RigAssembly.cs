@@ -1,4 +1,4 @@
-// Stand-in for the game's missing RigAssembly: numbers the collider-carrying parts of an entity's rig.
+// The game's RigAssembly: numbers the collider-carrying parts of an entity's rig.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -577,10 +577,10 @@ public class RoadPave
 
 			}else{
 				
-				shapeKeyPt = v%shapeVerts;
-				dist = roadShape.keys[shapeKeyPt].time * pathWidth;
-				uvs[v] = new Vector2(roadShape.keys[shapeKeyPt].time, lengthTotal*paveProps.uvTile)*paveProps.paveDir;
-				height = roadShape.keys[shapeKeyPt].value*paveProps.roadShapeYcoef;
+				int shapeKey = v%shapeVerts; // the vertex's place across the road; shapeKeyPt stays the row's spline point
+				dist = roadShape.keys[shapeKey].time * pathWidth;
+				uvs[v] = new Vector2(roadShape.keys[shapeKey].time, lengthTotal*paveProps.uvTile)*paveProps.paveDir;
+				height = roadShape.keys[shapeKey].value*paveProps.roadShapeYcoef;
 			}
 			
 			// Copy marker position after each loop on closed loops

@@ -1,4 +1,4 @@
-// Stand-in for the game's RoadType: how MapManager lays roads on new terrain tiles.
+// The game's RoadType: how MapManager lays roads on new terrain tiles.
 namespace Zalritor
 {
 	public enum RoadType

@@ -67,7 +67,7 @@ namespace Zalritor {
 		{
 			Quaternion startTf=transform.rotation;
 			tf.LookAt (curEntity.targetTF.position);
-			tf.rotation = Quaternion.Slerp(startTf, tf.rotation, 5);
+			tf.rotation = Quaternion.Slerp(startTf, tf.rotation, 5 * Time.deltaTime);
 			if (Vector3.Distance (tf.position, curEntity.targetTF.position) >20) 
 			{
 				rb.AddRelativeForce (0, 0, rb.mass * speed);

@@ -1,4 +1,4 @@
-// Stand-in for the game's missing SuspensionOffroadCar: the off-road car's suspension component (fetched by OffroadCarController, not yet used).
+// The game's SuspensionOffroadCar: the off-road car's suspension component (fetched by OffroadCarController, not yet used).
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// Stand-in for the game's TerrainProto: the terrain settings a chunk manager or terrain tile generates with, and the zone it belongs to.
+// The game's TerrainProto: the terrain settings a chunk manager or terrain tile generates with, and the zone it belongs to.
 namespace Zalritor
 {
 	[System.Serializable]

@@ -185,7 +185,7 @@ namespace Zalritor
 
         public bool isRaceBot;//is it dynamic and rate by distance
         [HideInInspector]
-        public int rankWon = 0;
+        public int rankWon = 999;//999 until finished, so the unfinished sort last
         [HideInInspector]
         public double rankWonElapsedTime;//used for an attempt (flawed from the start) to break ties
         [HideInInspector]
@@ -1151,6 +1151,7 @@ namespace Zalritor
                 {
                     print("IGNORING saveClientXP() .. is this really what we want to do here??");
                 }//end if
+                GameManagerRace.s.finish();//the finish box and the sorted results
             }
             else
             {
@@ -1189,7 +1190,6 @@ namespace Zalritor
 
                 if (newPathNum > curPathNum)
                 {
-                    cPathsMetCurLap++;
                     cPathsMetCurLap += newPathNum - curPathNum;
                 }//end if
             }//end if

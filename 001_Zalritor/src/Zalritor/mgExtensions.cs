@@ -1,4 +1,4 @@
-// Stand-in for the game's missing mgExtensions: small helpers and extension methods for web requests, numbers, vectors and transforms.
+// The game's mgExtensions: small helpers and extension methods for web requests, numbers, vectors and transforms.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -64,7 +64,7 @@ public class mgGunCow : mgGun {
             
 		}
 
-        if (isFiring)
+        if (isFiring && Time.time - timeOfLastShot >= pentity.baseShootDelay) // this Update replaces mgGun's, which sets the delay shoot() waits
         {
             shoot();
         }

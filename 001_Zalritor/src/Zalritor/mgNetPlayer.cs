@@ -541,7 +541,7 @@ namespace Zalritor {
             }
 
             Game.rankCount++;
-            photonView.RPC("RPCrankWonInform", PhotonTargets.All, rankWonCarName, Game.rankCount, elapsedTime);
+            photonView.RPC("RPCrankWonInform", PhotonTargets.All, int.Parse(rankWonCarName), Game.rankCount, elapsedTime);
             print("XXXX CALL:RPCrankWonInform: " + rankWonCarName + ":  Game.rankCount=" + Game.rankCount + ":" + elapsedTime);
         }
 
@@ -553,7 +553,7 @@ namespace Zalritor {
                 print("Synced Game.rankCount=" + Game.rankCount);
             }
 
-            mgCar carWon = g.getPlayerWithPhotonID(rankWonCarPhotonID).drivingCar;
+            mgCar carWon = (g.getPlayerWithPhotonID(rankWonCarPhotonID) ?? g.getAllPlayers().Find(p => p.photonID == rankWonCarPhotonID)).drivingCar; //bots too
             carWon.rankWon = rankNum;
             carWon.rankWonElapsedTime = elapsedTime;
 

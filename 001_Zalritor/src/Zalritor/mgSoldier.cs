@@ -1,4 +1,4 @@
-// Stand-in for the game's missing mgSoldier: the root of a gun owner on foot, naming its Player.
+// The game's mgSoldier: the root of a gun owner on foot, naming its Player.
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,0 +1,183 @@
+// The race map (Race): the circuit's path points (Paths), the stoplight, the start and finish prefabs with the finish box,
+// the race HUD (CanvasRace) and the shared results panel; Game runs GameManagerRace. Cars, bots and debris come from Scenes.Map.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Zalritor;
+using Object = UnityEngine.Object;
+
+namespace Zalritor.Host {
+	public static partial class Scenes {
+		public const string raceMap = "Race";
+		internal const float trackRadius = 60;
+		internal const int trackPoints = 32, trackOverrun = 4;
+		static GameObject raceStart, raceFinish, raceResultRow, racePlayer;
+
+		public static void registerRace() {
+			raceStart = EngineHost.prefab("RaceStart", null);
+			raceFinish = EngineHost.prefab("RaceFinish", g => {
+				GameObject box = obj("FinishBox", g.transform);
+				BoxCollider trig = box.AddComponent<BoxCollider>();
+				trig.isTrigger = true;
+				trig.size = new Vector3(40, 10, 4);
+				put<FinishBox>(box);
+			});
+			raceResultRow = EngineHost.prefab("RaceResultRow", g => {
+				g.AddComponent<Image>();
+				obj("Image_Flag", g.transform).AddComponent<Image>();
+				foreach (string n in new[] { "Text_Rank", "Text_Name", "Text_Kills", "Text_XP", "Text_XPTotal", "Text_Level" }) text(n, g.transform);
+			});
+			// the room's player object: PhotonNetwork.Instantiate makes it, and its Player brings the chosen car
+			racePlayer = EngineHost.prefab("RacePlayer", g => {
+				g.AddComponent<Player>();
+				put<mgNetPlayer>(g);
+			});
+			EngineHost.registerScene(raceMap, buildRace);
+		}
+
+		// A circuit point: the oval's points in driving order, a few past the line so that bots drive through the finish box.
+		public static Vector3 trackPoint(int i) {
+			double a = 2 * Math.PI * i / trackPoints;
+			return new Vector3((float)(trackRadius * Math.Sin(a)), 0, (float)(-trackRadius * Math.Cos(a)));
+		}
+
+		public static void buildRace() {
+			obj("GameData").AddComponent<GameData>().settings = settings;
+			GameObject cam = camera(new Vector3(0, 10, -90));
+			obj("farcam", cam.transform).AddComponent<Camera>().enabled = false;
+			obj("arrowPointer", cam.transform);
+			obj("eventCam", cam.transform).AddComponent<Camera>();
+			obj("HealthGreen", obj("HealthBar", cam.transform).transform).AddComponent<MeshRenderer>();
+			foreach (string t in new[] { "infoTxt", "infoTxtBottom" }) {
+				GameObject info = obj(t, cam.transform);
+				info.transform.localPosition = new Vector3(0, t == "infoTxt" ? 1 : -1, 5);
+				info.AddComponent<TextMesh>();
+				info.AddComponent<MeshRenderer>();
+				info.SetActive(false);
+			}
+			GameObject ground = obj("Ground");
+			ground.layer = LayerMask.NameToLayer("Ground");
+			BoxCollider box = ground.AddComponent<BoxCollider>();
+			box.size = new Vector3(4000, 2, 4000);
+			box.center = new Vector3(0, -1, 0);
+
+			GameObject canvas = raceHud();
+			CanvasRace hud = canvas.GetComponent<CanvasRace>();
+
+			GameObject gameObj = obj("Game");
+			Game game = put<Game>(gameObj);
+			game.isPlayLevel = true;
+			game.assignPlayMode = PlayMode.Race;
+			game.assignArenaMode = ArenaMode.TeamDeathMatch; // no flags on the team panels
+			game.canvasUI = canvas;
+			game.nameTextPrefab = mapPrefabs.nameText;
+			game.playerResetEnabled = true;
+			GameManagerRace gm = put<GameManagerRace>(gameObj);
+			gm.customSkin = new GUISkin();
+			gm.playerPrefab = racePlayer;
+			gm.raceStartObj = raceStart;
+			gm.raceFinishObj = raceFinish;
+			gm.lineUpDistSep = 6;
+			gm.numBotLookAheadPathPoints = 3;
+			gm.baseBotSpeedCoef = 0.2f;   // BotBrain makes a race bot's throttleCoef 1.2 x speedCoef (this car's own is 0.1)
+			gm.botSpeedSeparation = 0.04f;
+			gm.playerResultPrefab = raceResultRow;
+			gm.panelResults = hud.panelResults;
+			gm.playerResultsParentTF = obj("playerResults", hud.panelResults.transform).transform;
+			gm.countdownTxt = text("countdownTxt", hud.panelResults.transform);
+			gm.resultsMsgTxt = text("resultsMsgTxt", hud.panelResults.transform);
+			put<CarManager>(gameObj).carPrefabs = vacantCars;
+			BotManager bots = put<BotManager>(gameObj);
+			bots.botSpawnDelay = 0;
+			bots.forceCarChoiceNum = 1;
+			DebriManager debri = put<DebriManager>(gameObj);
+			debri.skidChunkPrefab = mapPrefabs.skidChunk;
+			debri.totalSkidChunks = 16;
+			mgChat chat = put<mgChat>(gameObj);
+			chat.chatText = text("chatText", canvas.transform);
+			chat.scrollRect = obj("chatScroll", canvas.transform).AddComponent<ScrollRect>();
+			chat.scrollRect.verticalScrollbar = obj("chatScrollbar", chat.scrollRect.transform).AddComponent<Scrollbar>();
+			chat.inputField = obj("chatInput", canvas.transform).AddComponent<InputField>();
+
+			// the road generator lays the path points when the map wakes (RoadPave); here the oval does
+			GameObject paths = obj("Paths");
+			put<Paths>(paths);
+			paths.AddComponent<RaceTrack>();
+
+			GameObject light = obj("Stoplight");
+			light.transform.position = trackPoint(0) + new Vector3(0, 6, 0);
+			Stoplight sl = put<Stoplight>(light);
+			sl.countTime = 1;
+			sl.redLight = obj("red", light.transform).AddComponent<Light>();
+			sl.yellowLight = obj("yellow", light.transform).AddComponent<Light>();
+			sl.greenLight = obj("green", light.transform).AddComponent<Light>();
+			foreach (string s in new[] { "snd_ignition", "snd_Count", "snd_Go", "snd_Gunshot" }) setField(sl, s, s);
+			gm.stoplight = sl;
+
+			// single player: the garage's car waits one row behind the line (online, the room's player brings it)
+			if (Game.isSinglePlayer || !PhotonNetwork.connected) {
+				int n = Mathf.Clamp(Game.chosenCarNum, 1, settings.carPrefabs.Length);
+				Quaternion facing = Quaternion.LookRotation(Vector3.right);
+				GameObject player = Object.Instantiate(settings.carPrefabs[n - 1], trackPoint(0) - Vector3.right * gm.lineUpDistSep + Vector3.up * 0.2f, facing);
+				player.name = "PlayerCar";
+				player.tag = "Player";
+			}
+		}
+
+		// CanvasRace: CanvasGame's counters and clock, the race's info and bucks texts, the speedometer, the name tags'
+		// panels, and the results panel with its rows and the MENU button back to Splash.
+		static GameObject raceHud() {
+			GameObject canvas = obj("Canvas");
+			canvas.AddComponent<Canvas>();
+			CanvasRace cr = put<CanvasRace>(canvas);
+			Infotags tags = put<Infotags>(canvas);
+			Transform root = canvas.transform;
+			cr.panelMoreGames = obj("panelMoreGames", root);
+			cr.panelMoreGames.SetActive(false);
+			cr.panelTeamInfo = obj("panelTeamInfo", root);
+			tags.panelRedTeam = obj("panelRedTeam", cr.panelTeamInfo.transform).transform;
+			tags.panelBlueTeam = obj("panelBlueTeam", cr.panelTeamInfo.transform).transform;
+			for (int i = 1; i <= 4; i++) {
+				text("redPlayer" + i, tags.panelRedTeam);
+				text("bluePlayer" + i, tags.panelBlueTeam);
+			}
+			cr.bFullscreen = button("bFullscreen", root, "Fullscreen");
+			cr.txtKillsRed = text("txtKillsRed", root);
+			cr.txtFlagsRed = text("txtFlagsRed", root);
+			cr.txtKillsBlue = text("txtKillsBlue", root);
+			cr.txtFlagsBlue = text("txtFlagsBlue", root);
+			cr.txtClock = text("txtClock", root);
+			cr.tVersion = text("tVersion", root);
+			cr.tFPS = text("tFPS", root);
+			cr.infoTxt = text("infoTxt", root);
+			cr.bucksTxt = text("bucksTxt", root);
+			cr.panelStats = obj("panelStats", root);
+			cr.numBucksTxt = text("numBucksTxt", cr.panelStats.transform);
+
+			cr.panelDash = obj("CarDash", root);
+			put<CarDash>(cr.panelDash);
+			Transform speedo = obj("Speedometer", cr.panelDash.transform).transform;
+			text("CurSpeedTxt", speedo);
+			text("RecordSpeedTxt", speedo);
+			text("TurboJuiceTxt", cr.panelDash.transform);
+			obj("TurboBubbles", cr.panelDash.transform).AddComponent<RectTransform>();
+			obj("TurboBubblesOV", cr.panelDash.transform).AddComponent<Image>();
+			cr.panelDash.GetComponent<CarDash>().turboSlider = obj("turboSlider", cr.panelDash.transform).AddComponent<Slider>();
+
+			cr.panelResults = obj("panelResults", root);
+			button("bMenu", cr.panelResults.transform, "MENU").onClick.AddListener(cr.doResultsContinueBtn);
+			cr.panelResults.SetActive(false);
+			return canvas;
+		}
+	}
+
+	// Stands in for the road generator's path markers (RoadPave adds them to Paths as the map is made): the oval's points.
+	public class RaceTrack : MonoBehaviour {
+		void Awake() {
+			for (int i = 0; i <= Scenes.trackPoints + Scenes.trackOverrun; i++) {
+				Vector3 p = Scenes.trackPoint(i);
+				Paths.s.addPoint(p, Quaternion.LookRotation(Scenes.trackPoint(i + 1) - p));
+			}
+		}
+	}
+}

@@ -1,0 +1,57 @@
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zalritor;
+
+// J13 arena rounds online and J18 pause, report and anti-cheat: from the lobby through the garage into an arena room
+// on the Photon stand-in, against the PHP server stand-in.
+public class ArenaTests {
+	// logs in as a new account, creates a room for the map (bMap2 Arena, bMap3 Deathmatch) and drives out of the garage
+	static World toArena(string mapButton, int bots = 0) {
+		World w = new World("Splash");
+		Game.totalTimePerRound = 40;
+		w.run("frames 60", "click New Account", "frames 2", "type Login alice", "type Pass secret1", "type Nickname Alice",
+			"click Create Account", "frames 400", "click [ CREATE NEW ]", "frames 2", "click " + mapButton, "frames 30",
+			"click btn_garage_Go", "frames 1", "set Game BotManager totalBots " + bots, "frames 30");
+		Assert.NotNull(Game.s.client);
+		return w;
+	}
+
+	static Transform clientCar { get { return Game.s.client.drivingCar.tf; } }
+
+	[Fact]
+	public void aCaptureTheFlagRoundIsWonScoredSavedAndLeftToSplash() {
+		using (World w = toArena("bMap2")) {
+			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
+			Assert.Equal("blue", Game.s.client.teamName);
+			// the red flag waits at the red base ahead: drive through it, then back into the blue base
+			w.run("axis Vertical 1");
+			for (int i = 0; i < 40 && Game.s.flagRed.ownerCar == null; i++) w.run("frames 10");
+			Assert.Equal(Game.s.client.curEntity, Game.s.flagRed.ownerCar);
+			Assert.Equal("" + Game.s.client.photonID, PhotonNetwork.room.CustomProperties["flagOwner_red"]);
+			w.run("axis Vertical -1");
+			for (int i = 0; i < 60 && Game.s.teamBlueFlags == 0; i++) w.run("frames 10");
+			w.run("axis Vertical 0");
+			Assert.Equal(1, Game.s.client.flagsWon);
+			Assert.True(Game.s.flagRed.attachedToBase);
+			string shown = w.run("frames 60", "show");
+			Assert.True(shown.Contains("text txtFlagsBlue: Flags: 1"), shown);
+			Assert.True(shown.Contains("text bluePlayer1: Alice\\nK: 0  F: 1"), shown);
+			Assert.Equal(1, PhotonNetwork.room.CustomProperties["blueFlags"]);
+
+			// the master's clock ends the round: blue wins, the results list the players, the XP goes to playerUpdate.php
+			for (int i = 0; i < 60 && Game.s.gameState != GameState.Results; i++) w.run("frames 60");
+			shown = w.run("frames 30", "show");
+			Assert.True(shown.Contains("text resultsMsgTxt: Team BLUE Wins! (x2 XP)"), shown);
+			Assert.True(shown.Contains("text Text_Name: Alice"), shown);
+			Assert.True(w.server.accounts["alice"].xp > 0);
+			Assert.Equal(w.server.accounts["alice"].xp, phpLogin.curXP);
+
+			// Esc, then "to lobby" in the pause menu: the room is left and Splash comes back
+			w.run("key Escape down", "frames 1", "key Escape up", "mouse 150 425", "frames 1", "mouse 150 425 0 down", "frames 1", "mouse 150 425 0 up", "frames 120");
+			Assert.False(PhotonNetwork.inRoom);
+			Assert.Contains("scene Splash", w.run("show"));
+		}
+	}
+}
