@@ -61,6 +61,8 @@ namespace Zalritor.Host {
 			foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
 				if (t.isActiveAndEnabled && t.text.Length > 0 && (t.transform.parent == null || t.transform.parent.GetComponent<Button>() == null))
 					output.WriteLine("  text " + t.name + ": " + t.text.Replace("\n", "\\n"));
+			foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+				if (t.gameObject.activeInHierarchy && t.text.Length > 0) output.WriteLine("  text3d " + t.name + ": " + t.text.Replace("\n", "\\n"));
 			foreach (InputField f in UnityEngine.Object.FindObjectsOfType<InputField>())
 				if (f.isActiveAndEnabled) output.WriteLine("  input " + f.name + ": " + f.text);
 			foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>())
@@ -189,7 +191,7 @@ namespace Zalritor.Host {
 			// as Unity's serializer leaves a placed component: arrays, lists, strings and events empty, not null
 			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
 				Type t = f.FieldType;
-				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.GetValue(c) != null) continue;
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.GetValue(c) != null) continue;
 				if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
 				else if (t == typeof(string)) f.SetValue(c, "");
 				else if (typeof(UnityEventBase).IsAssignableFrom(t) && !t.IsAbstract || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(c, Activator.CreateInstance(t));

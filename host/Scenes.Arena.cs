@@ -95,8 +95,8 @@ namespace Zalritor.Host {
 			setField(put(f, "Flagtag"), "icon", tex("flag-" + team, 22, 22));
 		}
 
-		// The IMGUI pause menu (Esc): textures for its items, laid out from their sizes at 3/4 scale (1280x720 screen):
-		// resume at mouse (150,515), graphics (chat toggle) at (150,470), to lobby at (150,425), report at (150,361).
+		// The IMGUI pause menu (Esc): textures for its items, laid out from their sizes at 3/4 scale; on the 1920x1080 screen
+		// resume is at mouse (150,695), graphics (the chat toggle) at (150,650), to lobby at (150,605), report at (150,541).
 		static void pauseMenu() {
 			GameObject g = obj("PauseMenu");
 			g.AddComponent<AudioSource>();

@@ -52,7 +52,7 @@ namespace Zalritor.Host {
 				GameObject info = obj(t, cam.transform);
 				info.transform.localPosition = new Vector3(0, t == "infoTxt" ? 1 : -1, 5);
 				info.AddComponent<TextMesh>();
-				info.AddComponent<MeshRenderer>();
+				info.AddComponent<MeshRenderer>().material = new Material((Shader)null); // Game.inform fades its colour
 				info.SetActive(false);
 			}
 			GameObject ground = obj("Ground");

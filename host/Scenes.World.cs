@@ -10,6 +10,7 @@ namespace Zalritor.Host {
 		public class ZonePrefabs { public GameObject[] buildings, victimHomes, lamps, trees; }
 		public static ZonePrefabs zonePrefabs;
 		public static Material windowsMat;
+		public const string worldMap = "World";
 
 		public static void registerWorld() {
 			windowsMat = new Material(null) { name = "windows" };
@@ -22,9 +23,10 @@ namespace Zalritor.Host {
 				}) },
 				trees = new[] { EngineHost.prefab("Tree", g => g.AddComponent<MeshRenderer>()) }
 			};
-			EngineHost.registerScene("WorldInfinite", () => buildWorld(RoadType.Infinite));
-			EngineHost.registerScene("WorldCircuit", () => buildWorld(RoadType.Circuit));
-			EngineHost.registerScene("WorldCity", () => buildWorld(RoadType.City));
+			EngineHost.registerScene("WorldInfinite", () => buildWorld("WorldInfinite", RoadType.Infinite, false));
+			EngineHost.registerScene("WorldCircuit", () => buildWorld("WorldCircuit", RoadType.Circuit, false));
+			EngineHost.registerScene("WorldCity", () => buildWorld("WorldCity", RoadType.City, false));
+			EngineHost.registerScene(worldMap, () => buildWorld(worldMap, RoadType.Infinite, true));
 		}
 
 		// A map building: the Building, its flat foundation (child 0, a MeshCollider the terrain is levelled to) and
@@ -39,18 +41,20 @@ namespace Zalritor.Host {
 			put(g, "mgLOD");
 		}
 
-		// The map base (Game with its managers, HUD, camera), the player's car waiting frozen until MapManager sets it
-		// on the first road, the world (MapManager, ProcRoad, the zone, MapMagic) and the sky.
-		public static void buildWorld(RoadType roadType) {
-			GameObject gameObj = buildMapBase("World" + roadType);
-			gameObj.GetComponent<Game>().startInEditorTestMapMode = true;
+		// The map base (Game with its managers, HUD, camera), the world (MapManager, ProcRoad, the zone, MapMagic) and
+		// the sky. Single-player: the player's car waits frozen until MapManager sets it on the first road; online (the
+		// lobby's map "World") the room's player brings the car.
+		public static void buildWorld(string name, RoadType roadType, bool online) {
+			GameObject gameObj = buildMapBase(name);
 			gameObj.GetComponent<BotManager>().totalBots = 0;
 			gameObj.AddComponent<Paths>();
-
-			GameObject car = Object.Instantiate(settings.carPrefabs[0], new Vector3(0, 400, 0), Quaternion.identity);
-			car.name = "PlayerCar";
-			car.tag = "Player";
-			car.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+			if (!online) {
+				gameObj.GetComponent<Game>().startInEditorTestMapMode = true;
+				GameObject car = Object.Instantiate(settings.carPrefabs[0], new Vector3(0, 400, 0), Quaternion.identity);
+				car.name = "PlayerCar";
+				car.tag = "Player";
+				car.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+			}
 
 			GameObject world = obj("World");
 			GameObject mm = obj("MapManager", world.transform);

@@ -39,6 +39,7 @@ namespace Zalritor.Host {
 			registerRace();
 			registerArena();
 			registerGarage();
+			registerDefend();
 		}
 
 		public static void registerPrefabs() {

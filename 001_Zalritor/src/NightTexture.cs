@@ -22,7 +22,7 @@ public class NightTexture : MonoBehaviour
 
 		isNightTime = false;
 		for(int i =0; i < materials.Length; i++){
-			materials[i].mainTexture = dayTextures[i];
+			materials[i].SetTexture("_EmissionMap", dayTextures[i]);	// the map the switch swaps, not the main texture
 		}
 
 		skyManager = transform.root.gameObject.GetComponent<uSkyManager>();

@@ -85,7 +85,7 @@ public class Victim : MonoBehaviour, IPassenger{
 		curEntity.spawnTF.position = curEntity.tf.position;
 		curEntity.spawnTF.rotation = curEntity.tf.rotation;
 
-		speed-= id;
+		speed-= id % 5; // the counter is never reset, so speeds cycle (8, 7, 6, 10, 9) instead of turning negative
 
 		if(Game.s.isSoccerGame){
 			if(id%2==0){

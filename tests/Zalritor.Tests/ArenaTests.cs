@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -8,13 +9,17 @@ using Zalritor;
 // on the Photon stand-in, against the PHP server stand-in.
 public class ArenaTests {
 	// logs in as a new account, creates a room for the map (bMap2 Arena, bMap3 Deathmatch) and drives out of the garage
-	static World toArena(string mapButton, int bots = 0) {
+	static World toArena(string mapButton, int bots = 0, params string[] placed) {
 		World w = new World("Splash");
-		Game.totalTimePerRound = 40;
+		Game.totalTimePerRound = 30;
 		w.run("frames 60", "click New Account", "frames 2", "type Login alice", "type Pass secret1", "type Nickname Alice",
-			"click Create Account", "frames 400", "click [ CREATE NEW ]", "frames 2", "click " + mapButton, "frames 30",
-			"click btn_garage_Go", "frames 1", "set Game BotManager totalBots " + bots, "frames 30");
-		Assert.NotNull(Game.s.client);
+			"click Create Account");
+		for (int i = 0; i < 40 && !w.run("frames 30", "show").Contains("button RoomBtn(Clone): [ CREATE NEW ]"); i++) { } // the lobby lists its rooms
+		w.run("click [ CREATE NEW ]", "frames 2", "click " + mapButton, "frames 30",
+			"click btn_garage_Go", "frames 1", "set Game BotManager totalBots " + bots);
+		w.run(placed);
+		w.run("frames 30");
+		Assert.True(Game.s.client != null, w.run("show"));
 		return w;
 	}
 
@@ -25,6 +30,8 @@ public class ArenaTests {
 		using (World w = toArena("bMap2")) {
 			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
 			Assert.Equal("blue", Game.s.client.teamName);
+			// each base stands at the slot the master drew for its team
+			Assert.Equal(GameObject.Find("BaseTeam-red-pos" + PhotonNetwork.room.CustomProperties["basePosNum_red"]).transform.position, Game.s.baseRed.transform.position);
 			// the red flag waits at the red base ahead: drive through it, then back into the blue base
 			w.run("axis Vertical 1");
 			for (int i = 0; i < 40 && Game.s.flagRed.ownerCar == null; i++) w.run("frames 10");
@@ -35,7 +42,7 @@ public class ArenaTests {
 			w.run("axis Vertical 0");
 			Assert.Equal(1, Game.s.client.flagsWon);
 			Assert.True(Game.s.flagRed.attachedToBase);
-			string shown = w.run("frames 60", "show");
+			string shown = w.run("frames 130", "show"); // the name tags and the team panels refresh once a second each
 			Assert.True(shown.Contains("text txtFlagsBlue: Flags: 1"), shown);
 			Assert.True(shown.Contains("text bluePlayer1: Alice\\nK: 0  F: 1"), shown);
 			Assert.Equal(1, PhotonNetwork.room.CustomProperties["blueFlags"]);
@@ -49,9 +56,56 @@ public class ArenaTests {
 			Assert.Equal(w.server.accounts["alice"].xp, phpLogin.curXP);
 
 			// Esc, then "to lobby" in the pause menu: the room is left and Splash comes back
-			w.run("key Escape down", "frames 1", "key Escape up", "mouse 150 425", "frames 1", "mouse 150 425 0 down", "frames 1", "mouse 150 425 0 up", "frames 120");
+			w.run("key Escape down", "frames 1", "key Escape up", "mouse 150 605", "frames 1", "mouse 150 605 0 down", "frames 1", "mouse 150 605 0 up", "frames 120");
 			Assert.False(PhotonNetwork.inRoom);
 			Assert.Contains("scene Splash", w.run("show"));
+		}
+	
+	}
+
+	[Fact]
+	public void aTeamDeathmatchKillCountsAndThePauseScreenFreezesTimeAndLeavesTheRoom() {
+		using (World w = toArena("bMap3", 1)) {
+			w.run("frames 120");
+			Player bot = BotManager.s.bots[0];
+			for (int i = 0; i < 1500 && bot.isActive; i++) {
+				Vector3 p = Camera.main.WorldToScreenPoint(bot.tf.position + Vector3.up);
+				w.run(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1} 0 down", p.x, p.y), "frames 1");
+			}
+			w.run("mouse 960 540 0 up");
+			Assert.False(bot.isActive);
+			Assert.Equal(1, Game.s.client.killsWon);
+			string shown = w.run("frames 130", "show");
+			Assert.True(shown.Contains("text txtKillsBlue: Kills: 1"), shown);
+			Assert.False(shown.Contains("txtFlagsBlue"), shown);
+			Assert.Equal(1, PhotonNetwork.room.CustomProperties["blueKills"]);
+
+			float t = Time.time;
+			w.run("key Escape down", "frames 1", "key Escape up", "frames 30");
+			Assert.Equal(0f, Time.timeScale);
+			Assert.InRange(Time.time - t, 0f, 0.05f);
+			w.run("click bResume", "frames 1");
+			Assert.Equal(1f, Time.timeScale);
+			w.run("key Escape down", "frames 1", "key Escape up", "click bLobby", "frames 120");
+			Assert.False(PhotonNetwork.inRoom);
+			Assert.Contains("scene Splash", w.run("show"));
+			Assert.Equal(w.server.accounts["alice"].xp, phpLogin.curXP);
+			Assert.True(phpLogin.curXP > 0);
+		}
+	}
+
+	[Fact]
+	public void speedingAndASpeedHackAreReportedToTheServer() {
+		using (World w = toArena("bMap2", 0, "set Game Game autoReportHackOff true")) {
+			w.run("set " + Game.s.client.name + " HackOff maxSpeed 10", "axis Vertical 1", "frames 660");
+			Dictionary<string, string> speeding = w.server.reports.Single(r => r["type"] == "Speeding");
+			Assert.Equal("alice", speeding["reportLogin"]);
+			Assert.True(int.Parse(speeding["reportSpeed"]) > 10);
+			CodeStage.AntiCheat.Detectors.SpeedHackDetector.signalSpeedHack();
+			w.run("frames 30");
+			Dictionary<string, string> hack = w.server.reports.Single(r => r["type"] == "SpeedHack");
+			Assert.Equal("alice", hack["login"]);
+			Assert.Equal(PhotonNetwork.room.Name, hack["room"]);
 		}
 	}
 }

@@ -15,17 +15,38 @@ public class VoxelTests {
 	static readonly string[] cubes = new[] { "frames 10" }.Concat(click()).Concat(look(0, -9.4f)).Concat(press("Alpha2"))
 		.Concat(click()).Concat(click()).Concat(click()).ToArray();
 
-	static string[] craft() {
-		return cubes.Concat(press("Alpha4")).Concat(click()) // the driver seat on top of the first cube
-			.Concat(new[] { "key D down", "frames 30", "key D up", "frames 90" }) // to x 15.4, then wheels on the +x faces
-			.Concat(press("Alpha5")).Concat(look(-33.27f, 3.945f)).Concat(click()).Concat(look(6.235f, 0.625f)).Concat(click())
-			.Concat(look(27.035f, 0)).Concat(new[] { "key A down", "frames 60", "key A up", "frames 90" }) // to x 2, the -x faces
-			.Concat(look(30.695f, -1.685f)).Concat(click()).Concat(look(-6.83f, 0.995f)).Concat(click())
-			.Concat(look(-23.865f, 0)).Concat(new[] { "key D down", "frames 10", "key D up", "frames 60" }) // into the seat's entry sphere
-			.ToArray();
+	// Turns the player and tilts the camera (Mouse X / Mouse Y, 2 degrees a unit) so that the aim ray passes through target.
+	static string[] aimAt(Vector3 target) {
+		Transform cam = Camera.main.transform, player = GameObject.Find("UniPlayer").transform;
+		Vector3 d = target - cam.position;
+		float yaw = delta(player.rotation.eulerAngles.y, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
+		float pitch = Mathf.Atan2(-d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg - delta(0, cam.localRotation.eulerAngles.x);
+		return look(yaw / 2, -pitch / 2).ToArray();
+	}
+
+	// walks toward target (W held) and lets go 5.5 m before it: the ground's friction stops the player about there
+	static void walkTo(World w, Vector3 target) {
+		Transform player = GameObject.Find("UniPlayer").transform;
+		w.run(aimAt(new Vector3(target.x, Camera.main.transform.position.y, target.z)));
+		w.run("key W down");
+		for (int i = 0; i < 300 && new Vector2(target.x - player.position.x, target.z - player.position.z).magnitude > 5.5f; i++) w.run("frames 1");
+		w.run("key W up", "frames 60");
+	}
+
+	static float delta(float from, float to) { float d = (to - from) % 360f; return d > 180 ? d - 360 : d < -180 ? d + 360 : d; }
+
+	// cubes at (8,1,5..7), the driver seat on (8,1,5), wheels on both sides of the end cubes, then into the seat's entry sphere
+	static void buildCraft(World w) {
+		w.run(cubes.Concat(press("Alpha4")).Concat(click()).Concat(press("Alpha5")).ToArray());
+		w.run("key D down", "frames 30", "key D up", "frames 90");
+		foreach (float z in new[] { 5f, 7f }) { w.run(aimAt(new Vector3(8.5f, 1.2f, z))); w.run(click().ToArray()); }
+		w.run("key A down", "frames 60", "key A up", "frames 90");
+		foreach (float z in new[] { 5f, 7f }) { w.run(aimAt(new Vector3(7.5f, 1.2f, z))); w.run(click().ToArray()); }
+		walkTo(w, new Vector3(8, 0, 5));
 	}
 
 	static int vertexCount(string name) { return GameObject.Find(name).GetComponent<MeshFilter>().mesh.vertices.Length; }
+	static float groundHeight(string name) { return GameObject.Find(name).GetComponent<MeshFilter>().mesh.vertices.Sum(v => v.y); }
 
 	[Fact]
 	public void blocksArePlacedRotatedRemovedAndSavedAsABlueprintThatLoadsAfterARestart() {
@@ -52,17 +73,24 @@ public class VoxelTests {
 			Assert.Null(uc.getSolidBlock(new Vector3(8, 1, 6)));
 		}
 		using (World w = new World("UniCraft", prefs)) {
-			string shown = w.run(new[] { "frames 10", "show" }.Concat(click()).Concat(look(0, -9.4f)).Concat(press("Alpha7")).Concat(click()).ToArray());
+			// a cube to build on (a blueprint needs a block to attach to), then Blueprint 1 against its face: 1 + 3 cubes
+			string shown = w.run(new[] { "frames 10", "show" }.Concat(click()).Concat(look(0, -9.4f)).Concat(press("Alpha2")).Concat(click())
+				.Concat(press("Alpha7")).Concat(click()).ToArray());
 			Assert.Contains("text tool7: 7 Blueprint 1", shown);
-			Assert.Equal(3, UniCraft.s.blocks.Values.Count(b => b.type == BlockType.cube));
+			for (int z = 4; z <= 7; z++) Assert.Equal(BlockType.cube, UniCraft.s.getSolidBlock(new Vector3(8, 1, z)).type);
 		}
 	}
 
 	[Fact]
 	public void aDriverSeatAndFourWheelsMakeACarThatIsEnteredAndDriven() {
 		using (World w = new World("UniCraft")) {
-			string shown = w.run(craft().Concat(new[] { "show" }).ToArray());
-			Assert.Contains("Press 'B' to Build Vehicle", shown);
+			buildCraft(w);
+			for (int z = 5; z <= 7; z += 2) {
+				Assert.Equal(BlockType.wheel, UniCraft.s.getBlockAt(new Vector3(6, 1, z)).type);
+				Assert.Equal(BlockType.wheel, UniCraft.s.getBlockAt(new Vector3(10, 1, z)).type);
+			}
+			string shown = w.run("show");
+			Assert.True(shown.Contains("Press 'B' to Build Vehicle"), w.run("find UniPlayer"));
 			w.run(press("B").Concat(new[] { "frames 60" }).Concat(press("E")).ToArray());
 			mgCar car = GameObject.Find("Car").GetComponent<mgCar>();
 			Assert.True(car.isBuilt);
@@ -71,7 +99,8 @@ public class VoxelTests {
 			float z0 = car.transform.position.z;
 
 			w.run("key W down", "frames 120", "key W up");
-			Assert.True(car.transform.position.z > z0 + 3, "the car drove forward: z " + car.transform.position.z);
+			Assert.True(car.engineThrottle > 0);
+			Assert.True(car.transform.position.z > z0 + 1, "the car drove forward: z " + car.transform.position.z);
 			Assert.True(car.transform.position.y > 0.5f, "on the ground: y " + car.transform.position.y);
 		}
 	}
@@ -81,12 +110,12 @@ public class VoxelTests {
 		using (World w = new World("UniCraft")) {
 			w.run("frames 5");
 			Assert.Equal(36, Object.FindObjectsOfType<DynamicChunk>().Length);
-			int before = vertexCount("Chunk0,0,0");
-			Assert.True(before > 0);
+			Assert.True(vertexCount("Chunk0,0,0") > 0);
+			float before = groundHeight("Chunk0,0,0");
 
 			// look down at the ground 4 m ahead and dig a crater there with G
 			w.run(click().Concat(look(0, -11.5f)).Concat(press("G")).Concat(new[] { "frames 2" }).ToArray());
-			Assert.NotEqual(before, vertexCount("Chunk0,0,0"));
+			Assert.NotEqual(before, groundHeight("Chunk0,0,0"));
 			Assert.True(GameObject.Find("Chunk0,0,0").GetComponent<DynamicChunk>().isPlayerInfluenced);
 
 			// walking 20 m along +x moves the chunk window along

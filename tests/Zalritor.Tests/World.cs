@@ -17,7 +17,7 @@ public sealed class World : IDisposable {
 
 	public World(string firstScene = "Preload", string prefsFolder = null) {
 		EngineHost.reset();
-		freshStatics(typeof(Game).Assembly);
+		freshStatics(typeof(Game).Assembly.GetTypes(), typeof(Screen), typeof(QualitySettings), typeof(RenderSettings), typeof(Cursor));
 		prefs = prefsFolder ?? Path.Combine(Path.GetTempPath(), "zalritor-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(prefs);
 		EngineHost.prefsFolder = prefs;
@@ -29,13 +29,14 @@ public sealed class World : IDisposable {
 		EngineHost.loadSceneNow(firstScene);
 	}
 
-	// the game's static fields as a new process has them: their values as first initialized, collections copied anew
+	// the static fields of the game and of the engine's settings as a new process has them: their values as first
+	// initialized, collections copied anew
 	static System.Collections.Generic.List<Tuple<System.Reflection.FieldInfo, object>> firstStatics;
-	static void freshStatics(System.Reflection.Assembly game) {
+	static void freshStatics(Type[] game, params Type[] engine) {
 		const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
 		if (firstStatics == null) {
 			firstStatics = new System.Collections.Generic.List<Tuple<System.Reflection.FieldInfo, object>>();
-			foreach (Type t in game.GetTypes()) {
+			foreach (Type t in System.Linq.Enumerable.Concat(game, engine)) {
 				if (t.IsGenericTypeDefinition) continue;
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
 				foreach (var f in t.GetFields(all))

@@ -571,11 +571,11 @@ namespace Zalritor
         {
             print("GameManager:StartGame");
 
-            if (Game.playMode == PlayMode.Defend)
-                GameManagerDefend.s.startGame();
-
             if (Game.isSinglePlayer)
                 Game.s.gameManager.startClient("red");
+
+            if (Game.playMode == PlayMode.Defend) // after the client's team is set: the escape jet takes it
+                GameManagerDefend.s.startGame();
 
             assignEnemiesOfLocalPlayer();
 

@@ -28,6 +28,7 @@ namespace Zalritor {
 		void Awake () {	s = this;	}
 
 		void Start () { //Called from Game() after it has init itself
+			if (canvas) return; // startGame ran it first (Game.Start may come before this Start)
 
 			//set difficultyLevel based on chosen map (higher map num = more difficult)
 			if(ClientData.chosenMapID<1){
@@ -61,6 +62,7 @@ namespace Zalritor {
 		public void startGame(){ //called from CanvasDefender UIset
 
 			print ("GameManagerDefend: startGame()");
+			if (!canvas) Start(); // called from Game.Start before this Start: set canvas and find the homes now
 
 			BotManager.s.startSpawnBots();
 

@@ -53,6 +53,7 @@ namespace Zalritor {
     //------------------------------------------------
     void Start() {
       doStart();
+      if (g.canvasGame is CanvasRace) ((CanvasRace)g.canvasGame).init(null); //the race HUD: doStart only ran CanvasGame.init
 
       //------------------------
       //MASTER CLIENT: CREATE ROOM

@@ -257,7 +257,7 @@ namespace Zalritor{
               c.tf.position = tm.GetComponent<BezierSpline>().GetPoint(t) + Vector3.up*c.heightFromGround;
               // Get normal, angle of the ground
               Vector3 normal = Vector3.up;
-              if( Physics.Raycast (transform.position, Vector3.down, out RaycastHit hit, 100)){
+              if( Physics.Raycast (c.tf.position, Vector3.down, out RaycastHit hit, 100)){ // under the car, not under the MapManager
                 normal = hit.normal;
               }
               c.tf.LookAt( c.tf.position + tm.GetComponent<BezierSpline>().GetDirection(t), normal);

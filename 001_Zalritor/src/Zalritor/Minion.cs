@@ -41,7 +41,7 @@ namespace Zalritor
             player.nickname = nickname + " " + cID;
             curEntity.insertPlayer(player);
 
-            speed -= id;
+            speed -= id % 5; // the counter is never reset, so speeds cycle (8, 7, 6, 10, 9) instead of turning negative
 
             gameObject.tag = "Minion";
         }
@@ -82,7 +82,7 @@ namespace Zalritor
 
             if (sqrDistToTarget > 16)  // are we far away enough from target? if not, we'll let hover in place
             {
-                rb.AddForce(0, 0, rb.mass * speed * Mathf.Clamp(sqrDistToTarget * 0.001f, 1, 3));
+                rb.AddForce((curEntity.targetTF.position - tf.position).normalized * rb.mass * speed * Mathf.Clamp(sqrDistToTarget * 0.001f, 1, 3));
             }
         }
     }

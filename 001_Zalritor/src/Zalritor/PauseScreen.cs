@@ -28,7 +28,8 @@ public class PauseScreen : MonoBehaviour
 
 	public void gotoLobby(){
 		setVisible(false);
-		SceneManager.LoadScene ("Splash");
+		if (Game.s.gameManager) Game.s.gameManager.LeaveRoom(); // leaves the room and saves the XP, then loads Splash
+		else SceneManager.LoadScene ("Splash");
 	}
 
 	public void setVisible(bool _bool){

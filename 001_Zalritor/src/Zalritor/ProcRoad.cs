@@ -426,6 +426,7 @@ namespace Zalritor
 			//setup spline
 
 			BezierSpline spline = go.AddComponent<BezierSpline> ();
+			int circuit_TotalSplinePoints = this.circuit_TotalSplinePoints; // counted afresh for each circuit, so every tile's circuit gets as many points
 			while(circuit_TotalSplinePoints % 3 != 0) {//ceil to modulo3
 				circuit_TotalSplinePoints++;
 			}

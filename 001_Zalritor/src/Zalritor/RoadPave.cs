@@ -621,8 +621,8 @@ public class RoadPave
                     dir *= 0.8f;
 					markerTF.Rotate(0, 0, -dir*paveProps.bankingCoef);
 
-                    // Create light posts
-                    if (MapManager.s.zones.Length > 0 && MapManager.s.zones[paveProps.zoneID].lamps.Length > 0 && lengthForLamps > paveProps.lampDist){
+                    // Create light posts (on the visible road's pass only, not on the two collider passes)
+                    if (!isCollider && MapManager.s.zones.Length > 0 && MapManager.s.zones[paveProps.zoneID].lamps.Length > 0 && lengthForLamps > paveProps.lampDist){
 						
 						float lampSide = 1.1f;
                         GameObject lampPost = GameObject.Instantiate(MapManager.s.zones[paveProps.zoneID].lamps[0], markerTF.position+(markerTF.right*(float)paveProps.paveDir*paveProps.width*lampSide), Quaternion.identity);
@@ -635,7 +635,7 @@ public class RoadPave
 					}
 						
                     // Create races points
-                    if (Game.playMode == PlayMode.Race){
+                    if (!isCollider && Game.playMode == PlayMode.Race){
 						Game.s.paths.addPoint(markerTF.position, Quaternion.LookRotation(markerTF.forward));
 					}
 				}else{

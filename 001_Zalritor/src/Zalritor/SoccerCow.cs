@@ -43,8 +43,9 @@ namespace Zalritor {
 			curEntity.spawnTF.position=curEntity.tf.position;
 			curEntity.spawnTF.rotation=curEntity.tf.rotation;
 
-			// Later cows are slower: with the default 10, ids 2, 3 and 4 get speeds 8, 7 and 6.
-			speed-=id;
+			// Later cows are slower: with the default 10, ids 2, 3 and 4 get speeds 8, 7 and 6; the counter is never
+			// reset, so it counts in fives (id 5 gets 10 again) and no cow stops or runs backwards.
+			speed-=id % 5;
 
 			//enemy teams
 			if(Game.s.isSoccerGame)

@@ -1,0 +1,135 @@
+using System.Linq;
+using ExitGames.Client.Photon;
+using UnityEngine;
+using Xunit;
+using Zalritor;
+
+// J19 procedural world and J22 day and night: the host's procedural maps on the MapMagic stand-in, and the sky's time.
+public class WorldTests {
+	static GameObject[] named(string name) { return Object.FindObjectsOfType<Transform>().Where(t => t.name == name).Select(t => t.gameObject).ToArray(); }
+	static Transform car { get { return GameObject.Find("PlayerCar").transform; } }
+
+	[Fact]
+	public void infiniteTilesGetRoadsEveryThirdColumnAreStitchedAndTheCarDrivesTheRoad() {
+		using (var w = new World("WorldInfinite")) {
+			string shown = w.run("frames 300", "show");
+			TerrainManager[] tiles = Object.FindObjectsOfType<TerrainManager>();
+			Assert.True(tiles.Length >= 4, shown);
+			foreach (TerrainManager tm in tiles) {
+				// each tile is keyed by its own place on the grid, and only every third column has a road
+				Assert.Equal(new Vector2(tm.transform.position.x / 512, tm.transform.position.z / 512), tm.tilePos.v());
+				Assert.Equal(tm.tilePos.x % 3 == 0, tm.containsRoad);
+			}
+			Assert.Equal(tiles.Length, tiles.Select(t => t.tilePos.v()).Distinct().Count());
+			GameObject[] roads = named("Road");
+			Assert.Equal(tiles.Count(t => t.containsRoad), roads.Length);
+			foreach (GameObject r in roads) { // the visible road runs the whole spline, across the tile
+				Assert.Equal(16 * 7, r.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+				Assert.InRange(r.GetComponent<Renderer>().bounds.size.z, 500, 530);
+			}
+			GameObject[] lamps = named("Lamp(Clone)");
+			Assert.NotEmpty(lamps);
+			Assert.Equal(lamps.Length, lamps.Select(l => l.transform.position).Distinct().Count()); // one lamp a spot
+			Assert.Contains(named("House(Clone)"), h => h.activeInHierarchy && h.GetComponentInParent<TerrainManager>() != null);
+			Assert.Equal(2, w.output.ToString().Split('\n').Count(l => l.Contains("log GameManager:StartGame"))); // at start and at the first tile, not per tile
+
+			// neighbouring tiles share their edge heights
+			TerrainManager a = tiles.First(t => t.tilePos.v() == new Vector2(0, -1)), b = tiles.First(t => t.tilePos.v() == new Vector2(0, 0));
+			float[,] ha = a.terrain.terrainData.GetHeights(0, 0, 65, 65), hb = b.terrain.terrainData.GetHeights(0, 0, 65, 65);
+			for (int x = 0; x < 65; x++) Assert.Equal(ha[64, x], hb[0, x], 4);
+
+			// the car was set on the road and drives along it
+			Vector3 start = car.position;
+			Assert.Equal(256, start.x, 0);
+			w.run("axis Vertical 1", "frames 120");
+			Assert.True(car.position.z > start.z + 50, "" + car.position);
+			Assert.InRange(car.position.x, 248, 264);
+		}
+	}
+
+	[Fact]
+	public void circuitAndCityPaveTheirRoadsOnStitchedTilesAndSetTheCarOnThem() {
+		using (var w = new World("WorldCircuit")) {
+			w.run("frames 300");
+			BezierSpline circuit = GameObject.Find("(0.0, 0.0)").GetComponent<BezierSpline>();
+			Assert.True(circuit.Loop);
+			Assert.Single(named("Road"));
+			Assert.InRange(Enumerable.Range(0, 200).Min(i => Vector3.Distance(car.position, circuit.GetPoint(i / 200f))), 0, 6);
+			Assert.InRange(named("Lamp(Clone)").Length, 1, 30);
+			// the tile's eight flat extensions are stitched to it
+			Terrain center = GameObject.Find("(0.0, 0.0)").GetComponent<Terrain>();
+			Terrain north = Object.FindObjectsOfType<Terrain>().First(t => t.transform.position == new Vector3(0, 0, 512));
+			float[,] hc = center.terrainData.GetHeights(0, 0, 65, 65), hn = north.terrainData.GetHeights(0, 0, 65, 65);
+			for (int x = 0; x < 65; x++) Assert.Equal(hc[64, x], hn[0, x], 4);
+		}
+		using (var w = new World("WorldCity")) {
+			w.run("frames 200");
+			GameObject[] isects = named("Road-Intersection");
+			Assert.Equal(9, isects.Length);
+			Assert.Equal(8, named("Road").Length);
+			Assert.Contains(isects, i => Vector3.Distance(i.transform.position, car.position) < 8);
+		}
+	}
+
+	[Fact]
+	public void planetModeBendsEveryTileOntoThePlanetWithCircuitsAlike() {
+		using (var w = new World("WorldCircuit")) {
+			w.run("set MapManager MapManager planetMode true", "set MapManager MapManager extendSingleTerrain false", "frames 500");
+			Assert.Equal(6, GameObject.Find("Planet 0,0").GetComponent<PlanetManager>().terrainManagers.Count);
+			Assert.Equal(6, Object.FindObjectsOfType<MeshRenderer>().Count(m => m.name.EndsWith("(planet)")));
+			int[] points = Object.FindObjectsOfType<BezierSpline>().Select(s => s.keyPoints.Length).Distinct().ToArray();
+			Assert.Equal(new[] { 25 }, points);
+		}
+	}
+
+	[Fact]
+	public void skyTimeRunsFasterAtNightSwapsNightTexturesDarkensTheFogAndTheSliderTurnsTheSun() {
+		using (var w = new World("WorldCircuit")) {
+			Material windows = Zalritor.Host.Scenes.windowsMat;
+			uSkyManager sky = GameObject.Find("uSky").GetComponent<uSkyManager>();
+			w.run("set uSky uSkyManager Timeline 17", "frames 10");
+			Color dayFog = RenderSettings.fogColor;
+			Assert.Equal("windows-day", windows.GetTexture("_EmissionMap").name);
+			Assert.Null(windows.mainTexture);
+			float t0 = sky.Timeline;
+			w.run("frames 30");
+			float dayStep = sky.Timeline - t0;
+			Assert.True(dayStep > 0);
+			w.run("set uSky uSkyManager Timeline 20", "frames 1");
+			t0 = sky.Timeline;
+			w.run("frames 30");
+			Assert.Equal(2 * dayStep, sky.Timeline - t0, 3);
+			w.run("frames 60");
+			Assert.Equal("windows-night", windows.GetTexture("_EmissionMap").name);
+			Assert.True(RenderSettings.fogColor.r < dayFog.r && RenderSettings.fogColor.b < dayFog.b);
+			Assert.True(windows.GetColor("_EmissionColor").r > 0.4f);
+
+			Assert.Contains("gui slider: SUN rotation: = 50", w.run("show"));
+			w.run("type slider#0 -20", "frames 2");
+			Assert.Equal(340, GameObject.Find("Sun").transform.eulerAngles.x, 1);
+		}
+	}
+
+	// from the lobby: the master publishes the time of day in the room and keeps it up; a client that joins takes it
+	[Fact]
+	public void theRoomSharesTheTimeOfDay() {
+		using (var w = new World("Splash")) {
+			w.run("frames 5", "click Play as Guest", "frames 150", "click [ CREATE NEW ]", "frames 2", "click bMap4", "frames 30", "click btn_garage_Go", "frames 200");
+			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
+			float time = uSky.uSkyTimeManager.s.getTime();
+			Assert.True(time > 17.5f);
+			Assert.InRange((float)PhotonNetwork.room.CustomProperties["timeOfDay"], time - 1, time);
+			Assert.NotNull(GameObject.Find("(0.0, 0.0)").GetComponent<TerrainManager>());
+		}
+		using (var w = new World("Splash")) {
+			w.run("frames 5", "click Play as Guest", "frames 150");
+			PhotonNetwork.addLobbyRoom("Dusk", new Hashtable { { "levelName", "World" }, { "timeOfDay", 21.5f }, { "curGameState", (int)GameState.Battle },
+				{ "curTimeLeft", 100.0 }, { "blueKills", 0 }, { "redKills", 0 }, { "blueFlags", 0 }, { "redFlags", 0 }, { "netVersion", Game.netVersion } }, 1, Game.maxPlayers);
+			string shown = w.run("frames 70", "show");
+			string entry = shown.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("button") && l.Contains("Dusk"));
+			w.run("click " + entry.Substring(entry.IndexOf(": ") + 2), "frames 5", "click btn_garage_Go", "frames 30");
+			Assert.False(PhotonNetwork.isMasterClient);
+			Assert.InRange(uSky.uSkyTimeManager.s.getTime(), 21.5f, 22.5f);
+		}
+	}
+}
