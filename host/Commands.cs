@@ -108,8 +108,13 @@ namespace Zalritor.Host {
 			props.Add("roomLogins", string.Empty);
 			props.Add("levelReq", 0);
 			props.Add("netVersion", Game.netVersion);
+			foreach (string k in new[] { "blueKills", "redKills", "blueFlags", "redFlags" }) props.Add(k, 0);
+			props.Add("flagOwner_red", string.Empty);
+			props.Add("flagOwner_blue", string.Empty);
+			props.Add("curTimeLeft", 0.0);
 			props.Add("curGameState", 0);
 			props.Add("createdByLevel", 0);
+			props.Add("timeOfDay", 12f); // its master's sky time: noon
 			PhotonNetwork.addLobbyRoom(name, props, 1, Game.maxPlayers);
 		}
 

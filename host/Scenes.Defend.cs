@@ -32,6 +32,8 @@ namespace Zalritor.Host {
 				UFO u = put<UFO>(g);
 				u.useHeadlight = false;
 				u.minAltitude = 12;
+				u.abductSpeed = 2; // the beam lifts a cow against the map's gravity (20)
+				g.GetComponent<mgCar>().throttleCoef = 0.5f;
 				u.orbyPrefab = minion;
 				u.trackPlayerDummyPrefab = dummy;
 				u.engineAudio = g.AddComponent<AudioSource>();
@@ -46,10 +48,15 @@ namespace Zalritor.Host {
 			cowVictim = EngineHost.prefab("Cow", g => {
 				creature(g, 100, new Vector3(1, 1.4f, 2));
 				g.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation; // Victim turns it itself
+				// it slides on its pushes: a frictionless material (its push comes one frame in ten, under ground friction)
+				g.GetComponent<BoxCollider>().sharedMaterial = new PhysicMaterial { name = "NoFriction", dynamicFriction = 0, frictionCombine = PhysicMaterialCombine.Minimum };
 				Victim v = put<Victim>(g);
 				v.nickname = "Cow";
+				v.speed = 30;
 				v.ouchClips = new[] { new AudioClip { name = "moo" } };
 			});
+			// the mark a shot leaves on a barn: mgProjectile stops (and hurts the Building) only on a tag naming an impactObject
+			EngineHost.prefabs["Bullet"].GetComponent<mgProjectile>().impactObjects.Add(EngineHost.prefab("BarnRoof", g => put<DeadTime>(g).LifeTime = 2));
 			EngineHost.registerScene(defendMap, buildDefend);
 		}
 
@@ -70,7 +77,8 @@ namespace Zalritor.Host {
 			put<Minion>(g).ouchClips = new[] { new AudioClip { name = "squeak" } };
 		}
 
-		// The map: two barns north of the road, the airport south of the player's start; the UFOs come from the north.
+		// The map: the player's car faces north, to the two barns, the escape zone beyond them and the airport beside it;
+		// the UFOs come from the north.
 		// While the map is loaded the settings' car list holds, after the map's cars, the escape jet and the UFO.
 		public static void buildDefend() {
 			GameObject gameObj = buildMapBase(defendMap);
@@ -85,24 +93,24 @@ namespace Zalritor.Host {
 			bots.botSpawnDelay = 3;
 			GameManagerDefend gmd = put<GameManagerDefend>(gameObj);
 			gmd.victimPrefab = cowVictim;
+			gmd.totalVictims = 6; // five more on each bigger map (ClientData.chosenMapID)
 			defendHud(game);
 
 			int n = Mathf.Clamp(Game.chosenCarNum, 1, mapCars.Length);
-			GameObject player = Object.Instantiate(mapCars[n - 1], new Vector3(0, 0.2f, -60), Quaternion.identity);
+			GameObject player = Object.Instantiate(mapCars[n - 1], new Vector3(0, 0.2f, 0), Quaternion.identity);
 			player.name = "PlayerCar";
 			player.tag = "Player";
 			mgCar car = player.GetComponent<mgCar>();
 			car.passengerHoldZone = obj("PassengerHoldZone", player.transform).transform;
 			car.passengerHoldZone.localPosition = new Vector3(0, 1.5f, -1.5f);
 
-			victimHome("Barn1", new Vector3(-50, 0, 20));
-			victimHome("Barn2", new Vector3(50, 0, 20));
+			victimHome("Barn1", new Vector3(-20, 0, 25), 4); // the first falls soon: the UFOs then hunt the cows
+			victimHome("Barn2", new Vector3(20, 0, 25), 12);
 			GameObject airport = obj("EscapeVehicleSpawn");
-			airport.transform.position = new Vector3(0, 0.3f, -160);
-			airport.transform.rotation = Quaternion.LookRotation(Vector3.back);
+			airport.transform.position = new Vector3(-60, 0.3f, 90);
 			put<EscapeVehicleSpawn>(airport);
 			GameObject zone = obj("VictimEscapeZone");
-			zone.transform.position = new Vector3(0, 3, -130);
+			zone.transform.position = new Vector3(0, 3, 75);
 			BoxCollider trig = zone.AddComponent<BoxCollider>();
 			trig.isTrigger = true;
 			trig.size = new Vector3(40, 6, 20);
@@ -111,13 +119,16 @@ namespace Zalritor.Host {
 
 		// A barn (Building, victim home): its roof takes the UFOs' shots, the Goal trigger inside is where the cows are
 		// safe, the Entrance marks the door they head for.
-		static void victimHome(string name, Vector3 pos) {
+		static void victimHome(string name, Vector3 pos, int health) {
 			GameObject b = obj(name);
 			b.transform.position = pos;
-			put<Building>(b).isVictimHome = true;
+			Building home = put<Building>(b);
+			home.isVictimHome = true;
+			home.health = health;
 			BoxCollider roof = obj("Roof", b.transform).AddComponent<BoxCollider>();
+			roof.tag = "BarnRoof";
 			roof.transform.localPosition = new Vector3(0, 9, 0);
-			roof.size = new Vector3(16, 2, 16);
+			roof.size = new Vector3(24, 2, 24);
 			GameObject goal = obj("Goal", b.transform);
 			goal.transform.localPosition = new Vector3(0, 2, 0);
 			BoxCollider g = goal.AddComponent<BoxCollider>();
@@ -165,6 +176,12 @@ namespace Zalritor.Host {
 			cd.scoreTxt = text("scoreTxt", res);
 			button("bContinue", res, "Continue").onClick.AddListener(cd.doResultsContinueBtn);
 			cd.panelResults.SetActive(false);
+			GameManager gm = game.GetComponent<GameManager>(); // Game.endRound shows its player results too
+			gm.playerResultPrefab = arenaResultRow;
+			gm.panelResults = cd.panelResults;
+			gm.playerResultsParentTF = obj("playerResults", res).transform;
+			gm.countdownTxt = text("countdownTxt", res);
+			gm.resultsMsgTxt = text("resultsMsgTxt", res);
 		}
 
 		static void copyFields(object from, object to, System.Type type) {

@@ -40,7 +40,24 @@ namespace Zalritor.Host {
 				p.blueFX = trail("blueFX", g.transform);
 				p.redFX = trail("redFX", g.transform);
 			});
-			VehicleParts parts = new VehicleParts { bullet = bullet, explosion = carBlast, orb = orb, smoke = smoke };
+			// the catapult's mine: a bot Player of the client's team on its own entity, that blows up near an enemy
+			GameObject mine = EngineHost.prefab("Mine", g => {
+				g.AddComponent<Rigidbody>().mass = 2;
+				g.AddComponent<SphereCollider>().radius = 0.5f;
+				put<PlayerEntity>(g);
+				put<Player>(g);
+				put<BotBrain>(g).enabled = false; // mgProjectile.fire reads a bot's bulletVelocityCoef
+				mgProjectile p = put<mgProjectile>(g);
+				p.speed = 0;
+				p.life = 20;
+				p.explodeDistThresh = 10;
+				p.hitBlastFX = blastFX;
+				p.damageBlasts = teamBlasts;
+				p.blueFX = trail("blueFX", g.transform);
+				p.redFX = trail("redFX", g.transform);
+				put<ExplosiveMine>(g).explosionObj = carBlast;
+			});
+			VehicleParts parts = new VehicleParts { bullet = bullet, explosion = carBlast, orb = orb, smoke = smoke, mine = mine };
 			settings.carPrefabs = new[] {
 				EngineHost.prefab("Car", g => buildVehicle(g, parts, false, false)),
 				EngineHost.prefab("Jet", g => buildVehicle(g, parts, true, false))
@@ -53,7 +70,7 @@ namespace Zalritor.Host {
 			EngineHost.registerScene(singlePlayerMap, buildFarm);
 		}
 
-		public class VehicleParts { public GameObject bullet, explosion, orb, smoke; }
+		public class VehicleParts { public GameObject bullet, explosion, orb, smoke, mine; }
 		public class MapPrefabs { public GameObject skidChunk, nameText, player; }
 		public static GameObject[] vacantCars;
 		public static MapPrefabs mapPrefabs;
@@ -68,6 +85,14 @@ namespace Zalritor.Host {
 			player.tag = "Player";
 			spawnCar(1, "car", new Vector3(-20, 0.2f, -60));
 			spawnCar(2, "jet", new Vector3(20, 0.2f, -60));
+			hazard(put<DeathCol>(obj("DeathZone")), new Vector3(-100, 1.5f, 0));
+			hazard(put<KillOnContact>(obj("KillZone")), new Vector3(-140, 1.5f, 0));
+		}
+
+		// a wall across the road that acts on what touches it
+		static void hazard(Component zone, Vector3 pos) {
+			zone.transform.position = pos;
+			zone.gameObject.AddComponent<BoxCollider>().size = new Vector3(10, 3, 2);
 		}
 
 		// Game with its managers, the HUD, the main camera, the ground, the team bases and the bot spawns.
@@ -218,6 +243,7 @@ namespace Zalritor.Host {
 			car.groundFrict = 0.98f;
 			car.fx_explode = parts.explosion;
 			car.deathOrbPrefab = parts.orb;
+			if (!jet) car.jumpForce = 0.02f; // a 10 m/s hop
 			GameObject com = obj("CenterOfMass", t);
 			com.transform.localPosition = new Vector3(0, 0.3f, 0);
 			GameObject bodyObj = obj("Body", t);
@@ -286,6 +312,21 @@ namespace Zalritor.Host {
 				GameObject aim = obj("AimDummy", t);
 				aim.transform.localPosition = new Vector3(0, 1.6f, 0.2f);
 				setField(put(gunObj, "GunTurret"), "aimDummyTF", aim.transform);
+				GameObject ram = obj("DmgZone", t); // ram damage at the bumper
+				ram.transform.localPosition = new Vector3(0, 0.9f, 2.3f);
+				BoxCollider ramCol = ram.AddComponent<BoxCollider>();
+				ramCol.isTrigger = true;
+				ramCol.size = new Vector3(2, 0.8f, 0.6f);
+				put(ram, "CarDmgZone");
+				GameObject cat = obj("Catapult", t); // the right mouse button launches a mine
+				cat.transform.localPosition = new Vector3(0, 2.2f, -1);
+				Catapult c = put<Catapult>(cat);
+				c.anim = cat.AddComponent<Animation>();
+				c.launchPos = obj("LaunchPos", cat.transform).transform;
+				c.projectileObj = parts.mine;
+				c.releaseTimeProjectile = 0.8f;
+				c.launchForce = 1500;
+				c.launchForceDirect = Vector3.up;
 			}
 		}
 

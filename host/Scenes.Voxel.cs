@@ -32,6 +32,8 @@ namespace Zalritor.Host {
 			BlockObj bo = g.AddComponent<BlockObj>();
 			bo.type = type;
 			bo.name = Block.names[(int)type - 1];
+			// a solid block's own body when it falls (BlockStateManager.fall); off on the tool ghost
+			if (type == BlockType.cube || type == BlockType.wedge || type == BlockType.corner || type == BlockType.tridge) g.AddComponent<BoxCollider>();
 			if (type == BlockType.wheel) {
 				// the wheel's physics part stays off until the craft is built around it (SuperWheel needs its car when it wakes)
 				GameObject w = obj("SuperWheel", g.transform);
@@ -50,6 +52,7 @@ namespace Zalritor.Host {
 				car.rotSpeedToVelCoef = 0.005f;
 				car.groundFrict = 0.98f;
 				put<CarSound>(g);
+				put<OffroadCarController>(g).Wheels = new Offroad_Wheel[0]; // given the craft's wheels when it is built
 				put<CarCam>(g).enabled = false;
 				SphereCollider entry = obj("EntrySphere", g.transform).AddComponent<SphereCollider>();
 				entry.isTrigger = true;

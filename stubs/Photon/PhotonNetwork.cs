@@ -176,6 +176,7 @@ public static class PhotonNetwork
             Hashtable props = new Hashtable();
             merge(props, info.CustomProperties);
             enterRoom(new Room(info.Name, props, info.MaxPlayers, null), info.PlayerCount + 1);
+            if (info.PlayerCount > 0) currentRoom.masterId = 1; // a room others are in keeps its host (actor 1) as master
             sendMonoMessage("OnJoinedRoom");
         });
         return true;

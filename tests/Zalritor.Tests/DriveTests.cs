@@ -56,4 +56,68 @@ public class DriveTests : System.IDisposable {
 				Assert.True(bot.curEntity.rb.velocity.magnitude > 5);
 		}
 	}
+	[Fact]
+	public void theJetTakesOffFromItsCarrierClimbsAndBanks() {
+		using (var w = farm()) {
+			Game.chosenCarNum = 2; // the garage's choice
+			w.run("load Farm", "set Game BotManager totalBots 0", "frames 30");
+			mgCar jet = GameObject.Find("PlayerCar").GetComponent<mgCar>();
+			Assert.True(jet.jetParams.isOnRunway);
+			Assert.InRange(Vector3.Distance(jet.tf.position, jet.jetParams.aircraftCarrier.transform.position), 0, 60);
+			w.run("mouse 640 600", "frames 420");
+			Assert.False(jet.jetParams.isOnRunway);
+			Assert.True(jet.tf.position.y > 15);
+			w.run("mouse 1100 600", "frames 30");
+			Assert.True(jet.bank < -10);
+			Assert.InRange(jet.tf.rotation.eulerAngles.z, 180f, 350f);
+		}
+	}
+
+	[Fact]
+	public void turboSpendsJuiceJumpLiftsAndTheResetKeyBringsTheCarBack() {
+		using (var w = farm()) {
+			w.run("set Game BotManager totalBots 0", "frames 30", "key LeftShift down", "axis Vertical 1", "frames 60");
+			mgCar car = (mgCar)Game.s.client.drivingCar;
+			Assert.InRange(car.turboJuice, 1f, 80f);
+			w.run("key LeftShift up", "axis Vertical 0", "frames 90", "key Space down", "frames 10");
+			Assert.True(car.tf.position.y > 1);
+			w.run("key Space up", "frames 90", "key R down", "frames 2", "key R up", "frames 150");
+			Assert.Contains("..RESETING..", string.Join("\n", EngineHost.log));
+			Assert.True(car.tf.position.z > 0);
+			w.run("frames " + Mathf.CeilToInt((1.5f + Game.respawnDelay) * 60 + 10));
+			Assert.True(Game.s.client.isActive);
+			Assert.InRange(Vector3.Distance(car.tf.position, new Vector3(0, 0.2f, -60)), 0, 3);
+		}
+	}
+
+	[Fact]
+	public void minesDeathAndKillZonesAndRammingActOnWhatTouchesThem() {
+		using (var w = farm()) {
+			w.run("set Game BotManager totalBots 0", "frames 150", "mouse 640 360 1 down", "frames 1", "mouse 640 360 1 up", "frames 90");
+			Player client = Game.s.client;
+			ExplosiveMine mine = Object.FindObjectOfType<ExplosiveMine>();
+			Vector3 minePos = mine.transform.position;
+			Assert.True(minePos.z > -50 && minePos.y > 3); // the catapult threw it forward and up
+			w.run("set PlayerCar UnityEngine.Transform position -100,0.3,-12", "axis Vertical 1", "frames 90");
+			Assert.False(client.isActive);
+			Assert.InRange(client.curEntity.health, -1000f, -899f); // DeathCol: -1000
+			w.run("axis Vertical 0", "frames " + Mathf.CeilToInt(Game.respawnDelay * 60 + 10));
+			Assert.True(client.isActive);
+			w.run("frames 60", "set PlayerCar UnityEngine.Transform position -140,0.3,-12", "axis Vertical 1", "frames 90");
+			Assert.False(client.isActive);
+			Assert.InRange(client.curEntity.health, -50f, 0f); // KillOnContact's self-destruct
+			Assert.True(mine == null); // it landed and blew up (mgProjectile's impact)
+			Assert.Contains(Object.FindObjectsOfType<Explosion>(), e => e.name == "HitBlast(Clone)" && e.transform.position.z > minePos.z);
+		}
+		using (var w = farm()) {
+			w.run("set Game BotManager totalBots 1", "frames 150", "axis Vertical 1", "key LeftShift down");
+			bool rammed = false;
+			for (int i = 0; i < 60 && !rammed; i++) {
+				w.run("frames 10");
+				rammed = EngineHost.log.Exists(l => l.Contains("CRUSH"));
+			}
+			Assert.True(rammed);
+			Assert.True(BotManager.s.bots[0].curEntity.health < 100);
+		}
+	}
 }

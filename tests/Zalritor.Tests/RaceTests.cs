@@ -16,30 +16,56 @@ public class RaceTests {
 		w.run("axis Vertical 0.7", string.Format(CultureInfo.InvariantCulture, "axis Horizontal {0}", Mathf.Clamp(angle / 20, -1, 1)), "frames 5");
 	}
 
+	// drives the client's car over the line; the results list every racer in finishing order, the client at its rank
+	static void raceToTheResults(World w, string me) {
+		List<string> finished = new List<string>();
+		for (int i = 0; i < 500 && Game.s.gameState != GameState.FinishRace; i++) {
+			drive(w);
+			foreach (Player p in Game.s.getAllPlayers())
+				if (p.drivingCar.rankWon != 999 && !finished.Contains(p.nickname)) finished.Add(p.nickname);
+		}
+		Assert.Equal(GameState.FinishRace, Game.s.gameState);
+		Assert.Contains(me, finished);
+		Assert.True(finished.Count > 1, "no bot finished ahead");
+		string results = w.run("frames 2", "show");
+		List<string> names = Regex.Matches(results, @"text Text_Name: (.*)").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList();
+		Assert.Equal(finished, names.Take(finished.Count));
+		Assert.Equal(Game.totalRacers, names.Count);
+		Assert.Contains("text Text_Rank: " + finished.Count + ".", results);
+		Assert.Contains("button bMenu: MENU", results);
+		w.run("click bMenu", "frames 2");
+		Assert.Equal("Splash", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
+
+	// single player, from the main menu: the map picker's Race (open once the first map's races are done), the garage's Go
 	[Fact]
-	public void aRaceRunsFromCountdownToResultsRankedInFinishingOrder() {
-		Game.isSinglePlayer = true;
-		using (var w = new World("Race")) {
-			Assert.Contains("gui label: GET READY!", w.run("frames 120", "show"));
-			w.run("frames 200");
+	public void aRaceRunsFromTheMenusThroughTheCountdownToResultsRankedInFinishingOrder() {
+		using (var w = new World("Splash")) {
+			w.run("frames 5", "click bNewGame", "frames 2");
+			PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", 1);
+			w.run("click bSPRight", "frames 2", "click bSPGo", "frames 80", "click btn_garage_Go");
+			string shown = w.run("frames 100", "show");
+			Assert.Contains("scene Race", shown);
+			Assert.Contains("gui label: GET READY!", shown);
+			w.run("frames 250");
 			Assert.Equal(GameState.Racing, Game.s.gameState);
-			List<string> finished = new List<string>();
-			for (int i = 0; i < 500 && Game.s.gameState != GameState.FinishRace; i++) {
-				drive(w);
-				foreach (Player p in Game.s.getAllPlayers())
-					if (p.drivingCar.rankWon != 999 && !finished.Contains(p.nickname)) finished.Add(p.nickname);
-			}
-			Assert.Equal(GameState.FinishRace, Game.s.gameState);
-			Assert.Contains("You", finished);
-			Assert.True(finished.Count > 1, "no bot finished ahead");
-			string results = w.run("frames 2", "show");
-			List<string> names = Regex.Matches(results, @"text Text_Name: (.*)").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList();
-			Assert.Equal(finished, names.Take(finished.Count));
-			Assert.Equal(Game.totalRacers, names.Count);
-			Assert.Contains("text Text_Rank: " + finished.Count + ".", results);
-			Assert.Contains("button bMenu: MENU", results);
-			w.run("click bMenu", "frames 2");
-			Assert.Equal("Splash", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			raceToTheResults(w, "You");
+		}
+	}
+
+	// online: the lobby's CREATE NEW makes a race room that the garage's Go enters; the client hosts it
+	[Fact]
+	public void aRaceRoomCreatedInTheLobbyRunsFromTheGarageToTheClientsRank() {
+		using (var w = new World("Splash")) {
+			w.run("frames 5", "click Play as Guest");
+			for (int i = 0; i < 100 && !w.run("frames 10", "show").Contains("[ CREATE NEW ]"); i++) { } // logged in, in the lobby
+			w.run("click [ CREATE NEW ]", "frames 2", "click bMap1", "frames 80");
+			Assert.Contains("scene Race", w.run("click btn_garage_Go", "frames 60", "show"));
+			Assert.True(PhotonNetwork.isMasterClient);
+			Assert.Equal("Race", PhotonNetwork.room.CustomProperties["levelName"]);
+			w.run("frames 320");
+			Assert.Equal(GameState.Racing, Game.s.gameState);
+			raceToTheResults(w, "Guest1");
 		}
 	}
 }

@@ -96,12 +96,46 @@ public class VoxelTests {
 			Assert.True(car.isBuilt);
 			Assert.Same(car, Game.s.client.drivingCar);
 			Assert.Equal(4, car.GetComponentsInChildren<SuperWheel>().Length);
-			float z0 = car.transform.position.z;
+			Vector3 p0 = car.transform.position;
 
-			w.run("key W down", "frames 120", "key W up");
+			// straight ahead (+z) on its four wheels, then a right turn
+			w.run("key W down", "frames 90");
+			Vector3 p1 = car.transform.position;
 			Assert.True(car.engineThrottle > 0);
-			Assert.True(car.transform.position.z > z0 + 1, "the car drove forward: z " + car.transform.position.z);
-			Assert.True(car.transform.position.y > 0.5f, "on the ground: y " + car.transform.position.y);
+			Assert.True(p1.z > p0.z + 10 && Mathf.Abs(p1.x - p0.x) < 1, "the car drove forward: " + p0 + " -> " + p1);
+			Assert.True(Mathf.Abs(delta(0, car.transform.rotation.eulerAngles.y)) < 2, "heading " + car.transform.rotation.eulerAngles);
+			w.run("key D down", "frames 60", "key D up", "key W up");
+			float turned = delta(0, car.transform.rotation.eulerAngles.y);
+			Assert.True(turned > 10 && turned < 120, "turned right by " + turned);
+			Assert.True(car.transform.position.x > p1.x + 1, "and went right: " + car.transform.position);
+			Assert.True(car.transform.up.y > 0.95f && car.transform.position.y > 0.5f, "upright on the ground: " + car.transform.up + " " + car.transform.position);
+		}
+	}
+
+	[Fact]
+	public void aBlockLeftWithoutSupportFallsAndRejoinsTheGrid() {
+		using (World w = new World("UniCraft")) {
+			// a fourth cube on (8,1,5), then one jutting out from its -z face over empty ground: held only by its neighbour
+			w.run(cubes.Concat(click()).ToArray());
+			UniCraft uc = UniCraft.s;
+			Assert.Equal(BlockType.cube, uc.getSolidBlock(new Vector3(8, 2, 5)).type);
+			w.run(aimAt(new Vector3(8, 2, 4.4f)));
+			w.run(click().ToArray());
+			Assert.Equal(BlockType.cube, uc.getSolidBlock(new Vector3(8, 2, 4)).type);
+
+			// the heat ray vaporises the holder: the jutting block drops as a body and settles back into the grid below
+			w.run(aimAt(new Vector3(8, 2.5f, 5.2f)));
+			w.run("mouse 640 360 1 down", "frames 20", "mouse 640 360 1 up", "frames 2");
+			Assert.Null(uc.getSolidBlock(new Vector3(8, 2, 5)));
+			Assert.Null(uc.getSolidBlock(new Vector3(8, 2, 4)));
+			FallingBlock falling = Object.FindObjectOfType<FallingBlock>();
+			Assert.NotNull(falling);
+			Vector3 rest = falling.transform.position;
+			for (int i = 0; i < 120 && falling != null; i++) { rest = falling.transform.position; w.run("frames 1"); }
+			Assert.True(falling == null, "still falling at " + rest);
+			Assert.True(rest.y < 1.8f, "it fell: " + rest);
+			Block landed = uc.getSolidBlock(new int3(rest).v());
+			Assert.True(landed != null && landed.type == BlockType.cube, "back in the grid at " + new int3(rest).v());
 		}
 	}
 

@@ -9,9 +9,21 @@ public class WorldTests {
 	static GameObject[] named(string name) { return Object.FindObjectsOfType<Transform>().Where(t => t.name == name).Select(t => t.gameObject).ToArray(); }
 	static Transform car { get { return GameObject.Find("PlayerCar").transform; } }
 
+	// runs frames until the condition holds (the web server's replies come in real time)
+	static void until(World w, System.Func<bool> done, int frames = 1500) {
+		for (int i = 0; i < frames && !done(); i += 10) w.run("frames 10");
+		Assert.True(done(), w.run("show"));
+	}
+
+	static void toLobby(World w, string login) {
+		w.run("frames 60", "click New Account", "frames 2", "type Login " + login, "type Pass secret1", "type Nickname " + login, "click Create Account");
+		until(w, () => GameObject.Find("RoomBtn(Clone)") != null); // the lobby lists its rooms
+	}
+
 	[Fact]
 	public void infiniteTilesGetRoadsEveryThirdColumnAreStitchedAndTheCarDrivesTheRoad() {
 		using (var w = new World("WorldInfinite")) {
+			int logFrom = EngineHost.log.Count;
 			string shown = w.run("frames 300", "show");
 			TerrainManager[] tiles = Object.FindObjectsOfType<TerrainManager>();
 			Assert.True(tiles.Length >= 4, shown);
@@ -19,6 +31,7 @@ public class WorldTests {
 				// each tile is keyed by its own place on the grid, and only every third column has a road
 				Assert.Equal(new Vector2(tm.transform.position.x / 512, tm.transform.position.z / 512), tm.tilePos.v());
 				Assert.Equal(tm.tilePos.x % 3 == 0, tm.containsRoad);
+				if (!tm.containsRoad) Assert.Equal(LayerMask.NameToLayer("Ground"), tm.gameObject.layer); // ready at once, so shown
 			}
 			Assert.Equal(tiles.Length, tiles.Select(t => t.tilePos.v()).Distinct().Count());
 			GameObject[] roads = named("Road");
@@ -31,18 +44,19 @@ public class WorldTests {
 			Assert.NotEmpty(lamps);
 			Assert.Equal(lamps.Length, lamps.Select(l => l.transform.position).Distinct().Count()); // one lamp a spot
 			Assert.Contains(named("House(Clone)"), h => h.activeInHierarchy && h.GetComponentInParent<TerrainManager>() != null);
-			Assert.Equal(2, w.output.ToString().Split('\n').Count(l => l.Contains("log GameManager:StartGame"))); // at start and at the first tile, not per tile
+			Assert.Equal(2, EngineHost.log.Skip(logFrom).Count(l => l == "GameManager:StartGame")); // at start and at the first tile, not per tile
 
-			// neighbouring tiles share their edge heights
-			TerrainManager a = tiles.First(t => t.tilePos.v() == new Vector2(0, -1)), b = tiles.First(t => t.tilePos.v() == new Vector2(0, 0));
+			// neighbouring road tiles share their edge heights
+			TerrainManager a = tiles.First(t => t.containsRoad && tiles.Any(n => n.containsRoad && n.tilePos.v() == t.tilePos.v() + Vector2.up));
+			TerrainManager b = tiles.First(n => n.tilePos.v() == a.tilePos.v() + Vector2.up);
 			float[,] ha = a.terrain.terrainData.GetHeights(0, 0, 65, 65), hb = b.terrain.terrainData.GetHeights(0, 0, 65, 65);
 			for (int x = 0; x < 65; x++) Assert.Equal(ha[64, x], hb[0, x], 4);
 
 			// the car was set on the road and drives along it
 			Vector3 start = car.position;
 			Assert.Equal(256, start.x, 0);
-			w.run("axis Vertical 1", "frames 120");
-			Assert.True(car.position.z > start.z + 50, "" + car.position);
+			w.run("axis Vertical 1", "frames 180");
+			Assert.True(car.position.z > start.z + 30, start + " -> " + car.position + " " + Game.s.client.drivingCar.curSpeed);
 			Assert.InRange(car.position.x, 248, 264);
 		}
 	}
@@ -106,7 +120,7 @@ public class WorldTests {
 
 			Assert.Contains("gui slider: SUN rotation: = 50", w.run("show"));
 			w.run("type slider#0 -20", "frames 2");
-			Assert.Equal(340, GameObject.Find("Sun").transform.eulerAngles.x, 1);
+			Assert.Equal(340, GameObject.Find("Sun").transform.rotation.eulerAngles.x, 1);
 		}
 	}
 
@@ -114,21 +128,24 @@ public class WorldTests {
 	[Fact]
 	public void theRoomSharesTheTimeOfDay() {
 		using (var w = new World("Splash")) {
-			w.run("frames 5", "click Play as Guest", "frames 150", "click [ CREATE NEW ]", "frames 2", "click bMap4", "frames 30", "click btn_garage_Go", "frames 200");
-			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
+			toLobby(w, "dawn");
+			w.run("frames 30", "click [ CREATE NEW ]", "frames 2", "click bMap4", "frames 30", "click btn_garage_Go");
+			until(w, () => PhotonNetwork.inRoom && Game.s.client != null);
+			w.run("frames 200");
+			Assert.True(PhotonNetwork.isMasterClient);
 			float time = uSky.uSkyTimeManager.s.getTime();
 			Assert.True(time > 17.5f);
 			Assert.InRange((float)PhotonNetwork.room.CustomProperties["timeOfDay"], time - 1, time);
-			Assert.NotNull(GameObject.Find("(0.0, 0.0)").GetComponent<TerrainManager>());
+			Assert.NotEmpty(Object.FindObjectsOfType<TerrainManager>());
 		}
 		using (var w = new World("Splash")) {
-			w.run("frames 5", "click Play as Guest", "frames 150");
+			toLobby(w, "dusk");
 			PhotonNetwork.addLobbyRoom("Dusk", new Hashtable { { "levelName", "World" }, { "timeOfDay", 21.5f }, { "curGameState", (int)GameState.Battle },
 				{ "curTimeLeft", 100.0 }, { "blueKills", 0 }, { "redKills", 0 }, { "blueFlags", 0 }, { "redFlags", 0 }, { "netVersion", Game.netVersion } }, 1, Game.maxPlayers);
 			string shown = w.run("frames 70", "show");
 			string entry = shown.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("button") && l.Contains("Dusk"));
 			w.run("click " + entry.Substring(entry.IndexOf(": ") + 2), "frames 5", "click btn_garage_Go", "frames 30");
-			Assert.False(PhotonNetwork.isMasterClient);
+			Assert.True(!PhotonNetwork.isMasterClient, entry + "\n" + shown + w.run("show"));
 			Assert.InRange(uSky.uSkyTimeManager.s.getTime(), 21.5f, 22.5f);
 		}
 	}

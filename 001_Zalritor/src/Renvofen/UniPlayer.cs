@@ -285,10 +285,15 @@ namespace Renvofen
 				Chunk targetChunk = uc.chunkManager.getChunkContaining(curDriverBlock.position);
 				// (a wheel block's SuperWheel waits inactive until it is on its car: it finds the car when it wakes)
 				SuperWheel[] wheels = targetChunk.tf.GetComponentsInChildren<SuperWheel>(true);
+				// the car's controller counts, drives and steers these wheels (those ahead of the seat steer)
+				List<Offroad_Wheel> offroadWheels = new List<Offroad_Wheel>();
 				foreach( SuperWheel sw in wheels ) {
 					sw.transform.parent = entryCar.tf;
 					sw.gameObject.SetActive(true);
+					offroadWheels.Add(new Offroad_Wheel { wheelCollider = sw.GetComponent<WheelCollider>(), Steering = sw.transform.localPosition.z > 0.5f });
 				}
+				OffroadCarController controller = entryCar.GetComponent<OffroadCarController>();
+				if( controller != null ) controller.Wheels = offroadWheels.ToArray();
 
 				entryCar.init();
 

@@ -28,7 +28,7 @@ namespace Zalritor {
 			player = GetComponent<Player>();
 			projID++;
 			id = projID;
-			player.init(false, id, id, 1, false);
+			player.init(false, id, id, 1, true); // a bot's init takes the mine's own entity (offline a player's takes the first found)
 			player.isBot = true;
 			player.assignTeam(g.client.teamName, true);
 			car.insertPlayer(player);

@@ -263,14 +263,14 @@ namespace UnityEngine
             collisions[key] = ct;
             if (e.rb != null && e.rb.dynamic() && e.rb.sleeping && oMoves) e.rb.wake();
             if (o.rb != null && o.rb.dynamic() && o.rb.sleeping && eMoves) o.rb.wake();
-            resolve(e.rb, o.rb, n, depth, ct.pts);
+            resolve(e.rb, o.rb, n, depth, ct.pts, friction(e.c.sharedMaterial, o.c.sharedMaterial));
         }
 
         static readonly List<Vector3> scratch = new List<Vector3>();
 
         // Pushes the bodies apart along n (from b to a), then removes their approach speed at each
         // contact point with friction (a few sequential-impulse passes, no bounce).
-        static void resolve(Rigidbody a, Rigidbody b, Vector3 n, float depth, Vector3[] pts)
+        static void resolve(Rigidbody a, Rigidbody b, Vector3 n, float depth, Vector3[] pts, float mu)
         {
             bool da = a != null && a.dynamic() && !a.sleeping, db = b != null && b.dynamic() && !b.sleeping;
             if (!da && !db) return;
@@ -297,12 +297,28 @@ namespace UnityEngine
                     float vtm = vt.magnitude;
                     if (vtm < 1e-6f) continue;
                     Vector3 nt = accT[i] - vt / effMass(a, da, b, db, p, vt / vtm);
-                    float lim = Friction * accN[i], ntm = nt.magnitude;
+                    float lim = mu * accN[i], ntm = nt.magnitude;
                     if (ntm > lim) nt *= lim / ntm;
                     Vector3 dt = nt - accT[i];
                     accT[i] = nt;
                     apply(a, da, b, db, dt, p);
                 }
+        }
+
+        // The pair's friction as Unity combines the colliders' materials (none: 0.6, Average); of two combine modes
+        // Maximum wins over Multiply, Multiply over Minimum, Minimum over Average.
+        static float friction(PhysicMaterial x, PhysicMaterial y)
+        {
+            float fx = x != null ? x.dynamicFriction : Friction, fy = y != null ? y.dynamicFriction : Friction;
+            int[] rank = { 0, 2, 1, 3 };
+            PhysicMaterialCombine cx = x != null ? x.frictionCombine : PhysicMaterialCombine.Average, cy = y != null ? y.frictionCombine : PhysicMaterialCombine.Average;
+            switch (rank[(int)cx] >= rank[(int)cy] ? cx : cy)
+            {
+                case PhysicMaterialCombine.Multiply: return fx * fy;
+                case PhysicMaterialCombine.Minimum: return Math.Min(fx, fy);
+                case PhysicMaterialCombine.Maximum: return Math.Max(fx, fy);
+                default: return (fx + fy) / 2;
+            }
         }
 
         static Vector3 relative(Rigidbody a, Rigidbody b, Vector3 p)

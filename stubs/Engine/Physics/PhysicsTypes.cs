@@ -59,7 +59,13 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get { return relVel; } }
     }
 
-    public class PhysicMaterial : Object { }
+    public class PhysicMaterial : Object
+    {
+        public float dynamicFriction = 0.6f;
+        public PhysicMaterialCombine frictionCombine;
+    }
+
+    public enum PhysicMaterialCombine { Average, Multiply, Minimum, Maximum }
 
     public class Joint : Component { }
 
