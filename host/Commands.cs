@@ -40,6 +40,7 @@ namespace Zalritor.Host {
 					case "find": find(rest); break;
 					case "add": add(first(rest), after(rest)); break;
 					case "set": set(rest); break;
+					case "remote": Scenes.remotePlayer(first(rest), after(rest)); break; // remote NICK TEAM: another player joins the room
 					default: output.WriteLine("unknown command: " + cmd); break;
 				}
 			} catch (Exception e) {
@@ -129,6 +130,8 @@ namespace Zalritor.Host {
 				string statics = members(c, BindingFlags.Static);
 				if (statics.Length > 0) output.WriteLine("    static: " + statics);
 			}
+			if (g.GetComponent<NightTexture>() || g.GetComponent<Zone>()) // they set the fog
+				output.WriteLine("  RenderSettings: fog=" + RenderSettings.fog + "  fogColor=" + col(RenderSettings.fogColor));
 		}
 
 		// public fields, and the public properties of the component's own classes (UI values are properties)
@@ -152,6 +155,8 @@ namespace Zalritor.Host {
 			if (v == null) return "null";
 			Material m = v as Material;
 			if (m) return m.name + "{color=" + col(m.color) + (m.GetColor("_TintColor").a > 0 ? " tint=" + col(m.GetColor("_TintColor")) : "") + (m.mainTexture ? " texture=" + m.mainTexture.name : "") + "}";
+			Mesh mesh = v as Mesh;
+			if (mesh) return mesh.name + "{vertices=" + mesh.vertexCount + "}";
 			UnityEngine.Object o = v as UnityEngine.Object;
 			if (o != null) return o ? o.name : "null";
 			if (v is string) return "\"" + ((string)v).Replace("\n", "\\n") + "\"";

@@ -122,6 +122,21 @@ namespace Zalritor.Host {
 			ps.pausePanel.SetActive(false);
 		}
 
+		// `remote NICK TEAM`: another player's client joins the room, sets its properties as GameManager.startClient does
+		// and instantiates its player at its team's spawn (its vehicle by team, as without a garage)
+		public static void remotePlayer(string nick, string team) {
+			ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable();
+			props.Add("teamName", team);
+			foreach (string k in new[] { "xpEarned", "killsWon", "flagsWon", "xp", "drivingCarID", "isBot" }) props.Add(k, "0");
+			props.Add("login", nick.ToLowerInvariant());
+			props.Add("nickname", nick);
+			props.Add("upgrades", "0.0.0.0.0.0.0.");
+			props.Add("chosenCarNum", team == "blue" ? "1" : "2");
+			GameObject spawn = GameObject.Find("spawnPos_" + team);
+			Transform at = spawn ? spawn.transform : Camera.main.transform;
+			PhotonNetwork.addRemotePlayer(nick, props, Game.s.gameManager.playerPrefab.name, at.position, at.rotation);
+		}
+
 		static Texture2D tex(string name, int w, int h) { return new Texture2D(w, h) { name = name }; }
 	}
 }

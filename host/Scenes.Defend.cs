@@ -1,7 +1,6 @@
 // The Defend map: the single-player map base with the victim homes (barns with their Goal and entrances), the airport
 // where the escape jets wait (EscapeVehicleSpawn) beside the VictimEscapeZone, UFO bots that drop minions, the cows
 // GameManagerDefend spawns, and the CanvasDefender HUD with its stats, results and continue button.
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Zalritor;
@@ -31,7 +30,7 @@ namespace Zalritor.Host {
 				buildVehicle(g, parts, true, false);
 				UFO u = put<UFO>(g);
 				u.useHeadlight = false;
-				u.minAltitude = 12;
+				u.minAltitude = 30; // over a cow only this lift holds it up against the map's gravity (20): it hovers ~10 m up
 				u.abductSpeed = 2; // the beam lifts a cow against the map's gravity (20)
 				g.GetComponent<mgCar>().throttleCoef = 0.5f;
 				u.orbyPrefab = minion;
@@ -139,8 +138,8 @@ namespace Zalritor.Host {
 			door.transform.localPosition = new Vector3(0, 0, -10);
 		}
 
-		// CanvasDefender in the base HUD's place: it takes over the base canvas's parts (team panels, counters, CarDash,
-		// chat) and adds the defend texts, the stats panel and the results panel with its continue button.
+		// CanvasDefender in the base HUD's place: CanvasGame's HUD (fillGameHud), the base canvas's chat, and the defend
+		// texts, the stats panel and the results panel with its continue button.
 		static void defendHud(Game game) {
 			GameObject old = game.canvasUI;
 			old.SetActive(false);
@@ -148,12 +147,10 @@ namespace Zalritor.Host {
 			GameObject canvas = obj("Canvas");
 			canvas.AddComponent<Canvas>();
 			CanvasDefender cd = put<CanvasDefender>(canvas);
-			copyFields(old.GetComponent<CanvasGame>(), cd, typeof(CanvasGame));
-			copyFields(old.GetComponent<Infotags>(), put<Infotags>(canvas), typeof(Infotags));
-			while (old.transform.childCount > 0) old.transform.GetChild(0).SetParent(canvas.transform, false);
+			cd.panelDash = fillGameHud(cd);
+			foreach (string n in new[] { "chatText", "chatScroll", "chatInput" }) old.transform.Find(n).SetParent(canvas.transform, false); // mgChat's
 			game.canvasUI = canvas;
 			Transform root = canvas.transform;
-			cd.panelDash = root.Find("CarDash").gameObject;
 			cd.infoTxt = text("infoTxt", root);
 			cd.bucksTxt = text("bucksTxt", root);
 			cd.panelStats = obj("panelStats", root);
@@ -182,10 +179,6 @@ namespace Zalritor.Host {
 			gm.playerResultsParentTF = obj("playerResults", res).transform;
 			gm.countdownTxt = text("countdownTxt", res);
 			gm.resultsMsgTxt = text("resultsMsgTxt", res);
-		}
-
-		static void copyFields(object from, object to, System.Type type) {
-			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public)) f.SetValue(to, f.GetValue(from));
 		}
 	}
 

@@ -186,13 +186,19 @@ namespace Zalritor.Host {
 			put<TypeTag>(s).ttag = type;
 		}
 
-		// The in-match HUD: CanvasGame's team panels, counters and clock, CarDash's speedometer and turbo, the name tags' parent.
+		// The in-match HUD of the arena maps.
 		static GameObject buildHud() {
 			GameObject canvas = obj("Canvas");
 			canvas.AddComponent<Canvas>();
-			CanvasGame cg = put<CanvasGame>(canvas);
-			Infotags tags = put<Infotags>(canvas);
-			Transform root = canvas.transform;
+			fillGameHud(put<CanvasGame>(canvas));
+			return canvas;
+		}
+
+		// CanvasGame's part of a match HUD, on cg's canvas (the race's and defend's HUDs derive from it): the name tags' team
+		// panels, counters, clock, version and fps, and CarDash's speedometer and turbo; returns the CarDash.
+		static GameObject fillGameHud(CanvasGame cg) {
+			Infotags tags = put<Infotags>(cg.gameObject);
+			Transform root = cg.transform;
 			cg.panelMoreGames = obj("panelMoreGames", root);
 			cg.panelMoreGames.SetActive(false);
 			cg.panelTeamInfo = obj("panelTeamInfo", root);
@@ -220,7 +226,7 @@ namespace Zalritor.Host {
 			obj("TurboBubbles", dash.transform).AddComponent<RectTransform>();
 			obj("TurboBubblesOV", dash.transform).AddComponent<Image>();
 			cd.turboSlider = obj("turboSlider", dash.transform).AddComponent<Slider>();
-			return canvas;
+			return dash;
 		}
 
 		// A car or jet: body, centre of mass, health bar, four wheels (SuperWheel graphics over root WheelColliders),
@@ -293,6 +299,7 @@ namespace Zalritor.Host {
 			cc.deathCam = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
 			BotBrain brain = put<BotBrain>(g);
 			brain.minAnger = 1;
+			brain.steerCoef = 1; // a steer of at most 1, as the player's axis: past that the front wheels turn beyond tireAngle and fight the turn
 
 			GameObject gunObj = obj("Gun", t);
 			mgGun gun = put<mgGun>(gunObj);

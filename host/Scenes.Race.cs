@@ -124,45 +124,18 @@ namespace Zalritor.Host {
 			}
 		}
 
-		// CanvasRace: CanvasGame's counters and clock, the race's info and bucks texts, the speedometer, the name tags'
-		// panels, and the results panel with its rows and the MENU button back to Splash.
+		// CanvasRace: CanvasGame's HUD (fillGameHud), the race's info and bucks texts, and the results panel with its rows
+		// and the MENU button back to Splash.
 		static GameObject raceHud() {
 			GameObject canvas = obj("Canvas");
 			canvas.AddComponent<Canvas>();
 			CanvasRace cr = put<CanvasRace>(canvas);
-			Infotags tags = put<Infotags>(canvas);
+			cr.panelDash = fillGameHud(cr);
 			Transform root = canvas.transform;
-			cr.panelMoreGames = obj("panelMoreGames", root);
-			cr.panelMoreGames.SetActive(false);
-			cr.panelTeamInfo = obj("panelTeamInfo", root);
-			tags.panelRedTeam = obj("panelRedTeam", cr.panelTeamInfo.transform).transform;
-			tags.panelBlueTeam = obj("panelBlueTeam", cr.panelTeamInfo.transform).transform;
-			for (int i = 1; i <= 4; i++) {
-				text("redPlayer" + i, tags.panelRedTeam);
-				text("bluePlayer" + i, tags.panelBlueTeam);
-			}
-			cr.bFullscreen = button("bFullscreen", root, "Fullscreen");
-			cr.txtKillsRed = text("txtKillsRed", root);
-			cr.txtFlagsRed = text("txtFlagsRed", root);
-			cr.txtKillsBlue = text("txtKillsBlue", root);
-			cr.txtFlagsBlue = text("txtFlagsBlue", root);
-			cr.txtClock = text("txtClock", root);
-			cr.tVersion = text("tVersion", root);
-			cr.tFPS = text("tFPS", root);
 			cr.infoTxt = text("infoTxt", root);
 			cr.bucksTxt = text("bucksTxt", root);
 			cr.panelStats = obj("panelStats", root);
 			cr.numBucksTxt = text("numBucksTxt", cr.panelStats.transform);
-
-			cr.panelDash = obj("CarDash", root);
-			put<CarDash>(cr.panelDash);
-			Transform speedo = obj("Speedometer", cr.panelDash.transform).transform;
-			text("CurSpeedTxt", speedo);
-			text("RecordSpeedTxt", speedo);
-			text("TurboJuiceTxt", cr.panelDash.transform);
-			obj("TurboBubbles", cr.panelDash.transform).AddComponent<RectTransform>();
-			obj("TurboBubblesOV", cr.panelDash.transform).AddComponent<Image>();
-			cr.panelDash.GetComponent<CarDash>().turboSlider = obj("turboSlider", cr.panelDash.transform).AddComponent<Slider>();
 
 			cr.panelResults = obj("panelResults", root);
 			button("bMenu", cr.panelResults.transform, "MENU").onClick.AddListener(cr.doResultsContinueBtn);

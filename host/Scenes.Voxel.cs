@@ -20,6 +20,20 @@ namespace Zalritor.Host {
 				g.AddComponent<Chunk>().hasMeshCollider = true;
 			});
 			EngineHost.prefab("UniVapor", g => { });
+			// the craft's shell: it digs a crater of damage * 0.1 m where it lands (mgProjectile.impact)
+			EngineHost.prefab("UniShell", g => {
+				mgProjectile p = put<mgProjectile>(g);
+				p.speed = 100;
+				p.life = 3;
+				p.damage = 30;
+				p.hitBlastFX = EngineHost.prefabs["HitBlast"];
+				p.damageBlasts = new[] { EngineHost.prefabs["DamageBlastBlue"], EngineHost.prefabs["DamageBlastRed"] };
+				p.blueFX = trail("blueFX", g.transform);
+				p.redFX = trail("redFX", g.transform);
+				// it stops on colliders whose tag names one of its impactObjects: the terrain's, in edit mode and out
+				p.impactObjects.Add(EngineHost.prefab("Renvofen", m => put<DeadTime>(m).LifeTime = 2));
+				p.impactObjects.Add(EngineHost.prefab("Mud", m => put<DeadTime>(m).LifeTime = 2));
+			});
 			for (int i = 0; i < uniBlockNames.Length; i++) {
 				BlockType type = (BlockType)(i + 1);
 				EngineHost.prefab("Uni" + uniBlockNames[i], g => uniBlock(g, type));
@@ -32,15 +46,15 @@ namespace Zalritor.Host {
 			BlockObj bo = g.AddComponent<BlockObj>();
 			bo.type = type;
 			bo.name = Block.names[(int)type - 1];
-			// a solid block's own body when it falls (BlockStateManager.fall); off on the tool ghost
-			if (type == BlockType.cube || type == BlockType.wedge || type == BlockType.corner || type == BlockType.tridge) g.AddComponent<BoxCollider>();
+			// a block's own body when it falls (BlockStateManager.fall); off on the tool ghost
+			if (type == BlockType.cube || type == BlockType.wedge || type == BlockType.corner || type == BlockType.tridge || type == BlockType.water) g.AddComponent<BoxCollider>();
 			if (type == BlockType.wheel) {
 				// the wheel's physics part stays off until the craft is built around it (SuperWheel needs its car when it wakes)
 				GameObject w = obj("SuperWheel", g.transform);
 				WheelCollider wc = w.AddComponent<WheelCollider>();
 				wc.radius = 0.5f;
 				wc.suspensionDistance = 0.3f;
-				w.AddComponent<SuperWheel>();
+				w.AddComponent<SuperWheel>().pushTerrain = true; // a hard landing digs the marching terrain
 				obj("Tire", w.transform).AddComponent<MeshRenderer>();
 				w.SetActive(false);
 			} else if (type == BlockType.driver) {
@@ -54,6 +68,15 @@ namespace Zalritor.Host {
 				put<CarSound>(g);
 				put<OffroadCarController>(g).Wheels = new Offroad_Wheel[0]; // given the craft's wheels when it is built
 				put<CarCam>(g).enabled = false;
+				// its gun (left button when driving) fires shells where the mouse points
+				GameObject gunObj = obj("Gun", g.transform);
+				gunObj.transform.localPosition = new Vector3(0, 1, 0);
+				WeaponLauncher launcher = put<WeaponLauncher>(gunObj);
+				launcher.projectilePrefab = EngineHost.prefabs["UniShell"];
+				launcher.InfinityAmmo = true;
+				mgGun gun = put<mgGun>(gunObj);
+				gun.weapons = new[] { launcher };
+				gun.firePoint = obj("GunTip", gunObj.transform).transform;
 				SphereCollider entry = obj("EntrySphere", g.transform).AddComponent<SphereCollider>();
 				entry.isTrigger = true;
 				entry.radius = 5f;
@@ -73,6 +96,10 @@ namespace Zalritor.Host {
 			game.isPlayLevel = true;
 			game.cursorReticle = new Texture2D(32, 32); // with a reticle, Game.setCursor(false) keeps the mouse-look lock
 			put<GameManager>(gameObj);
+			put<BotManager>(gameObj).totalBots = 0; // none here; a shell looks through its bots for enemies
+			DebriManager debri = put<DebriManager>(gameObj); // a shell's blast throws debris
+			debri.skidChunkPrefab = EngineHost.prefabs["SkidChunk"];
+			debri.totalSkidChunks = 16;
 			mgChat chat = gameObj.AddComponent<mgChat>();
 			GameObject chatRoot = obj("ChatCanvas");
 			chatRoot.AddComponent<Canvas>();

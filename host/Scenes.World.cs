@@ -48,6 +48,7 @@ namespace Zalritor.Host {
 			GameObject gameObj = buildMapBase(name);
 			gameObj.GetComponent<BotManager>().totalBots = 0;
 			gameObj.AddComponent<Paths>();
+			put<Optimizer>(gameObj); // GameManager starts it on the first tile
 			if (!online) {
 				gameObj.GetComponent<Game>().startInEditorTestMapMode = true;
 				GameObject car = Object.Instantiate(settings.carPrefabs[0], new Vector3(0, 400, 0), Quaternion.identity);
@@ -109,6 +110,7 @@ namespace Zalritor.Host {
 			magic.gens.list.Add(invert);
 			magic.gens.list.Add(stockRoad);
 
+			RenderSettings.fog = true; // the scene's lighting: the zone tints the fog, the night darkens it
 			GameObject sky = obj("uSky");
 			uSkyManager skyManager = sky.AddComponent<uSkyManager>();
 			skyManager.Timeline = 17;

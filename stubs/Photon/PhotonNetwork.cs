@@ -208,8 +208,25 @@ public static class PhotonNetwork
         return instantiate(prefabName, position, rotation, group, null);
     }
 
-    internal static GameObject instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
+    // Host API: a remote player joins the current room with the properties its client sets, and (given a prefab)
+    // instantiates its player object, as its PhotonNetwork.Instantiate arrives here.
+    public static PhotonPlayer addRemotePlayer(string nick, Hashtable props, string prefabName, Vector3 position, Quaternion rotation)
     {
+        if (currentRoom == null) { Debug.LogError("addRemotePlayer: not in a room"); return null; }
+        int id = 1;
+        foreach (PhotonPlayer p in currentRoom.players) id = Math.Max(id, p.id + 1);
+        PhotonPlayer remote = new PhotonPlayer(false, id, nick);
+        if (props != null) merge(remote.props, props);
+        currentRoom.players.Add(remote);
+        currentRoom.playerCount = currentRoom.players.Count;
+        sendMonoMessage("OnPhotonPlayerConnected", remote);
+        if (prefabName != null) instantiate(prefabName, position, rotation, 0, null, remote);
+        return remote;
+    }
+
+    internal static GameObject instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data, PhotonPlayer owner = null)
+    {
+        owner = owner ?? localPlayer;
         if (currentRoom == null)
         {
             Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionStateDetailed: " + detailed);
@@ -227,9 +244,9 @@ public static class PhotonNetwork
         finally { instantiating = false; }
         PhotonView[] pvs = go.GetComponentsInChildren<PhotonView>(true);
         if (pvs.Length == 0) pvs = new PhotonView[] { go.AddComponent<PhotonView>() };
-        foreach (PhotonView v in pvs) v.setup(allocateViewId(), localPlayer.id, data, group);
+        foreach (PhotonView v in pvs) v.setup(allocateViewId(owner.id), owner.id, data, group);
         instantiated.Add(go);
-        PhotonMessageInfo info = new PhotonMessageInfo(localPlayer, time, pvs[0]);
+        PhotonMessageInfo info = new PhotonMessageInfo(owner, time, pvs[0]);
         foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
             if (mb != null) PhotonCall.message(mb, "OnPhotonInstantiate", true, info);
         return go;
@@ -381,13 +398,17 @@ public static class PhotonNetwork
         PhotonCall.rpc(view, methodName, parameters ?? new object[0], new PhotonMessageInfo(localPlayer, time, view));
     }
 
-    internal static int allocateViewId()
+    internal static int allocateViewId() { return allocateViewId(localPlayer.id); }
+
+    static int allocateViewId(int ownerId)
     {
-        int owner = Math.Max(localPlayer.id, 1);
+        int owner = Math.Max(ownerId, 1);
+        int sub = ownerId == localPlayer.id ? lastSubId : 0;
         for (int i = 0; i < 999; i++)
         {
-            lastSubId = lastSubId % 999 + 1;
-            int id = owner * 1000 + lastSubId;
+            sub = sub % 999 + 1;
+            if (ownerId == localPlayer.id) lastSubId = sub;
+            int id = owner * 1000 + sub;
             if (findView(id) == null) return id;
         }
         Debug.LogError("AllocateViewID() failed. User " + owner + " is out of subIds, as all viewIDs are used.");

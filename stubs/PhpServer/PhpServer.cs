@@ -55,10 +55,12 @@ namespace PhpServerStandIn {
 					reply = "error: " + e.Message;
 				}
 				byte[] body = Encoding.UTF8.GetBytes(reply ?? string.Empty);
-				ctx.Response.StatusCode = reply == null ? 404 : 200;
-				ctx.Response.ContentLength64 = body.Length;
-				ctx.Response.OutputStream.Write(body, 0, body.Length);
-				ctx.Response.Close();
+				try {
+					ctx.Response.StatusCode = reply == null ? 404 : 200;
+					ctx.Response.ContentLength64 = body.Length;
+					ctx.Response.OutputStream.Write(body, 0, body.Length);
+					ctx.Response.Close();
+				} catch (Exception) { } // closed by Dispose while answering (the test's world has ended)
 			}
 		}
 
@@ -98,6 +100,7 @@ namespace PhpServerStandIn {
 						.Select(a => a.nickname.Replace(",", " ") + "," + a.xp + "," + a.countryCode));
 				case "reportPlayer.php":
 					reports.Add(form);
+					Console.WriteLine("  server reportPlayer.php: " + string.Join("  ", form.Select(kv => kv.Key + "=" + kv.Value)));
 					return "success";
 				case "callback.php": return callback(form);
 			}

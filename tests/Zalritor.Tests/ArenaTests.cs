@@ -59,7 +59,8 @@ public class ArenaTests {
 			shown = w.run("frames 30", "show");
 			Assert.True(shown.Contains("text resultsMsgTxt: Team BLUE Wins! (x2 XP)"), shown);
 			Assert.True(shown.Contains("text Text_Name: Alice"), shown);
-			Assert.True(w.server.accounts["alice"].xp > 0);
+			Assert.True(Game.s.client.getXPearned() > 0);
+			Assert.Equal(2 * Game.s.client.getXPearned(), w.server.accounts["alice"].xp); // the winners' x2
 			Assert.Equal(w.server.accounts["alice"].xp, phpLogin.curXP);
 
 			// Esc, then "to lobby" in the pause menu: the room is left and Splash comes back
@@ -67,7 +68,6 @@ public class ArenaTests {
 			Assert.False(PhotonNetwork.inRoom);
 			Assert.Contains("scene Splash", w.run("show"));
 		}
-	
 	}
 
 	[Fact]
@@ -88,7 +88,7 @@ public class ArenaTests {
 		}
 	}
 
-	[Fact(Skip = "order-dependent in the full run: state left by an earlier test; see the issue note")]
+	[Fact]
 	public void aTeamDeathmatchKillCountsAndThePauseScreenFreezesTimeAndLeavesTheRoom() {
 		using (World w = toArena("bMap3", 1)) {
 			w.run("frames 120");
@@ -117,6 +117,21 @@ public class ArenaTests {
 			Assert.Contains("scene Splash", w.run("show"));
 			Assert.Equal(w.server.accounts["alice"].xp, phpLogin.curXP);
 			Assert.True(phpLogin.curXP > 0);
+		}
+	}
+
+	[Fact]
+	public void aCheatReportFromThePauseMenuNamesTheRemotePlayerOnce() {
+		using (World w = toArena("bMap2")) {
+			w.run("remote Bob red", "frames 30", "key Escape down", "frames 1", "key Escape up", "mouse 150 541", "frames 1",
+				"mouse 150 541 0 down", "frames 1", "mouse 150 541 0 up", "frames 2", "click Bob - 0", "frames 2", "click Is Cheating");
+			for (int i = 0; i < 30 && w.server.reports.Count == 0; i++) w.run("frames 10");
+			string shown = w.run("frames 30", "show");
+			Dictionary<string, string> report = w.server.reports.Single();
+			Assert.Equal("cheating", report["type"]);
+			Assert.Equal("bob", report["reportLogin"]);
+			Assert.Equal("alice", report["login"]);
+			Assert.True(shown.Contains("text3d infoTxt(Clone): Thank You!"), shown);
 		}
 	}
 

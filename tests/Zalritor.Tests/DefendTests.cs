@@ -37,6 +37,7 @@ public class DefendTests : System.IDisposable {
 			Assert.Empty(GameManagerDefend.s.victimHomes);
 			string shown = w.run("frames 300", "show"); // the results come 4 s after the last barn
 			Assert.Contains("text resultHomesTxt: 0", shown);
+			Assert.DoesNotContain(EngineHost.log, l => l.StartsWith("Exception")); // minions rammed by the car: bots without a BotBrain
 			shown = w.run("click Continue", "frames 5", "show");
 			Assert.Contains("scene Splash", shown);
 		}

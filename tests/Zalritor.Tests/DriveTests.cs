@@ -54,6 +54,9 @@ public class DriveTests : System.IDisposable {
 			Assert.Equal(BotManager.s.totalBots, BotManager.s.bots.Count);
 			foreach (Player bot in BotManager.s.bots)
 				Assert.True(bot.curEntity.rb.velocity.magnitude > 5);
+			w.run("frames 300"); // past their target they turn back to it, not off the map's edge
+			foreach (Player bot in BotManager.s.bots)
+				Assert.True(Vector3.Angle(bot.tf.forward, Vector3.back) > 30);
 		}
 	}
 	[Fact]

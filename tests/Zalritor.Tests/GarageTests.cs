@@ -121,7 +121,7 @@ public class GarageTests : System.IDisposable {
 		}
 	}
 
-	[Fact(Skip = "order-dependent in the full run: state left by an earlier test; see the issue note")]
+	[Fact]
 	public void withoutSixteenByNineResolutionsFullscreenKeepsTheWindowSize() {
 		int[,] modes = (int[,])typeof(Screen).GetField("modes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		int[,] saved = (int[,])modes.Clone();

@@ -37,19 +37,29 @@ public class RaceTests {
 		Assert.Equal("Splash", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
-	// single player, from the main menu: the map picker's Race (open once the first map's races are done), the garage's Go
+	// single player, from the main menu: a new player's Race is locked (no race done; the first map has no single-player
+	// finish), so the host's load enters it; the race finished, the Race is open and the menu offers Continue
 	[Fact]
-	public void aRaceRunsFromTheMenusThroughTheCountdownToResultsRankedInFinishingOrder() {
+	public void aRaceRunsThroughTheCountdownToResultsRankedInFinishingOrderAndOpensTheRaceMap() {
 		using (var w = new World("Splash")) {
-			w.run("frames 5", "click bNewGame", "frames 2");
-			PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", 1);
-			w.run("click bSPRight", "frames 2", "click bSPGo", "frames 80", "click btn_garage_Go");
-			string shown = w.run("frames 100", "show");
-			Assert.Contains("scene Race", shown);
+			Assert.Contains("button bSPGo: Go (disabled)", w.run("frames 5", "click bNewGame", "frames 2", "click bSPRight", "frames 2", "show"));
+			string shown = w.run("load Race", "frames 100", "show");
 			Assert.Contains("gui label: GET READY!", shown);
 			w.run("frames 250");
 			Assert.Equal(GameState.Racing, Game.s.gameState);
 			raceToTheResults(w, "You");
+			shown = w.run("frames 5", "show");
+			Assert.Contains("text bSPMapName: Race", shown);
+			Assert.DoesNotContain("bSPMapLocked", shown);
+			Assert.DoesNotContain("button bSPGo: Go (disabled)", shown);
+			shown = w.run("click bSPBack", "frames 2", "show");
+			Assert.Contains("button bContinue: Continue", shown);
+			Assert.DoesNotContain("button bNewGame", shown);
+			w.run("click bContinue", "frames 2");
+			w.run("click bSPGo", "frames 80", "click btn_garage_Go");
+			shown = w.run("frames 100", "show");
+			Assert.Contains("scene Race", shown);
+			Assert.Contains("gui label: GET READY!", shown);
 		}
 	}
 

@@ -124,15 +124,22 @@ public class VoxelTests {
 			Assert.Equal(BlockType.cube, uc.getSolidBlock(new Vector3(8, 2, 4)).type);
 
 			// the heat ray vaporises the holder: the jutting block drops as a body and settles back into the grid below
+			// water on the holder: it falls with it (and its water objects with it), and lands on the cube below
+			w.run(press("Alpha6").ToArray());
+			w.run(aimAt(new Vector3(8, 2.5f, 5f)));
+			w.run(click().ToArray());
+			Assert.Equal(BlockType.water, uc.getSolidBlock(new Vector3(8, 3, 5)).type);
 			w.run(aimAt(new Vector3(8, 2.5f, 5.2f)));
 			w.run("mouse 640 360 1 down", "frames 20", "mouse 640 360 1 up", "frames 2");
 			Assert.Null(uc.getSolidBlock(new Vector3(8, 2, 5)));
 			Assert.Null(uc.getSolidBlock(new Vector3(8, 2, 4)));
-			FallingBlock falling = Object.FindObjectOfType<FallingBlock>();
-			Assert.NotNull(falling);
+			FallingBlock falling = Object.FindObjectsOfType<FallingBlock>().Single(f => f.type == BlockType.cube);
+			FallingBlock water = Object.FindObjectsOfType<FallingBlock>().Single(f => f.type == BlockType.water);
 			Vector3 rest = falling.transform.position;
 			for (int i = 0; i < 120 && falling != null; i++) { rest = falling.transform.position; w.run("frames 1"); }
 			Assert.True(falling == null, "still falling at " + rest);
+			Assert.True(water == null || water.transform.position.y < 2.6f, "the water fell");
+			Assert.DoesNotContain(Object.FindObjectsOfType<BlockObj>(), o => o.type == BlockType.water && o.transform.position == new Vector3(8, 3, 5));
 			Assert.True(rest.y < 1.8f, "it fell: " + rest);
 			Block landed = uc.getSolidBlock(new int3(rest).v());
 			Assert.True(landed != null && landed.type == BlockType.cube, "back in the grid at " + new int3(rest).v());
@@ -157,6 +164,20 @@ public class VoxelTests {
 			w.run(look(0, 11.5f).Concat(new[] { "key D down", "frames 150", "key D up", "frames 10" }).ToArray());
 			Assert.True(TerraGen.s.worldStartPosition.x > x0);
 			Assert.Equal(36, Object.FindObjectsOfType<DynamicChunk>().Length);
+			Assert.All(Object.FindObjectsOfType<DynamicChunk>(), c => Assert.True(c.isDrawn, c.name + " has no mesh"));
+		}
+	}
+
+	[Fact]
+	public void theCraftsShellsDigTheTerrain() {
+		using (World w = new World("UniCraft")) {
+			buildCraft(w);
+			w.run(press("B").Concat(new[] { "frames 60" }).Concat(press("E")).Concat(new[] { "frames 30" }).ToArray());
+			float before = groundHeight("Chunk0,0,16");
+			// the left button fires where the mouse points: at the ground some 15 m ahead of the craft
+			w.run("mouse 640 230 0 down", "frames 10", "mouse 640 230 0 up", "frames 30");
+			Assert.True(GameObject.Find("Chunk0,0,16").GetComponent<DynamicChunk>().isPlayerInfluenced);
+			Assert.NotEqual(before, groundHeight("Chunk0,0,16"));
 		}
 	}
 }

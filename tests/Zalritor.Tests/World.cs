@@ -16,7 +16,10 @@ public sealed class World : IDisposable {
 	public readonly string prefs;
 
 	public World(string firstScene = "Preload", string prefsFolder = null) {
+		PhotonNetwork.reset(); // an earlier test's connection, room and lobby rooms would stay: the new login could not connect
 		EngineHost.reset();
+		EngineHost.log.Clear(); // the log is the engine's, not the world's: an earlier test's lines would show in this one
+		UnityEngine.Random.InitState(2); // else the sequence goes on from earlier tests (first seeded by the clock): bots play out differently
 		freshStatics(typeof(Game).Assembly.GetTypes(), typeof(Screen), typeof(QualitySettings), typeof(RenderSettings), typeof(Cursor));
 		prefs = prefsFolder ?? Path.Combine(Path.GetTempPath(), "zalritor-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(prefs);

@@ -43,7 +43,9 @@ public class WorldTests {
 			GameObject[] lamps = named("Lamp(Clone)");
 			Assert.NotEmpty(lamps);
 			Assert.Equal(lamps.Length, lamps.Select(l => l.transform.position).Distinct().Count()); // one lamp a spot
-			Assert.Contains(named("House(Clone)"), h => h.activeInHierarchy && h.GetComponentInParent<TerrainManager>() != null);
+			GameObject[] houses = named("House(Clone)").Where(h => h.activeInHierarchy && h.GetComponentInParent<TerrainManager>() != null).ToArray();
+			Assert.NotEmpty(houses);
+			Assert.Contains(houses, h => !h.transform.Find("Body").GetComponent<Renderer>().enabled); // mgLOD hides the far ones
 			Assert.Equal(2, EngineHost.log.Skip(logFrom).Count(l => l == "GameManager:StartGame")); // at start and at the first tile, not per tile
 
 			// neighbouring road tiles share their edge heights
@@ -68,7 +70,7 @@ public class WorldTests {
 			BezierSpline circuit = GameObject.Find("(0.0, 0.0)").GetComponent<BezierSpline>();
 			Assert.True(circuit.Loop);
 			Assert.Single(named("Road"));
-			Assert.InRange(Enumerable.Range(0, 200).Min(i => Vector3.Distance(car.position, circuit.GetPoint(i / 200f))), 0, 6);
+			Assert.InRange(Enumerable.Range(0, 200).Min(i => Vector3.Distance(car.position, circuit.GetPoint(i / 200f))), 0, 8); // on the road (16 wide)
 			Assert.InRange(named("Lamp(Clone)").Length, 1, 30);
 			// the tile's eight flat extensions are stitched to it
 			Terrain center = GameObject.Find("(0.0, 0.0)").GetComponent<Terrain>();
@@ -82,6 +84,14 @@ public class WorldTests {
 			Assert.Equal(9, isects.Length);
 			Assert.Equal(8, named("Road").Length);
 			Assert.Contains(isects, i => Vector3.Distance(i.transform.position, car.position) < 8);
+			// the blocks get their houses, beside the roads and not on them
+			GameObject[] houses = named("House(Clone)");
+			string where = string.Join(" ", houses.Select(h => h.transform.position));
+			Assert.True(houses.Length >= 4, where);
+			foreach (GameObject h in houses) {
+				Vector3 p = h.transform.position;
+				Assert.False(isects.Concat(named("Road")).Any(r => { Bounds b = r.GetComponent<Renderer>().bounds; return Mathf.Abs(p.x - b.center.x) < b.extents.x + 8 && Mathf.Abs(p.z - b.center.z) < b.extents.z + 8; }), p + " on a road; houses: " + where);
+			}
 		}
 	}
 

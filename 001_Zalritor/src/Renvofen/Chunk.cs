@@ -528,6 +528,10 @@ namespace Renvofen
       else {
         if (blocks[x, y, z] != null)
         {
+          // a water block is shown by its prefab objects (addBlockAt, UniCraft.addBlock): they go with it
+          if (blocks[x, y, z].type == BlockType.water)
+            foreach (Transform child in tf)
+              if (child.position == removeWorldPos && child.GetComponent<BlockObj>() != null && child.GetComponent<BlockObj>().type == BlockType.water) Destroy(child.gameObject);
           blocks[x, y, z] = null;
           numBlocks--;
 
@@ -620,7 +624,7 @@ namespace Renvofen
       // Immediate build, usually at Instantiate of chunkfab
       if (block.type == BlockType.water)
       {
-        Instantiate(uc.blockPrefabs[7], _pos, Quaternion.identity);
+        Instantiate(uc.blockPrefabs[7], _pos, Quaternion.identity).transform.parent = tf; // held by its chunk, as the other block objects
         uc.blockStateManager.addWater(block, 255f);
       }
       // Blocks that need to be built later when all other blocks are built

@@ -259,8 +259,8 @@ namespace Renvofen
                             Vector3 camPos = camTF.position;
                             camPos.y = c.transform.position.y;
 
-                            if (Vector3.SqrMagnitude(c.transform.position - camPos) <= chunkSize * viewArea ||
-                                Vector3.SqrMagnitude(c.transform.position - (camPos + camTF.forward * chunkSize * viewAhead)) <= chunkSize * viewArea)
+                            if (Vector3.SqrMagnitude(c.transform.position - camPos) <= viewArea * viewArea ||
+                                Vector3.SqrMagnitude(c.transform.position - (camPos + camTF.forward * chunkSize * viewAhead)) <= viewArea * viewArea)
                             {
                                 chunksToUpdate.Add(c);
                             }

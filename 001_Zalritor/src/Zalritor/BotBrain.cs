@@ -329,7 +329,7 @@ namespace Zalritor {
                     }
                     if( attackVictim ) {
                         botTargetPos = attackVictim.tf.position;
-                        if( ufo && Vector3.Distance( tf.position, botTargetPos ) < ufo.minAltitude * 2 ) { ufo.detectVictim( attackVictim ); } // over its victim: the beam takes it (distToTarget is to the avoidance point)
+                        if( ufo && Vector3.Distance( tf.position, botTargetPos ) < ufo.minAltitude ) { ufo.detectVictim( attackVictim ); } // over its victim: the beam takes it (distToTarget is to the avoidance point); from farther its 5 s run out before the lift
                     } else if( GameManagerDefend.s.victimHomes.Count > 0 ) {
                         intendAttackVictimHomes();
                     } else {

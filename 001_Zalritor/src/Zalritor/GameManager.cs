@@ -580,8 +580,8 @@ namespace Zalritor
             assignEnemiesOfLocalPlayer();
 
             Optimizer optimizer = GetComponent<Optimizer>();
-            if (optimizer)
-                optimizer.startOptimizer(MapManager.s == null ? null : MapManager.s.terrains[Vector3.zero].terrain);
+            if (optimizer && (MapManager.s == null || MapManager.s.terrains != null && MapManager.s.terrains.Count > 0)) // a map's waits for its first tile
+                optimizer.startOptimizer(MapManager.s == null || !MapManager.s.terrains.ContainsKey(Vector3.zero) ? null : MapManager.s.terrains[Vector3.zero].terrain);
 
             if (Game.playMode != PlayMode.Arena)
                 return;
@@ -1002,7 +1002,7 @@ namespace Zalritor
             }
 
             int bonusWin = 0;
-            if (winningTeam.Length > 0 && g.client.teamName == g.winningTeam)
+            if (g.gameState == GameState.Results && g.client.teamName == g.winningTeam) // the round's winners (the static winningTeam is set after the save, by sortThePlayerList)
                 bonusWin = g.client.getXPearned();
 
             phpLogin.curXP = g.client.curXP + bonusWin;

@@ -23,11 +23,11 @@ namespace Zalritor
         {
             if (!this.reported)
             {
-                this.sendReport("SpeedHack");
+                this.reportSpeedHack("SpeedHack");
             }
         }
 
-		public void sendReport(string type)
+		public void reportSpeedHack(string type) // not "sendReport": the pause menu's SendMessage("sendReport") for HackOff would reach it and report the client itself
 		{
 			if (this.isSendingReport)
 			{

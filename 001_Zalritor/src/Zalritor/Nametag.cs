@@ -109,6 +109,7 @@ namespace Zalritor
 
 			if (g.canvasGame)
 			{
+				if (playerInfoTag != null) g.canvasGame.infotags.removeTag(playerInfoTag); // a team assigned again keeps one tag
 				playerInfoTag = g.canvasGame.infotags.addTag(teamName);					//create an infotag
 			}
 

@@ -274,7 +274,7 @@ namespace Zalritor{
 				damagedPlayer.dmgLocalPlayerCaused += -dmg;
 			}
 			if(isBot || damagedPlayer.isBot){
-				if(damagedPlayer.isBot){
+				if(damagedPlayer.isBot && damagedPlayer.curEntity.botBrain){ // Minion and Victim are bots without a BotBrain
 					damagedPlayer.curEntity.botBrain.dmgByPlayer(this, dmg);
 				}
 				damagedPlayer.curEntity.addHealth(dmg, PlayerEntity.InjuryCause.Projectile);

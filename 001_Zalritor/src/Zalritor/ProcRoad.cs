@@ -154,6 +154,7 @@ namespace Zalritor
 				}
 			}
 
+			if (MapManager.s.buildingsEnabled) terrainManager.constructQueuedBuildings();
 			updateTerrain(terrainManager);
 
             MonoBehaviour.print("CITY is ready to be visible!");

@@ -1146,6 +1146,7 @@ namespace Zalritor
                 if (Game.isSinglePlayer)
                 {
                     GameManagerRace.s.saveClientXP();
+                    PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", PlayerPrefs.GetInt(phpLogin.formLogin + "-numberOfRacesDone") + 1); // opens the next map (MainMenu.2.cs checkLock) and Continue
                 }
                 else
                 {

@@ -151,6 +151,19 @@ public class TerrainManager : MonoBehaviour
         queueConstructBuildings.Add(building);
     }
 
+    // city mode paves no spline road, so nothing else builds its queue: ProcRoad.paveCity calls this once the
+    // tile's roads are in, and a spot a later road or another building took is left empty
+    public void constructQueuedBuildings()
+    {
+        foreach (MapBuilding b in queueConstructBuildings)
+        {
+            if (mapManager.nodeExistsAt(b.pos)) continue;
+            mapManager.addMapNode(b);
+            addMapBuilding(b.pos, b.lookAtPos, b.idNum, BuildingType.Standard);
+        }
+        queueConstructBuildings.Clear();
+    }
+
 //========================================================= <<<<<<< ApplySolidHeights
     public void applySolidHeights(bool alsoUpdateTerrain = false)
     {
