@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Zalritor;
@@ -29,17 +30,37 @@ public class DefendTests : System.IDisposable {
 		}
 	}
 
+	// One UFO, one cow strayed far from home and a car with no room in its hold (the cow stays on its feet), barns that
+	// fall at the first shot: the UFO then hunts the cow, which is set down under it; its beam lifts it away and, the last cow gone,
+	// the round ends with the results.
 	[Fact]
-	public void theUfosShootBothBarnsDownAndTheRoundEndsWithResultsAndContinueToSplash() {
+	public void aUfoAbductsTheLastCowAndTheRoundEndsWithResultsAndContinueToSplash() {
 		using (var w = new World("Defend")) {
-			w.run("frames 5"); // the homes are listed as the round starts
-			for (int i = 0; i < 30 && GameManagerDefend.s.victimHomes.Count > 0; i++) w.run("frames 300"); // shots on the roofs
-			Assert.Empty(GameManagerDefend.s.victimHomes);
-			string shown = w.run("frames 300", "show"); // the results come 4 s after the last barn
-			Assert.Contains("text resultHomesTxt: 0", shown);
-			Assert.DoesNotContain(EngineHost.log, l => l.StartsWith("Exception")); // minions rammed by the car: bots without a BotBrain
+			w.run("set Game GameManagerDefend totalVictims 1", "set Game BotManager totalBots 1", "set PlayerCar mgCar maxPassengers 0",
+				"set Barn1 Building health 1", "set Barn2 Building health 1");
+			Assert.Contains("text numVictimsTxt: 1", w.run("frames 5", "show"));
+			string ufo = "";
+			for (int i = 0; i < 20 && !(ufo.Contains("intent=AttackVictims") && y(ufo) < 30); i++) ufo = w.run("set Cow(Clone) Transform position 120,1,120", "frames 60", "find UFO(Clone)"); // a barn falls: it comes down to hunt the cow strayed far from home
+			Assert.True(y(ufo) < 30, ufo);
+			Match at = Regex.Match(ufo, @"position=\(([-\d.]+),[-\d.]+,([-\d.]+)\)");
+			w.run("set Cow(Clone) Transform position " + at.Groups[1].Value + ",1," + at.Groups[2].Value);
+			for (int i = 0; i < 10 && GameManagerDefend.s.totalVictimsAbducted == 0; i++) w.run("frames 30"); // the beam lifts it
+			string shown = w.run("show");
+			Assert.Contains("text numVictimsTxt: 0", shown);
+			Assert.Contains("text numHomesTxt: 1", shown);
+			Assert.Empty(GameManagerDefend.s.victims); // the cow is gone with the UFO, its beam burst showing
+			Assert.Contains("AbductBeamBurst active=True", w.run("find AbductBeamBurst"));
+			shown = w.run("frames 450", "show"); // the results 7 s after the last cow (the UFO meanwhile downs the other barn)
+			Assert.Contains("text resultVictimsTxt: 0 Rescued = $0", shown); // the round is lost: no cow left
+			Assert.DoesNotContain(EngineHost.log, l => l.StartsWith("Exception"));
 			shown = w.run("click Continue", "frames 5", "show");
 			Assert.Contains("scene Splash", shown);
 		}
+	}
+
+	// the height in a `find` line's position
+	static float y(string found) {
+		Match m = Regex.Match(found, @"position=\([-\d.]+,([-\d.]+),");
+		return m.Success ? float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) : float.MaxValue;
 	}
 }
