@@ -21,7 +21,7 @@ public class RaceTests {
 		List<string> finished = new List<string>();
 		for (int i = 0; i < 500 && Game.s.gameState != GameState.FinishRace; i++) {
 			drive(w);
-			foreach (Player p in Game.s.getAllPlayers())
+			foreach (Player p in Game.s.getAllPlayers().OrderBy(x => x.drivingCar.rankWon)) // two may cross the line in the same 5 frames
 				if (p.drivingCar.rankWon != 999 && !finished.Contains(p.nickname)) finished.Add(p.nickname);
 		}
 		Assert.Equal(GameState.FinishRace, Game.s.gameState);

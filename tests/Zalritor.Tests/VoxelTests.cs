@@ -91,7 +91,10 @@ public class VoxelTests {
 			}
 			string shown = w.run("show");
 			Assert.True(shown.Contains("Press 'B' to Build Vehicle"), w.run("find UniPlayer"));
+			// built, the craft drops 3 m onto the terrain: its wheels land hard enough to dig it (SuperWheel.pushTerrain)
+			float ground = groundHeight("Chunk0,0,0");
 			w.run(press("B").Concat(new[] { "frames 60" }).Concat(press("E")).ToArray());
+			Assert.NotEqual(ground, groundHeight("Chunk0,0,0"));
 			mgCar car = GameObject.Find("Car").GetComponent<mgCar>();
 			Assert.True(car.isBuilt);
 			Assert.Same(car, Game.s.client.drivingCar);

@@ -57,11 +57,13 @@ namespace UnityEngine
             float cdamp = 2f * 0.8f * (float)Math.Sqrt(k * mw);
             float compression = len - h.d;
             float compVel = -Vector3.Dot(rb.GetPointVelocity(pos), up);
-            // the damper takes at most this wheel's share of the body's approach speed at the wheel in one step
-            // (stable however light the body is about the axis the wheel turns it on)
+            // the damper (force = damper * compression speed, as Unity's) takes the body's own approach speed in full; of the
+            // part that comes from its turning at most this wheel's share in one step (stable however light the body is
+            // about the axis the wheel turns it on)
+            float vBody = -Vector3.Dot(rb.velocity, up), vTurn = compVel - vBody;
             Vector3 r = pos - rb.worldCom();
             float meff = 1f / Math.Max(rb.invMass() + Vector3.Dot(up, Vector3.Cross(rb.invInertia(Vector3.Cross(r, up)), r)), 1e-9f);
-            float fd = Clamp(cdamp * compVel, Math.Abs(compVel) * meff / Math.Max(1, wheelsOnBody) / dt);
+            float fd = cdamp * vBody + Clamp(cdamp * vTurn, Math.Abs(vTurn) * meff / Math.Max(1, wheelsOnBody) / dt);
             float fs = Math.Max(0f, k * compression + fd);
             rb.forceAt(up * fs, pos);
 
