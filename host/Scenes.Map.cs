@@ -95,14 +95,11 @@ namespace Zalritor.Host {
 			zone.gameObject.AddComponent<BoxCollider>().size = new Vector3(10, 3, 2);
 		}
 
-		// Game with its managers, the HUD, the main camera, the ground, the team bases and the bot spawns.
-		// The caller adds the player's vehicle (or leaves it to the room) and the vacant car spots.
-		public static GameObject buildMapBase(string name) {
+		// GameData, the main camera with the children CarCam and Game find, and the ground of a map
+		static void mapViewAndGround(Vector3 camPos) {
 			obj("GameData").AddComponent<GameData>().settings = settings;
-
-			GameObject cam = camera(new Vector3(0, 10, -80));
-			Camera farcam = obj("farcam", cam.transform).AddComponent<Camera>();
-			farcam.enabled = false;
+			GameObject cam = camera(camPos);
+			obj("farcam", cam.transform).AddComponent<Camera>().enabled = false;
 			obj("arrowPointer", cam.transform);
 			obj("eventCam", cam.transform).AddComponent<Camera>();
 			obj("HealthGreen", obj("HealthBar", cam.transform).transform).AddComponent<MeshRenderer>();
@@ -119,7 +116,24 @@ namespace Zalritor.Host {
 			BoxCollider box = ground.AddComponent<BoxCollider>();
 			box.size = new Vector3(4000, 2, 4000);
 			box.center = new Vector3(0, -1, 0);
+		}
 
+		// the debris pool and the chat on the map's HUD
+		static void debrisAndChat(GameObject gameObj, GameObject canvas) {
+			DebriManager debri = put<DebriManager>(gameObj);
+			debri.skidChunkPrefab = mapPrefabs.skidChunk;
+			debri.totalSkidChunks = 16;
+			mgChat chat = put<mgChat>(gameObj);
+			chat.chatText = text("chatText", canvas.transform);
+			chat.scrollRect = obj("chatScroll", canvas.transform).AddComponent<ScrollRect>();
+			chat.scrollRect.verticalScrollbar = obj("chatScrollbar", chat.scrollRect.transform).AddComponent<Scrollbar>();
+			chat.inputField = obj("chatInput", canvas.transform).AddComponent<InputField>();
+		}
+
+		// Game with its managers, the HUD, the main camera, the ground, the team bases and the bot spawns.
+		// The caller adds the player's vehicle (or leaves it to the room) and the vacant car spots.
+		public static GameObject buildMapBase(string name) {
+			mapViewAndGround(new Vector3(0, 10, -80));
 			GameObject canvas = buildHud();
 
 			GameObject gameObj = obj("Game");
@@ -136,14 +150,7 @@ namespace Zalritor.Host {
 			put<CarManager>(gameObj).carPrefabs = vacantCars;
 			BotManager bots = put<BotManager>(gameObj);
 			bots.totalBots = 2;
-			DebriManager debri = put<DebriManager>(gameObj);
-			debri.skidChunkPrefab = mapPrefabs.skidChunk;
-			debri.totalSkidChunks = 16;
-			mgChat chat = put<mgChat>(gameObj);
-			chat.chatText = text("chatText", canvas.transform);
-			chat.scrollRect = obj("chatScroll", canvas.transform).AddComponent<ScrollRect>();
-			chat.scrollRect.verticalScrollbar = obj("chatScrollbar", chat.scrollRect.transform).AddComponent<Scrollbar>();
-			chat.inputField = obj("chatInput", canvas.transform).AddComponent<InputField>();
+			debrisAndChat(gameObj, canvas);
 
 			bots.blueSpawnTF = baseTeam("blue", new Vector3(0, 0, 400), bots);
 			bots.redSpawnTF = baseTeam("red", new Vector3(0, 0, -400), bots);

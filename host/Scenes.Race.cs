@@ -42,24 +42,7 @@ namespace Zalritor.Host {
 		}
 
 		public static void buildRace() {
-			obj("GameData").AddComponent<GameData>().settings = settings;
-			GameObject cam = camera(new Vector3(0, 10, -90));
-			obj("farcam", cam.transform).AddComponent<Camera>().enabled = false;
-			obj("arrowPointer", cam.transform);
-			obj("eventCam", cam.transform).AddComponent<Camera>();
-			obj("HealthGreen", obj("HealthBar", cam.transform).transform).AddComponent<MeshRenderer>();
-			foreach (string t in new[] { "infoTxt", "infoTxtBottom" }) {
-				GameObject info = obj(t, cam.transform);
-				info.transform.localPosition = new Vector3(0, t == "infoTxt" ? 1 : -1, 5);
-				info.AddComponent<TextMesh>();
-				info.AddComponent<MeshRenderer>().material = new Material((Shader)null); // Game.inform fades its colour
-				info.SetActive(false);
-			}
-			GameObject ground = obj("Ground");
-			ground.layer = LayerMask.NameToLayer("Ground");
-			BoxCollider box = ground.AddComponent<BoxCollider>();
-			box.size = new Vector3(4000, 2, 4000);
-			box.center = new Vector3(0, -1, 0);
+			mapViewAndGround(new Vector3(0, 10, -90));
 
 			GameObject canvas = raceHud();
 			CanvasRace hud = canvas.GetComponent<CanvasRace>();
@@ -90,14 +73,7 @@ namespace Zalritor.Host {
 			BotManager bots = put<BotManager>(gameObj);
 			bots.botSpawnDelay = 0;
 			bots.forceCarChoiceNum = 1;
-			DebriManager debri = put<DebriManager>(gameObj);
-			debri.skidChunkPrefab = mapPrefabs.skidChunk;
-			debri.totalSkidChunks = 16;
-			mgChat chat = put<mgChat>(gameObj);
-			chat.chatText = text("chatText", canvas.transform);
-			chat.scrollRect = obj("chatScroll", canvas.transform).AddComponent<ScrollRect>();
-			chat.scrollRect.verticalScrollbar = obj("chatScrollbar", chat.scrollRect.transform).AddComponent<Scrollbar>();
-			chat.inputField = obj("chatInput", canvas.transform).AddComponent<InputField>();
+			debrisAndChat(gameObj, canvas);
 
 			// the road generator lays the path points when the map wakes (RoadPave); here the oval does
 			GameObject paths = obj("Paths");
