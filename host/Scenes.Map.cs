@@ -35,10 +35,7 @@ namespace Zalritor.Host {
 				p.damage = 2;
 				p.explodeDistThresh = 1;
 				p.areaDmgDist = 2;
-				p.hitBlastFX = blastFX;
-				p.damageBlasts = teamBlasts;
-				p.blueFX = trail("blueFX", g.transform);
-				p.redFX = trail("redFX", g.transform);
+				projectileFX(p, blastFX, teamBlasts);
 			});
 			// the catapult's mine: a bot Player of the client's team on its own entity, that blows up near an enemy
 			GameObject mine = EngineHost.prefab("Mine", g => {
@@ -51,10 +48,7 @@ namespace Zalritor.Host {
 				p.speed = 0;
 				p.life = 20;
 				p.explodeDistThresh = 10;
-				p.hitBlastFX = blastFX;
-				p.damageBlasts = teamBlasts;
-				p.blueFX = trail("blueFX", g.transform);
-				p.redFX = trail("redFX", g.transform);
+				projectileFX(p, blastFX, teamBlasts);
 				put<ExplosiveMine>(g).explosionObj = carBlast;
 			});
 			VehicleParts parts = new VehicleParts { bullet = bullet, explosion = carBlast, orb = orb, smoke = smoke, mine = mine };
@@ -93,6 +87,14 @@ namespace Zalritor.Host {
 		static void hazard(Component zone, Vector3 pos) {
 			zone.transform.position = pos;
 			zone.gameObject.AddComponent<BoxCollider>().size = new Vector3(10, 3, 2);
+		}
+
+		// a projectile's hit blast, its blasts by team and its team trails
+		static void projectileFX(mgProjectile p, GameObject blastFX, GameObject[] teamBlasts) {
+			p.hitBlastFX = blastFX;
+			p.damageBlasts = teamBlasts;
+			p.blueFX = trail("blueFX", p.transform);
+			p.redFX = trail("redFX", p.transform);
 		}
 
 		// GameData, the main camera with the children CarCam and Game find, and the ground of a map

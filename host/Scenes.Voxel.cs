@@ -26,10 +26,7 @@ namespace Zalritor.Host {
 				p.speed = 100;
 				p.life = 3;
 				p.damage = 30;
-				p.hitBlastFX = EngineHost.prefabs["HitBlast"];
-				p.damageBlasts = new[] { EngineHost.prefabs["DamageBlastBlue"], EngineHost.prefabs["DamageBlastRed"] };
-				p.blueFX = trail("blueFX", g.transform);
-				p.redFX = trail("redFX", g.transform);
+				projectileFX(p, EngineHost.prefabs["HitBlast"], new[] { EngineHost.prefabs["DamageBlastBlue"], EngineHost.prefabs["DamageBlastRed"] });
 				// it stops on colliders whose tag names one of its impactObjects: the terrain's, in edit mode and out
 				p.impactObjects.Add(EngineHost.prefab("Renvofen", m => put<DeadTime>(m).LifeTime = 2));
 				p.impactObjects.Add(EngineHost.prefab("Mud", m => put<DeadTime>(m).LifeTime = 2));
