@@ -64,8 +64,18 @@ namespace UnityEngine
 
         public static void run(int frames) { for (int i = 0; i < frames; i++) step(); }
 
+        static readonly System.Diagnostics.Stopwatch frameClock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void step()
         {
+            // while a web request is on its way a frame lasts its real 1/60 s, so the reply comes some frames later as in
+            // Unity, not after however many frames the machine runs meanwhile
+            if (HttpSender.inFlight > 0)
+            {
+                int wait = (int)(Time.frameDt * 1000f - frameClock.ElapsedMilliseconds);
+                if (wait > 0) System.Threading.Thread.Sleep(wait);
+            }
+            frameClock.Restart();
             float dt = Time.frameDt * Time.timeScale;
             Time.frameCount++;
             Time.delta = dt;

@@ -47,8 +47,11 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
+        internal static int inFlight;   // requests sent and not yet answered (EngineHost.step paces frames meanwhile)
+
         internal static void send(string url, byte[] body, Action<HttpResult> done)
         {
+            Interlocked.Increment(ref inFlight);
             Task.Run(async () =>
             {
                 HttpResult r = new HttpResult();
@@ -80,6 +83,7 @@ namespace UnityEngine
                 }
                 Interlocked.MemoryBarrier();
                 done(r);
+                Interlocked.Decrement(ref inFlight);
             });
         }
 
