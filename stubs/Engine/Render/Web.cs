@@ -47,6 +47,9 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
+        // requests run on pool threads: with as few as the cores (2 here) a busy caller left them waiting for the pool to grow
+        static HttpSender() { int w, io; ThreadPool.GetMinThreads(out w, out io); ThreadPool.SetMinThreads(Math.Max(w, 8), Math.Max(io, 8)); }
+
         internal static int inFlight;   // requests sent and not yet answered (EngineHost.step paces frames meanwhile)
 
         internal static void send(string url, byte[] body, Action<HttpResult> done)
