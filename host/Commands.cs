@@ -101,10 +101,20 @@ namespace Zalritor.Host {
 			if (a.Length >= 4) EngineHost.setMouseButton(int.Parse(a[2]), a[3] == "down");
 		}
 
-		// a room another player hosts, with the lobby properties GameManager gives the rooms it creates
+		// a room another player hosts, with the lobby properties GameManager gives the rooms it creates, in its round
+		// (a race map's: those GameManagerRace gives them, in its countdown)
 		static void room(string name, string map) {
 			ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable();
 			props.Add("levelName", map);
+			if (map == Scenes.raceMap) {
+				props.Add("netVersion", Game.netVersion);
+				props.Add("startTimeRaceCountdown", PhotonNetwork.time);
+				props.Add("curGameState", (int)GameState.Countdown);
+				props.Add("countdownToRace", (int)Game.totalTimeRaceCountdown);
+				props.Add("totalTimeRaceCountdown", Game.totalTimeRaceCountdown);
+				PhotonNetwork.addLobbyRoom(name, props, 1, Game.maxPlayers);
+				return;
+			}
 			props.Add("roomNicknames", name + " host  [1],"); // its one player, as the Find tab lists them
 			props.Add("roomLogins", string.Empty);
 			props.Add("levelReq", 0);
@@ -113,7 +123,7 @@ namespace Zalritor.Host {
 			props.Add("flagOwner_red", string.Empty);
 			props.Add("flagOwner_blue", string.Empty);
 			props.Add("curTimeLeft", 0.0);
-			props.Add("curGameState", 0);
+			props.Add("curGameState", (int)GameState.Battle);
 			props.Add("createdByLevel", 0);
 			props.Add("timeOfDay", 12f); // its master's sky time: noon
 			PhotonNetwork.addLobbyRoom(name, props, 1, Game.maxPlayers);

@@ -147,6 +147,7 @@ namespace Zalritor.Host {
 			game.nameTextPrefab = mapPrefabs.nameText;
 			game.playerResetEnabled = true;
 			GameManager gm = put<GameManager>(gameObj);
+			gameObj.AddComponent<PhotonView>(); // its RPCs (roomNicknames_updateForLobby)
 			gm.customSkin = new GUISkin();
 			gm.playerPrefab = mapPrefabs.player; // online: the room's player (Scenes.Arena)
 			put<CarManager>(gameObj).carPrefabs = vacantCars;

@@ -56,6 +56,7 @@ namespace Zalritor.Host {
 			game.nameTextPrefab = mapPrefabs.nameText;
 			game.playerResetEnabled = true;
 			GameManagerRace gm = put<GameManagerRace>(gameObj);
+			gameObj.AddComponent<PhotonView>(); // its RPCs (roomNicknames_updateForLobby)
 			gm.customSkin = new GUISkin();
 			gm.playerPrefab = racePlayer;
 			gm.raceStartObj = raceStart;

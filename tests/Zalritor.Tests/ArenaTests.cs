@@ -88,6 +88,21 @@ public class ArenaTests {
 		}
 	}
 
+	// a room another player hosts is in its round: it plays with the bots and the flags, and is left to Splash
+	[Fact]
+	public void aListedRoomPlaysInItsRoundAndIsLeftToSplash() {
+		using (World w = toArena(lobby(), new[] { "room Bravo Arena", "frames 70", "click Bravo | 1 / 16 | Arena | CTF" }, 2)) {
+			string shown = w.run("frames 120", "show");
+			Assert.Equal(GameState.Battle, Game.s.gameState);
+			Assert.NotEmpty(BotManager.s.bots);
+			Assert.Contains("text Text: Bring the enemy flag to your base!", shown);
+			w.run("key Escape down", "frames 1", "key Escape up", "mouse 150 605", "frames 1", "mouse 150 605 0 down", "frames 1", "mouse 150 605 0 up");
+			for (int i = 0; i < 20 && !shown.Contains("scene Splash"); i++) shown = w.run("frames 30", "show");
+			Assert.Contains("scene Splash", shown);
+			Assert.DoesNotContain("Exception", w.output.ToString());
+		}
+	}
+
 	[Fact]
 	public void aTeamDeathmatchKillCountsAndThePauseScreenFreezesTimeAndLeavesTheRoom() {
 		using (World w = toArena("bMap3", 1)) {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -86,6 +87,19 @@ public class MenuTests {
 			Assert.Contains("text tLobbyNicknames: Guest1", shown);
 			w.run("key Return down", "frames 1", "key Return up", "frames 30"); // an empty field sends nothing
 			Assert.Single(w.server.lobbyChat);
+		}
+	}
+
+	// the machine's region is kept as the country, sent to the server and flagged; the new account joins the lobby's nicknames
+	[Fact]
+	public void aNewAccountSendsItsCountryShowsItsFlagAndJoinsTheLobbyNicknames() {
+		using (var w = new World("Splash")) {
+			string shown = w.run("frames 5", "click New Account", "frames 2", "type Login bea", "type Pass secret1", "type Nickname Bea",
+				"click Create Account", "frames 200", "show");
+			string country = RegionInfo.CurrentRegion.TwoLetterISORegionName;
+			Assert.Equal(country, w.server.accounts["bea"].countryCode);
+			Assert.Equal(country, SplashUI.s.countryFlagDisplay.GetComponent<Image>().sprite.name);
+			Assert.Contains("text tLobbyNicknames: Bea", shown);
 		}
 	}
 

@@ -63,6 +63,19 @@ public class RaceTests {
 		}
 	}
 
+	// online: a room another player hosts in its countdown is listed, and the garage's Go joins the countdown
+	[Fact]
+	public void aListedRaceRoomIsJoinedInItsCountdown() {
+		using (var w = new World("Splash")) {
+			w.run("frames 5", "click Play as Guest", "room Rally Race");
+			for (int i = 0; i < 100 && !w.run("frames 10", "show").Contains("Rally | 1 / 16 | Race"); i++) { }
+			w.run("click Rally | 1 / 16 | Race | CTF", "frames 80", "click btn_garage_Go", "frames 100");
+			Assert.Equal("Rally", PhotonNetwork.room.Name);
+			Assert.Equal(GameState.Countdown, Game.s.gameState);
+			Assert.DoesNotContain("Exception", w.output.ToString());
+		}
+	}
+
 	// online: the lobby's CREATE NEW makes a race room that the garage's Go enters; the client hosts it
 	[Fact]
 	public void aRaceRoomCreatedInTheLobbyRunsFromTheGarageToTheClientsRank() {

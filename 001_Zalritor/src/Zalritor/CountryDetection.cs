@@ -1,10 +1,24 @@
-// The game's CountryDetection: hands out flag sprites by country code (blank placeholders named by code).
+// The game's CountryDetection: keeps the player's country (the machine's region) under CountryCode, shows its flag on
+// the lobby's player panel, and hands out flag sprites by country code (blank placeholders named by code).
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Zalritor {
     public class CountryDetection : MonoBehaviour {
         Dictionary<string, Sprite> flags = new Dictionary<string, Sprite>();
+
+        //before any login sends it (phpLogin.savePlayerCountryCode)
+        void Awake() {
+            if (!PlayerPrefs.HasKey("CountryCode"))
+                PlayerPrefs.SetString("CountryCode", RegionInfo.CurrentRegion.TwoLetterISORegionName);
+        }
+
+        void Start() {
+            if (SplashUI.s)
+                SplashUI.s.countryFlagDisplay.GetComponent<Image>().sprite = LoadFlagSprite(PlayerPrefs.GetString("CountryCode"));
+        }
 
         // null when the code is no two-letter country code
         public Sprite LoadFlagSprite(string countryCode) {

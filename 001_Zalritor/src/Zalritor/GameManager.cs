@@ -494,7 +494,7 @@ namespace Zalritor
                 PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.CustomProperties);
                 startClock();
             }
-            else
+            else if (Game.playMode != PlayMode.Race) //a race room holds no round: GameManagerRace.startGame joins its countdown
             {
                 //if the clock was not set for some reason, just use the full amount for now
                 if (PhotonNetwork.room.CustomProperties["curTimeLeft"] != null)

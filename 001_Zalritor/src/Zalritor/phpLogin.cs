@@ -512,6 +512,7 @@ namespace Zalritor{
 						phpLogin.isGuest = false;
 						updateXPstats();
 						StartCoroutine( savePlayerCountryCode() );
+						mgChat.s.startAddLobbyPlayer();
 						break;
 					case "accountAlreadyExists":
 						formText = "PROBLEM!\nThat Login ID already exists!\n(Please choose another)";

@@ -472,6 +472,11 @@ namespace UnityEngine
             }
             foreach (GameObject g in objects.ToArray())
                 if (!g.destroyed && g.tf.parentTf == null && !g.dontDestroy) destroyNow(g);
+            // what their OnDisable/OnDestroy spawned goes too: Unity cleans it up after closing the scene, with an error
+            bool spawned = false;
+            foreach (GameObject g in objects.ToArray())
+                if (!g.destroyed && g.tf.parentTf == null && !g.dontDestroy) { destroyNow(g); spawned = true; }
+            if (spawned) write("Error: Some objects were not cleaned up when closing the scene. (Did you spawn new GameObjects from OnDestroy?)");
             purge();
             sceneName = name;
             Time.levelStart = Time.now;
