@@ -8,7 +8,6 @@ using Zalritor.UI;
 namespace Zalritor.Host {
 	public static partial class Scenes {
 		public static void registerGarage() {
-			Game.fullscreenBtnEnabled = true; // this build runs in a window, so it offers the fullscreen button
 			// the car prefabs (the map's, see registerMap) as the garage shows them: a cosmetic name and a body to colour
 			foreach (GameObject car in settings.carPrefabs) {
 				if (car.GetComponent<Cosmetic>() == null) car.AddComponent<Cosmetic>().typeName = car.name;
@@ -35,6 +34,7 @@ namespace Zalritor.Host {
 			ui.canvasSingleplayer = obj("canvasSingleplayer", root);
 			Transform sp = ui.canvasSingleplayer.transform;
 			BuyMapsPanel buy = obj("BuyMapsPanel", sp).AddComponent<BuyMapsPanel>();
+			buy.mapSceneName = defendMap; // the acres bought are the Defend map's size (GameManagerDefend reads chosenMapID)
 			buy.playerBucksTxt = text("playerBucksTxt", sp);
 			buy.playerNetWorthTxt = text("playerNetWorthTxt", sp);
 			buy.purchasedPanel = obj("purchasedPanel", sp);

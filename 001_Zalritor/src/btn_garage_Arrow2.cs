@@ -203,6 +203,7 @@ class btn_garage_Arrow2 : MonoBehaviour
         if (garageCar.GetComponent<PlayerEntity>())
         {
             garageCar.GetComponent<PlayerEntity>().init();
+            garageCar.GetComponent<PlayerEntity>().insertPlayer(garageCar.AddComponent<Player>());
         }
 
         setPos();
@@ -216,5 +217,10 @@ class btn_garage_Arrow2 : MonoBehaviour
     void OnMouseExit()
     {
         GetComponent<Renderer>().material.mainTexture = btnTexture;
+    }
+
+    void OnDestroy()
+    {
+        curChoiceLocked = false;
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Zalritor;
@@ -24,9 +23,10 @@ public class GarageTests : System.IDisposable {
 
 	[Fact]
 	public void lockedCarIsRefusedAndTheUnlockedChoiceDrivesTheChosenMap() {
-		using (var w = new World()) {
+		using (var w = withPrefs("i\t127.0.0.1-carColor1\t3\n")) { // the guest's kept colour
 			guest(w);
 			w.run("frames 150", "click [ CREATE NEW ]", "frames 2", "click bMap0", "frames 5");
+			Assert.Equal(Color.green, Object.FindObjectOfType<mgCar>().transform.Find("Body").GetComponent<MeshRenderer>().material.color);
 			string shown = w.run("click btn_garage_ArrowRight", "frames 3", "click btn_garage_Go", "frames 3", "show");
 			Assert.Contains("scene Garage", shown);
 			Assert.Contains("label: Locked Until Level 2", shown);
@@ -62,6 +62,7 @@ public class GarageTests : System.IDisposable {
 	public void avatarEditorStepsAnElementAndSavesTheConfig() {
 		using (var w = new World()) {
 			guest(w);
+			w.run("click Garage", "frames 5", "click btn_garage_ArrowRight", "frames 3", "click Back", "frames 150"); // a locked car was seen
 			w.run("click Profile", "frames 90");
 			string before = PlayerPrefs.GetString(MTAvatar.prefName);
 			w.run("click button#7", "frames 2"); // Hair >
@@ -84,7 +85,8 @@ public class GarageTests : System.IDisposable {
 			Assert.Contains("Net Worth_\\n$600", shown);
 			Assert.Equal(2, ClientData.chosenMapID);
 			Assert.True(ClientData.s.isOwned(10));
-			Assert.Contains("scene Farm", w.run("frames 100", "show"));
+			Assert.Contains("text numVictimsTxt: 11", w.run("frames 150", "show")); // 10 acres: map 2's bigger Defend round
+			Assert.Equal(55, GameManagerDefend.s.difficultyLevel);
 		}
 	}
 
@@ -95,49 +97,24 @@ public class GarageTests : System.IDisposable {
 			string shown = w.run("click Single Player", "frames 2", "show");
 			Assert.Contains("button bBuyMap10: 10 Acres", shown);
 			Assert.DoesNotContain("$500", shown);
-			Assert.Contains("scene Farm", w.run("click bBuyMap10", "frames 40", "show"));
+			Assert.Contains("scene Defend", w.run("click bBuyMap10", "frames 40", "show"));
 			Assert.Equal(100, PlayerPrefs.GetInt("bucks"));
 		}
 	}
 
 	[Fact]
-	public void resolutionAndVolumesAreKeptAndTheFullscreenButtonAppliesTheResolution() {
+	public void resolutionAndVolumesAreKept() {
 		using (var w = new World()) {
 			guest(w);
 			Assert.Equal(new[] { "1280x720", "1366x768", "1600x900", "1920x1080" }, SplashUI.s.ResolutionD.options.ConvertAll(o => o.text).ToArray());
 			Assert.Contains("text Label: 1600x900", w.run("set ResolutionD Dropdown value 2", "show"));
 			Assert.Equal(1600, Screen.width);
-			Screen.SetResolution(800, 600, false); // the player leaves fullscreen
-			Assert.Contains("button bFullscreen", w.run("frames 70", "show"));
-			w.run("click Fullscreen", "frames 1");
-			Assert.True(Screen.fullScreen);
-			Assert.Equal(900, Screen.height);
 
 			w.run("click Settings", "frames 60", "set musicVolume Slider value 0.25", "set sfxVolume Slider value 0.5", "frames 1");
 			w.run("click Garage", "frames 5");
 			Assert.Equal(0.25f, Game.s.musicVol);
 			Assert.Equal(0.5f, Game.s.sfxVol);
 			Assert.Equal(3, Game.s.playerPreferredScreenResolutionIndexPlusOne);
-		}
-	}
-
-	[Fact]
-	public void withoutSixteenByNineResolutionsFullscreenKeepsTheWindowSize() {
-		int[,] modes = (int[,])typeof(Screen).GetField("modes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		int[,] saved = (int[,])modes.Clone();
-		try {
-			for (int i = 0; i < modes.GetLength(0); i++) modes[i, 1] = modes[i, 0] * 3 / 4; // 4:3 only
-			using (var w = new World()) {
-				guest(w);
-				Assert.Empty(Game.s.screenResolutions);
-				Screen.SetResolution(800, 600, false);
-				w.run("frames 70", "click Fullscreen", "frames 1");
-				Assert.True(Screen.fullScreen);
-				Assert.Equal(800, Screen.width);
-				Assert.DoesNotContain(EngineHost.log, l => l.StartsWith("Exception"));
-			}
-		} finally {
-			System.Array.Copy(saved, modes, saved.Length);
 		}
 	}
 

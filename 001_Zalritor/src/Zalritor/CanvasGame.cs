@@ -50,9 +50,13 @@ namespace Zalritor
 
             txtClock.text = string.Empty;
 
-            // The click listener serves the button whenever it shows; it starts hidden in fullscreen.
-            bFullscreen.onClick.AddListener(() => { setFullScreen(); });
-            if (!Game.fullscreenBtnEnabled || Screen.fullScreen)
+            // The click listener is attached only when the button starts out visible. Otherwise
+            // the button is hidden.
+            if (Game.fullscreenBtnEnabled && !Screen.fullScreen)
+            {
+                bFullscreen.onClick.AddListener(() => { setFullScreen(); });
+            }
+            else
             {
                 bFullscreen.gameObject.SetActive(false);
             }

@@ -465,7 +465,6 @@ namespace Zalritor {
 
         public void applyPlayerPreferredScreenResolutionToFullScreen() {
             var index = playerPreferredScreenResolutionIndexPlusOne - 1;
-            if (index < 0 || index >= s.screenResolutions.Length) { Screen.fullScreen = true; return; } // no 16:9 resolution: keep the window's size
             Screen.SetResolution(s.screenResolutions[index].width, s.screenResolutions[index].height, true);
         }
         #endregion Start

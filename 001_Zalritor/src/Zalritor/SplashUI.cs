@@ -81,11 +81,12 @@ namespace Zalritor {
 				bSingleplayer.onClick.AddListener(() => {setTab("Multiplayer");});
 			}
 
-			bFullscreen.onClick.AddListener(() =>{ // also for the button slowUpdate shows later
-				g.applyPlayerPreferredScreenResolutionToFullScreen();
-				bFullscreen.gameObject.SetActive(false);
-			});
-			if(!Game.fullscreenBtnEnabled || Screen.fullScreen){
+			if(Game.fullscreenBtnEnabled && !Screen.fullScreen){
+				bFullscreen.onClick.AddListener(() =>{
+					g.applyPlayerPreferredScreenResolutionToFullScreen();
+					bFullscreen.gameObject.SetActive(false);
+				});
+			}else{
 				bFullscreen.gameObject.SetActive(false);
 			}
 		
