@@ -1,4 +1,4 @@
-// The procedural maps (one per road type) on the MapMagic stand-in, and the sky's day and night: MapManager with
+// The procedural maps (one per road type, and the planet world) on the MapMagic stand-in, and the sky's day and night: MapManager with
 // ProcRoad and its zone, the MapMagic graph, the uSky time, the night textures and the sun slider, on the map base.
 using UnityEngine;
 using MapMagic;
@@ -15,7 +15,7 @@ namespace Zalritor.Host {
 		public static void registerWorld() {
 			windowsMat = new Material(null) { name = "windows" };
 			zonePrefabs = new ZonePrefabs {
-				buildings = new[] { EngineHost.prefab("House", g => building(g, false)) },
+				buildings = new[] { EngineHost.prefab("House", g => building(g, false)), EngineHost.prefab("Tower", g => building(g, false)) },
 				victimHomes = new[] { EngineHost.prefab("VictimHome", g => building(g, true)) },
 				lamps = new[] { EngineHost.prefab("Lamp", g => {
 					g.AddComponent<Light>();
@@ -26,6 +26,7 @@ namespace Zalritor.Host {
 			EngineHost.registerScene("WorldInfinite", () => buildWorld("WorldInfinite", RoadType.Infinite, false));
 			EngineHost.registerScene("WorldCircuit", () => buildWorld("WorldCircuit", RoadType.Circuit, false));
 			EngineHost.registerScene("WorldCity", () => buildWorld("WorldCity", RoadType.City, false));
+			EngineHost.registerScene("WorldPlanet", () => buildWorld("WorldPlanet", RoadType.Circuit, false, true));
 			EngineHost.registerScene(worldMap, () => buildWorld(worldMap, RoadType.Infinite, true));
 		}
 
@@ -43,8 +44,8 @@ namespace Zalritor.Host {
 
 		// The map base (Game with its managers, HUD, camera), the world (MapManager, ProcRoad, the zone, MapMagic) and
 		// the sky. Single-player: the player's car waits frozen until MapManager sets it on the first road; online (the
-		// lobby's map "World") the room's player brings the car.
-		public static void buildWorld(string name, RoadType roadType, bool online) {
+		// lobby's map "World") the room's player brings the car. A planet world bends its tiles round its mgPlanet.
+		public static void buildWorld(string name, RoadType roadType, bool online, bool planet = false) {
 			GameObject gameObj = buildMapBase(name);
 			gameObj.GetComponent<BotManager>().totalBots = 0;
 			gameObj.AddComponent<Paths>();
@@ -68,7 +69,9 @@ namespace Zalritor.Host {
 			map.increaseTerrainSizeByMapID = false;
 			map.terrainHeight = 100;
 			map.terrainHeightRange = 40;
-			map.extendSingleTerrain = roadType != RoadType.Infinite;
+			map.extendSingleTerrain = roadType != RoadType.Infinite && !planet;
+			map.planetMode = planet;
+			if (planet) obj("Planet").AddComponent<mgPlanet>().radius = map.baseTerrainSize / 2; // the tiles' sea level, round the origin
 			map.buildingMinElbowRoom = 10;
 
 			ProcRoad road = put<ProcRoad>(mm);

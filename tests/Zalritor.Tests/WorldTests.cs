@@ -46,7 +46,13 @@ public class WorldTests {
 			GameObject[] houses = named("House(Clone)").Where(h => h.activeInHierarchy && h.GetComponentInParent<TerrainManager>() != null).ToArray();
 			Assert.NotEmpty(houses);
 			Assert.Contains(houses, h => !h.transform.Find("Body").GetComponent<Renderer>().enabled); // mgLOD hides the far ones
-			Assert.Equal(2, EngineHost.log.Skip(logFrom).Count(l => l == "GameManager:StartGame")); // at start and at the first tile, not per tile
+			foreach (GameObject h in houses) { // each on its own tile's ground
+				TerrainManager tm = h.GetComponentInParent<TerrainManager>();
+				Assert.Equal(tm.tilePos.v(), MapManager.s.getTilePosAtWorldPos(h.transform.position).v());
+				Assert.Equal(tm.getHeightAt(h.transform.position), h.transform.position.y, 0);
+			}
+			Assert.Equal(2, EngineHost.log.Skip(logFrom).Count(l => l == "GameManager:StartGame")); // at start and at the centre tile, not per tile
+			Assert.Equal(new[] { "Optimizer: Assigned Terrain: (0.0, 0.0)" }, EngineHost.log.Skip(logFrom).Where(l => l.StartsWith("Optimizer")));
 
 			// neighbouring road tiles share their edge heights
 			TerrainManager a = tiles.First(t => t.containsRoad && tiles.Any(n => n.containsRoad && n.tilePos.v() == t.tilePos.v() + Vector2.up));
@@ -66,11 +72,11 @@ public class WorldTests {
 	[Fact]
 	public void circuitAndCityPaveTheirRoadsOnStitchedTilesAndSetTheCarOnThem() {
 		using (var w = new World("WorldCircuit")) {
-			w.run("frames 300");
+			w.run("set MapManager MapManager randomSeed 2", "frames 300"); // a seed that set the car on the loop's last stretch, beside the old closing chord
 			BezierSpline circuit = GameObject.Find("(0.0, 0.0)").GetComponent<BezierSpline>();
 			Assert.True(circuit.Loop);
 			Assert.Single(named("Road"));
-			Assert.InRange(Enumerable.Range(0, 200).Min(i => Vector3.Distance(car.position, circuit.GetPoint(i / 200f))), 0, 8); // on the road (16 wide)
+			Assert.All(Object.FindObjectsOfType<SuperWheel>(), s => Assert.True(s.onRoad, car.position.ToString()));
 			Assert.InRange(named("Lamp(Clone)").Length, 1, 30);
 			// the tile's eight flat extensions are stitched to it
 			Terrain center = GameObject.Find("(0.0, 0.0)").GetComponent<Terrain>();
@@ -84,6 +90,8 @@ public class WorldTests {
 			Assert.Equal(9, isects.Length);
 			Assert.Equal(8, named("Road").Length);
 			Assert.Contains(isects, i => Vector3.Distance(i.transform.position, car.position) < 8);
+			Assert.NotEmpty(named("Tree(Clone)")); // the tile is finished
+			Assert.NotEmpty(named("Tower(Clone)").Where(t => t.GetComponentInParent<TerrainManager>() != null)); // both kinds of building
 			// the blocks get their houses, beside the roads and not on them
 			GameObject[] houses = named("House(Clone)");
 			string where = string.Join(" ", houses.Select(h => h.transform.position));
@@ -97,12 +105,15 @@ public class WorldTests {
 
 	[Fact]
 	public void planetModeBendsEveryTileOntoThePlanetWithCircuitsAlike() {
-		using (var w = new World("WorldCircuit")) {
-			w.run("set MapManager MapManager planetMode true", "set MapManager MapManager extendSingleTerrain false", "frames 500");
+		using (var w = new World("WorldPlanet")) {
+			w.run("frames 500");
+			Assert.True(Game.s.hasPlanet);
 			Assert.Equal(6, GameObject.Find("Planet 0,0").GetComponent<PlanetManager>().terrainManagers.Count);
 			Assert.Equal(6, Object.FindObjectsOfType<MeshRenderer>().Count(m => m.name.EndsWith("(planet)")));
 			int[] points = Object.FindObjectsOfType<BezierSpline>().Select(s => s.keyPoints.Length).Distinct().ToArray();
 			Assert.Equal(new[] { 25 }, points);
+			foreach (BezierSpline s in Object.FindObjectsOfType<BezierSpline>()) // each circuit round its own tile's centre
+				Assert.All(s.keyPoints, k => Assert.InRange(new Vector2(k.x - 256, k.z - 256).magnitude, 25, 256));
 		}
 	}
 

@@ -580,8 +580,8 @@ namespace Zalritor
             assignEnemiesOfLocalPlayer();
 
             Optimizer optimizer = GetComponent<Optimizer>();
-            if (optimizer && (MapManager.s == null || MapManager.s.terrains != null && MapManager.s.terrains.Count > 0)) // a map's waits for its first tile
-                optimizer.startOptimizer(MapManager.s == null || !MapManager.s.terrains.ContainsKey(Vector3.zero) ? null : MapManager.s.terrains[Vector3.zero].terrain);
+            if (optimizer && (MapManager.s == null || MapManager.s.terrains != null && MapManager.s.terrains.ContainsKey(Vector3.zero))) // a map's waits for its centre tile
+                optimizer.startOptimizer(MapManager.s == null ? null : MapManager.s.terrains[Vector3.zero].terrain);
 
             if (Game.playMode != PlayMode.Arena)
                 return;

@@ -341,7 +341,7 @@ namespace Zalritor{
       tm.applySetMeOnGroundObjs();
 
       tm.setVisible(true);
-      if (!hasStartedGame){ // once, when the first tile is ready, not once per tile
+      if (!hasStartedGame && tm.tilePos.v() == Vector2.zero){ // once, when the centre tile (0,0) is ready, not once per tile
         hasStartedGame = true;
         Game.s.gameManager.startGame();
       }

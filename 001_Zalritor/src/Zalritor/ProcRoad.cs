@@ -158,7 +158,7 @@ namespace Zalritor
 			updateTerrain(terrainManager);
 
             MonoBehaviour.print("CITY is ready to be visible!");
-			terrainManager.setVisible (true);
+			terrainManager.finishedPavingRoads();
 			
 			if(!hasSetCarPos) {
 				if(intersections.Count > 0) {
@@ -278,7 +278,7 @@ namespace Zalritor
 					pathPos.y = buildPos.y;
 
 					if (!MapManager.s.nodeExistsAt (buildPos)) {
-						int zoneID = Random.Range(0, terrainManager.tp.zone.buildings.Length - 1);
+						int zoneID = Random.Range(0, terrainManager.tp.zone.buildings.Length);
 						MapBuilding building = new MapBuilding (buildPos, pathPos, zoneID, terrainManager);
 						terrainManager.queueConstructBuilding (building);
 					}
@@ -415,7 +415,7 @@ namespace Zalritor
 		}
 
 		public void paveCircuit(TerrainManager terrainManager) {
-			Vector3 center = terrainManager.terrain.GetPosition() + terrainManager.terrain.terrainData.size / 2f;
+			Vector3 center = terrainManager.terrain.terrainData.size / 2f; // in the tile's own space, as the spline's points
 			float verticesPerUnit = 0.9f; //greatest "depth" of road into another terrain
 			float smoothness = 0.95f; //smoothness of height transitions
 			float minAlt = 10f;
@@ -457,7 +457,7 @@ namespace Zalritor
 					distMod = Mathf.Lerp(prevDistMod, distMod, 0.6f);
 					prevDistMod = distMod;
 					ctrl = center + dirNorm * distMod * mapManager.terrainSize/2f;
-					maxH = terrainManager.getHeightAt(ctrl);
+					maxH = terrainManager.getHeightAt(ctrl + terrainManager.terrain.GetPosition());
 					if(minH == 0) { minH = maxH; }
 					maxH = Mathf.Lerp(minH, maxH, smoothness);
 					if(maxH < minAlt) { maxH = minAlt; }

@@ -464,7 +464,7 @@ public class RoadPave
 		}
 		float step;
         
-		if (spline.Loop || paveProps.splineSteps == 1) {
+		if (paveProps.splineSteps == 1) {
 			step = 1f / paveProps.splineSteps;
 		}
 		else {

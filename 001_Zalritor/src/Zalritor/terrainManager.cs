@@ -303,7 +303,7 @@ public class TerrainManager : MonoBehaviour
             return Vector3.zero;
         }
 
-        return new Vector3(x / tratio, allHeights[y, x] * maxHeight, y / tratio);
+        return tf.position + new Vector3(x / tratio, allHeights[y, x] * maxHeight, y / tratio);
     }
 
 //=================================================================== <<<<<<< GetHighestPos
