@@ -25,7 +25,7 @@ public class GarageTests : System.IDisposable {
 	public void lockedCarIsRefusedAndTheUnlockedChoiceDrivesTheChosenMap() {
 		using (var w = withPrefs("i\t127.0.0.1-carColor1\t3\n")) { // the guest's kept colour
 			guest(w);
-			w.run("frames 150", "click [ CREATE NEW ]", "frames 2", "click bMap0", "frames 5");
+			w.run("frames 150", "click [ CREATE NEW ]", "frames 2", "click bMap1", "frames 5");
 			Assert.Equal(Color.green, Object.FindObjectOfType<mgCar>().transform.Find("Body").GetComponent<MeshRenderer>().material.color);
 			string shown = w.run("click btn_garage_ArrowRight", "frames 3", "click btn_garage_Go", "frames 3", "show");
 			Assert.Contains("scene Garage", shown);

@@ -17,17 +17,17 @@ public class MenuTests {
 			Assert.Contains("text tNameError:", shown); // both fields empty
 			shown = w.run("type nameField Ann", "type nickField Annie", "click bNameOK", "frames 2", "click bNewGame", "frames 3", "show");
 			Assert.DoesNotContain("button bNewGame", shown);
-			Assert.Contains("text bSPMapName: Farm", shown);
+			Assert.Contains("text bSPMapName: Race", shown);
 			Assert.Contains("button bSPGo: Go\n", shown.Replace("\r", ""));
 			shown = w.run("click bSPPhase2", "frames 2", "show");
 			Assert.Contains("text bSPPhaseLocked:", shown);
 			Assert.Contains("button bSPGo: Go (disabled)", shown);
 			shown = w.run("click bSPRight", "frames 2", "show");
-			Assert.Contains("text bSPMapName: Race", shown);
+			Assert.Contains("text bSPMapName: Farm", shown);
 			Assert.Contains("text bSPMapLocked:", shown);
 			shown = w.run("click bSPLeft", "frames 2", "click bSPPhase1", "frames 2", "click bSPGo", "frames 80", "show");
 			Assert.Contains("scene Garage", shown);
-			Assert.Equal("Farm", Game.chosenMapName);
+			Assert.Equal("Race", Game.chosenMapName);
 			Assert.True(Game.isSinglePlayer);
 		}
 	}

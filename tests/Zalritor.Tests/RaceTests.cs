@@ -37,29 +37,29 @@ public class RaceTests {
 		Assert.Equal("Splash", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
-	// single player, from the main menu: a new player's Race is locked (no race done; the first map has no single-player
-	// finish), so the host's load enters it; the race finished, the Race is open and the menu offers Continue
+	// single player, from New Game: the first map is a race; finished, it opens the next map and phase 2, and the
+	// menu offers Continue
 	[Fact]
-	public void aRaceRunsThroughTheCountdownToResultsRankedInFinishingOrderAndOpensTheRaceMap() {
+	public void aRaceRunsThroughTheCountdownToResultsRankedInFinishingOrderAndOpensTheNextMapAndPhase() {
 		using (var w = new World("Splash")) {
-			Assert.Contains("button bSPGo: Go (disabled)", w.run("frames 5", "click bNewGame", "frames 2", "click bSPRight", "frames 2", "show"));
-			string shown = w.run("load Race", "frames 100", "show");
+			Assert.Contains("text bSPMapName: Race", w.run("frames 5", "click bNewGame", "frames 2", "show"));
+			string shown = w.run("click bSPGo", "frames 80", "click btn_garage_Go", "frames 100", "show");
 			Assert.Contains("gui label: GET READY!", shown);
 			w.run("frames 250");
 			Assert.Equal(GameState.Racing, Game.s.gameState);
 			raceToTheResults(w, "You");
-			shown = w.run("frames 5", "show");
+			shown = w.run("frames 5", "click bSPPhase2", "frames 2", "show");
 			Assert.Contains("text bSPMapName: Race", shown);
-			Assert.DoesNotContain("bSPMapLocked", shown);
+			Assert.DoesNotContain("bSPPhaseLocked", shown);
 			Assert.DoesNotContain("button bSPGo: Go (disabled)", shown);
+			shown = w.run("click bSPPhase3", "frames 2", "show");
+			Assert.Contains("text bSPPhaseLocked:", shown);
+			shown = w.run("click bSPRight", "frames 2", "show");
+			Assert.Contains("text bSPMapName: Farm", shown);
+			Assert.DoesNotContain("bSPMapLocked", shown);
 			shown = w.run("click bSPBack", "frames 2", "show");
 			Assert.Contains("button bContinue: Continue", shown);
 			Assert.DoesNotContain("button bNewGame", shown);
-			w.run("click bContinue", "frames 2");
-			w.run("click bSPGo", "frames 80", "click btn_garage_Go");
-			shown = w.run("frames 100", "show");
-			Assert.Contains("scene Race", shown);
-			Assert.Contains("gui label: GET READY!", shown);
 		}
 	}
 
@@ -82,7 +82,7 @@ public class RaceTests {
 		using (var w = new World("Splash")) {
 			w.run("frames 5", "click Play as Guest");
 			for (int i = 0; i < 100 && !w.run("frames 10", "show").Contains("[ CREATE NEW ]"); i++) { } // logged in, in the lobby
-			w.run("click [ CREATE NEW ]", "frames 2", "click bMap1", "frames 80");
+			w.run("click [ CREATE NEW ]", "frames 2", "click bMap0", "frames 80");
 			Assert.Contains("scene Race", w.run("click btn_garage_Go", "frames 60", "show"));
 			Assert.True(PhotonNetwork.isMasterClient);
 			Assert.Equal("Race", PhotonNetwork.room.CustomProperties["levelName"]);
