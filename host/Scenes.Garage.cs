@@ -19,7 +19,6 @@ namespace Zalritor.Host {
 				r.material = new Material((Shader)null) { name = "ColorMe" };
 				setField(m, "colorRenderers", new[] { r });
 			}
-			EngineHost.registerScene("Garage", buildGarage);
 			EngineHost.registerScene("Profile", buildProfile);
 		}
 

@@ -25,7 +25,10 @@ namespace Zalritor.Host {
 				e.radius = 15;
 				e.force = 30000;
 			});
-			GameObject orb = EngineHost.prefab("DeathOrb", g => put<Orb>(g));
+			GameObject orb = EngineHost.prefab("DeathOrb", g => {
+				put<Orb>(g);
+				g.AddComponent<SphereCollider>().isTrigger = true; // a car that reaches it sucks it in
+			});
 			GameObject nameText = EngineHost.prefab("NameText", g => g.AddComponent<Text>());
 			GameObject[] teamBlasts = { EngineHost.prefab("DamageBlastBlue", null), EngineHost.prefab("DamageBlastRed", null) };
 			GameObject bullet = EngineHost.prefab("Bullet", g => {

@@ -31,6 +31,7 @@ namespace Zalritor.Host {
 			settings.carPrefabs = new GameObject[0];
 			EngineHost.registerScene("Preload", buildPreload);
 			EngineHost.registerScene("Splash", buildSplash);
+			EngineHost.registerScene("Garage", buildGarage); // the game's build order: Preload 0, Splash 1, Garage 2, then the maps
 			registerPrefabs();
 			registerMap();
 			registerWorld();

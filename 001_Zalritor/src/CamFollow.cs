@@ -18,7 +18,7 @@ public class CamFollow : MonoBehaviour {
     }
 
     void FixedUpdate() {
-        tf.position = Vector3.Lerp(tf.position, target.position - target.forward * dist + Vector3.up * height, speed * Time.deltaTime);
+        tf.position = Vector3.Lerp(tf.position, target.position - target.forward * dist + Vector3.up * height, speed);
         tf.LookAt(target.position + Vector3.up * lookUp);
     }
 }

@@ -90,7 +90,7 @@ public class ArenaTests {
 
 	[Fact]
 	public void aTeamDeathmatchKillCountsAndThePauseScreenFreezesTimeAndLeavesTheRoom() {
-		using (World w = toArena("bMap3", 1)) {
+		using (World w = toArena("bMap3", 1, "set BotSpawn-blue Transform position 0,0.3,-60")) { // the bot starts in the gun's range
 			w.run("frames 120");
 			Player bot = BotManager.s.bots[0];
 			for (int i = 0; i < 3000 && bot.isActive; i++) {

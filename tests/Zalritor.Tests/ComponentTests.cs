@@ -45,8 +45,8 @@ public class ComponentTests {
 				"add Holder Transform", "set Holder Transform position 5,0,0",
 				"add Child WorldspaceOnStart", "set Child Transform parent Holder", "set Child Transform localPosition 1,0,0",
 				"frames 60", "find Cam", "find Floater", "find Drift", "find Blend", "find Shrink", "find Child");
-			// CamFollow eases toward (0,4,6) at `speed` per second instead of snapping there at once
-			Assert.Contains("position=(0,2.541,3.811)", line(shown, "Cam"));
+			// CamFollow goes its `speed` fraction of the way to (0,4,6) each step: 1, there at once
+			Assert.Contains("position=(0,4,6)", line(shown, "Cam"));
 			Assert.Contains("position=(0,3,0)", line(shown, "Floater")); // followObj without a parent
 			Assert.Contains("position=(1.812,0,0)", line(shown, "Drift"));
 			Assert.Contains("position=(2,0,0)", line(shown, "Blend"));
@@ -170,12 +170,16 @@ public class ComponentTests {
 	public void trackBrushReachesTheDrawingMaterial() {
 		using (var w = new World("Splash")) {
 			w.run("add Mud MeshRenderer", "set Mud MeshRenderer material MudMat", "add Mud DrawTracksWithMouse",
-				"set Mud DrawTracksWithMouse drawShader TrackShader", "set Mud DrawTracksWithMouse BrushSize 3", "frames 1");
+				"set Mud DrawTracksWithMouse drawShader TrackShader", "set Mud DrawTracksWithMouse BrushSize 3", "add Mud BoxCollider",
+				"set Mud BoxCollider size 20,20,1", "set Mud Transform position 0,0,10", "frames 1", "mouse 960 540 1 down", "frames 1");
 			DrawTracksWithMouse d = GameObject.Find("Mud").GetComponent<DrawTracksWithMouse>();
 			Material draw = (Material)typeof(DrawTracksWithMouse).GetField("drawMat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(d);
 			Assert.Equal(3f, draw.GetFloat("_BrushSize"));
 			Assert.Equal(1f, draw.GetFloat("_Trasparency"));
 			Assert.NotNull(GameObject.Find("Mud").GetComponent<Renderer>().material.GetTexture("_Splat"));
+			Vector3 at = GameObject.Find("db-cubeFollow 1").transform.position; // the right button's marker follows the mouse
+			w.run("mouse 1200 700 1 down", "frames 1");
+			Assert.True(GameObject.Find("db-cubeFollow 1").transform.position.x > at.x + 1);
 		}
 	}
 
@@ -213,6 +217,11 @@ public class ComponentTests {
 				"frames 2", "click SponsorBtn", "click LinkBtn", "click Banner");
 			Assert.Equal(new[] { "http://sponsor.example/", "https://links.example/page", "http://arcadestudio.example" },
 				EngineHost.openedUrls.GetRange(EngineHost.openedUrls.Count - 3, 3).ToArray());
+			string[] banner = { "add Banner MeshRenderer", "add Banner Zalritor.BtnSponsorLink", "frames 1" };
+			w.run("load Garage"); w.run(banner);
+			Assert.NotNull(GameObject.Find("Banner")); // the sponsor button shows in the Garage and goes on the maps
+			w.run("load Farm"); w.run(banner);
+			Assert.Null(GameObject.Find("Banner"));
 		}
 	}
 

@@ -15,13 +15,19 @@ public class DriveTests : System.IDisposable {
 	[Fact]
 	public void throttleSpeedsTheCarUpAndSteeringTurnsIt() {
 		using (var w = farm()) {
-			w.run("set Game BotManager totalBots 0", "frames 30", "axis Vertical 1", "frames 90");
+			const string wheel = "PlayerCar/Collider_WheelFL";
+			w.run("set Game BotManager totalBots 0", "add " + wheel + " AudioSource", "add " + wheel + " WheelEffects", "add " + wheel + " Skidmarks",
+				"set " + wheel + " Skidmarks m_SlipLimit 0.1", "frames 30", "axis Vertical 1", "frames 90");
 			Assert.Matches(@"text CurSpeedTxt: ([2-9]\d|\d{3})", w.run("show"));
 			Transform car = GameObject.Find("PlayerCar").transform;
 			Assert.True(car.position.z > -40);
 			w.run("axis Horizontal 1", "frames 60");
 			Assert.InRange(car.rotation.eulerAngles.y, 15f, 180f);
 			Assert.True(car.position.x > 2);
+			AudioSource skid = GameObject.Find(wheel).GetComponent<AudioSource>();
+			Assert.True(skid.isPlaying); // the turn skids
+			w.run("axis Horizontal 0", "axis Vertical 0", "frames 240");
+			Assert.False(skid.isPlaying); // and its sound stops with the skid
 		}
 	}
 
@@ -30,13 +36,20 @@ public class DriveTests : System.IDisposable {
 		using (var w = farm()) {
 			w.run("frames 150");
 			Player bot = BotManager.s.bots[0];
-			bool died = false;
+			bool died = false, hit = false;
 			for (int i = 0; i < 600 && !died; i++) {
 				Vector3 p = Camera.main.WorldToScreenPoint(bot.tf.position + Vector3.up);
 				w.run(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1} 0 down", p.x, p.y), "frames 1");
 				died = !bot.isActive;
+				if (!hit && (hit = bot.curEntity.health < 100)) // the first shell takes the health it shows, once
+					Assert.Contains("infoTxt(Clone): -" + Mathf.RoundToInt((100 - bot.curEntity.health) * 10) + "\n", w.run("show").Replace("\r", ""));
 			}
 			Assert.True(died);
+			Orb[] orbs = Object.FindObjectsOfType<Orb>(); // the kill drops orbs; the client's car drives into them
+			Vector3 o = orbs[0].transform.position;
+			w.run("set PlayerCar mgCar turboJuice 50", string.Format(CultureInfo.InvariantCulture, "set PlayerCar UnityEngine.Transform position {0},{1},{2}", o.x, o.y, o.z), "frames 2");
+			Assert.Empty(Object.FindObjectsOfType<Orb>());
+			Assert.InRange(((mgCar)Game.s.client.drivingCar).turboJuice, 50f + 10 * orbs.Length - 1, 100f);
 			w.run("mouse 640 360 0 up");
 			Assert.Equal(1, Game.s.client.killsWon);
 			Assert.True(Game.s.client.xpEarned > 0);
@@ -50,7 +63,9 @@ public class DriveTests : System.IDisposable {
 	[Fact]
 	public void botsSpawnAndDrive() {
 		using (var w = farm()) {
-			w.run("frames 300");
+			w.run("frames 150", "mouse 640 360 1 down", "frames 1", "mouse 640 360 1 up", "frames 2");
+			Assert.Single(Object.FindObjectsOfType<ExplosiveMine>()); // the player's right click launches the client's catapult only
+			w.run("frames 147");
 			Assert.Equal(BotManager.s.totalBots, BotManager.s.bots.Count);
 			foreach (Player bot in BotManager.s.bots)
 				Assert.True(bot.curEntity.rb.velocity.magnitude > 5);

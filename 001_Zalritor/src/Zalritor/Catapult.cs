@@ -1,5 +1,5 @@
 /*
- * Runs a vehicle-mounted catapult that fires on the right mouse button. A press, while the owning
+ * Runs a vehicle-mounted catapult that fires on the right mouse button. A press, while the client's
  * vehicle is active and no launch is in progress, restarts the animation and spawns a projectile
  * at launchPos. Until ReleaseProjectile runs after releaseTimeProjectile seconds, Update pins the
  * projectile to launchPos every frame. On release the projectile takes on the vehicle's velocity
@@ -34,7 +34,7 @@ namespace Zalritor {
 		{
 			if(!car.isActive) return;
 
-			if(isLaunchable && Input.GetMouseButtonDown(1))
+			if(isLaunchable && car.player && car.player.isClient && Input.GetMouseButtonDown(1))
 			{
 				beginLaunch();
 			}

@@ -1,8 +1,8 @@
 /*
  * Each physics step reads the wheel's ground contact and compares its forward and sideways slip
  * with a slip limit. Above the limit it has the sibling WheelEffects emit tyre smoke and start the
- * skid sound; below it, the sound stops and the skid trail ends. The audio flag is static, so all
- * wheels share one playing state.
+ * skid sound; below it, the sound stops and the skid trail ends. The wheel's WheelEffects keeps
+ * whether its sound is playing.
  */
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -61,15 +61,15 @@ public class Skidmarks : MonoBehaviour {
 			if (Mathf.Abs (hit.forwardSlip) >= m_SlipLimit || Mathf.Abs (hit.sidewaysSlip) >= m_SlipLimit) {
 				wheelFX.EmitTyreSmoke();
 				
-				// The shared flag keeps several skidding wheels from starting the sound again
-				// while it is already playing.
-				if (!PlayingAudio) {
+				// The wheel effect's flag keeps the sound from starting again while it is
+				// already playing.
+				if (!wheelFX.PlayingAudio) {
 					wheelFX.PlayAudio();
 				}
 				return;
 			}
 			
-			if (PlayingAudio) {
+			if (wheelFX.PlayingAudio) {
 				wheelFX.StopAudio();
 			}
 			

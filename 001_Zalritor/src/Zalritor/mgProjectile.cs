@@ -351,7 +351,7 @@ namespace Zalritor {
                 }
             }
             foreach (Player p in g.botManager.bots) {
-                if (p.teamNameEnum != player.teamNameEnum) {
+                if (p.teamNameEnum != player.teamNameEnum && !enemies.Contains(p)) {
                     enemies.Add(p);
                 }
             }

@@ -224,7 +224,7 @@ namespace UnityEngine
         {
             GameObject g = new GameObject(type.ToString());
             g.AddComponent<MeshFilter>();
-            g.AddComponent<MeshRenderer>();
+            g.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Default-Material" }; // as Unity gives primitives
             if (type == PrimitiveType.Sphere) g.AddComponent<SphereCollider>();
             else g.AddComponent<BoxCollider>();
             return g;
