@@ -8,7 +8,8 @@ using Zalritor;
 // The UniCraft scene from the host's start: building with blocks (J20) and the marching-cubes terrain (J21), on typed input.
 public class VoxelTests {
 	static IEnumerable<string> press(string key) { return new[] { "key " + key + " down", "frames 1", "key " + key + " up", "frames 1" }; }
-	static IEnumerable<string> click(int button = 0) { return new[] { "mouse 640 360 " + button + " down", "frames 1", "mouse 640 360 " + button + " up", "frames 2" }; }
+	// the host's cursor is off the centre (top right): locked by the first click, it stays at the screen's centre, as in Unity
+	static IEnumerable<string> click(int button = 0) { return new[] { "mouse 1200 700 " + button + " down", "frames 1", "mouse 1200 700 " + button + " up", "frames 2" }; }
 	static IEnumerable<string> look(float x, float y) { return new[] { "axis Mouse X " + x, "axis Mouse Y " + y, "frames 1", "axis Mouse X 0", "axis Mouse Y 0", "frames 2" }; }
 
 	// From the start at (8,2,2) facing +z: lock the mouse, look 18.8 degrees down, three cubes in a row (z 7, 6, 5).
@@ -71,6 +72,13 @@ public class VoxelTests {
 			string shown = w.run(press("B").Concat(new[] { "show" }).ToArray());
 			Assert.Contains("text tool7: 7 Blueprint 1", shown);
 			Assert.Null(uc.getSolidBlock(new Vector3(8, 1, 6)));
+
+			// three cubes away from the origin (z 24-26), then B: their blueprint's body stands where they stood, whole
+			w.run(aimAt(new Vector3(8, 1, 25.5f)));
+			w.run(click().Concat(click()).Concat(click()).Concat(press("B")).ToArray());
+			Assert.Null(uc.getSolidBlock(new Vector3(8, 1, 25)));
+			Chunk body = Object.FindObjectsOfType<Chunk>().Single(c => c.isChunkfab && c.transform.position == new Vector3(8, 1, 24));
+			Assert.True(body.GetComponent<MeshFilter>().mesh.vertices.Length > 0);
 		}
 		using (World w = new World("UniCraft", prefs)) {
 			// a cube to build on (a blueprint needs a block to attach to), then Blueprint 1 against its face: 1 + 3 cubes
@@ -78,12 +86,21 @@ public class VoxelTests {
 				.Concat(press("Alpha7")).Concat(click()).ToArray());
 			Assert.Contains("text tool7: 7 Blueprint 1", shown);
 			for (int z = 4; z <= 7; z++) Assert.Equal(BlockType.cube, UniCraft.s.getSolidBlock(new Vector3(8, 1, z)).type);
+
+			// slot 1 holds the wedge (sculpting is off): a wedge against the cubes' near face, the terrain left as it was
+			float ground = groundHeight("Chunk0,0,0");
+			w.run(aimAt(new Vector3(8, 1.1f, 3.5f)));
+			w.run(press("Alpha1").Concat(click()).ToArray());
+			Assert.Equal(BlockType.wedge, UniCraft.s.getSolidBlock(new Vector3(8, 1, 3)).type);
+			Assert.Equal(ground, groundHeight("Chunk0,0,0"));
 		}
 	}
 
 	[Fact]
 	public void aDriverSeatAndFourWheelsMakeACarThatIsEnteredAndDriven() {
+		string prefs;
 		using (World w = new World("UniCraft")) {
+			prefs = w.prefs;
 			buildCraft(w);
 			for (int z = 5; z <= 7; z += 2) {
 				Assert.Equal(BlockType.wheel, UniCraft.s.getBlockAt(new Vector3(6, 1, z)).type);
@@ -93,7 +110,10 @@ public class VoxelTests {
 			Assert.True(shown.Contains("Press 'B' to Build Vehicle"), w.run("find UniPlayer"));
 			// built, the craft drops 3 m onto the terrain: its wheels land hard enough to dig it (SuperWheel.pushTerrain)
 			float ground = groundHeight("Chunk0,0,0");
-			w.run(press("B").Concat(new[] { "frames 60" }).Concat(press("E")).ToArray());
+			// built once: a second B leaves it as it is (no second blueprint) and the prompt offers to enter it
+			shown = w.run(press("B").Concat(new[] { "frames 60" }).Concat(press("B")).Concat(new[] { "show" }).Concat(press("E")).ToArray());
+			Assert.Contains("Press 'E' to Enter Vehicle", shown);
+			Assert.DoesNotContain("Blueprint 2", shown);
 			Assert.NotEqual(ground, groundHeight("Chunk0,0,0"));
 			mgCar car = GameObject.Find("Car").GetComponent<mgCar>();
 			Assert.True(car.isBuilt);
@@ -112,6 +132,19 @@ public class VoxelTests {
 			Assert.True(turned > 10 && turned < 120, "turned right by " + turned);
 			Assert.True(car.transform.position.x > p1.x + 1, "and went right: " + car.transform.position);
 			Assert.True(car.transform.up.y > 0.95f && car.transform.position.y > 0.5f, "upright on the ground: " + car.transform.up + " " + car.transform.position);
+		}
+		// a new session: a seat at (8,1,7), cubes at the origin and beside the seat, then the craft's blueprint (a seat on three
+		// cubes) on that cube: choosing it leaves the origin's cube alone, and its seat takes the place of the old one
+		using (World w = new World("UniCraft", prefs)) {
+			w.run(new[] { "frames 10" }.Concat(click()).Concat(look(0, -9.4f)).Concat(press("Alpha4")).Concat(click()).Concat(press("Alpha2")).ToArray());
+			foreach (Vector3 v in new[] { new Vector3(0, 1, 0.3f), new Vector3(10, 1, 7.3f) }) { w.run(aimAt(v)); w.run(click().ToArray()); }
+			w.run(press("Alpha7").ToArray());
+			Assert.Equal(BlockType.cube, UniCraft.s.getSolidBlock(Vector3.up).type);
+			w.run(aimAt(new Vector3(10, 1.5f, 7.2f)));
+			w.run(click().ToArray());
+			Assert.Single(UniCraft.s.blocks.Values, b => b.type == BlockType.driver);
+			Assert.Equal(new Vector3(10, 3, 7), UniCraft.s.uniPlayer.curDriverBlock.position);
+			Assert.Equal(BlockType.cube, UniCraft.s.getSolidBlock(new Vector3(10, 2, 9)).type);
 		}
 	}
 
@@ -177,8 +210,9 @@ public class VoxelTests {
 			buildCraft(w);
 			w.run(press("B").Concat(new[] { "frames 60" }).Concat(press("E")).Concat(new[] { "frames 30" }).ToArray());
 			float before = groundHeight("Chunk0,0,16");
-			// the left button fires where the mouse points: at the ground some 15 m ahead of the craft
-			w.run("mouse 640 230 0 down", "frames 10", "mouse 640 230 0 up", "frames 30");
+			// the locked cursor stays at the screen's centre (the sky): the right button aims the gun, the mouse pulled down
+			// lowers it onto the ground some 15 m ahead of the craft, and the left button fires
+			w.run("mouse 640 360 1 down", "axis Mouse Y -0.7", "mouse 640 360 0 down", "frames 10", "mouse 640 360 0 up", "axis Mouse Y 0", "mouse 640 360 1 up", "frames 30");
 			Assert.True(GameObject.Find("Chunk0,0,16").GetComponent<DynamicChunk>().isPlayerInfluenced);
 			Assert.NotEqual(before, groundHeight("Chunk0,0,16"));
 		}

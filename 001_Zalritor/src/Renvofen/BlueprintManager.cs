@@ -135,7 +135,11 @@ namespace Renvofen
 				block.rot = (byte)PlayerPrefs.GetInt (blueprintNum + "-" + blockNum + "rot");
 				block.pos += calculatedPos;  //move it to aligned space 
 
-				uc.addBlock (block.pos, Block.RotationTypes [block.rot], ref block, isPhysical, true);
+				if (isPhysical) {
+					uc.addBlock (block.pos, Block.RotationTypes [block.rot], ref block, isPhysical, true);
+				} else {
+					uc.nonPhysicalBlueprint.addBlock (block); // a preview touches no block of the world
+				}
 
 				block.isPlayerCreated = true;
 			}

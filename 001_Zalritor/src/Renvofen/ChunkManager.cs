@@ -368,11 +368,13 @@ namespace Renvofen
       print("buildChunkfabFromBlocks: "+connectedBlocks.Count);
 
       isBuildingChunkfab = true;
-      var go = Instantiate(chunkPrefab, Vector3.zero, Quaternion.identity);
+      // the chunkfab stands at its blocks' lowest corner: its cells hold the blocks from there
+      Vector3 at = connectedBlocks.Select(b => b.pos).DefaultIfEmpty().Aggregate(Vector3.Min);
+      var go = Instantiate(chunkPrefab, at, Quaternion.identity);
       var chunk = go.GetComponent<Chunk>();
       chunk.isChunkfab = true;
       go.name = "Chunkfab";
-      go.transform.position = Vector3.zero;
+      go.transform.position = at;
       go.GetComponent<MeshCollider>().convex = true;
 
       chunk.addBlocks(connectedBlocks);

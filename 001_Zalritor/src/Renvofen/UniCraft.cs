@@ -244,6 +244,7 @@ namespace Renvofen {
                     blueprintManager.saveNewBlueprint (curBlueprint, null);
                 }
             }
+            if (type == ChunkfabType.ToolGhost) return; // a preview touches no block of the world
             foreach (Block subblock in allConnectedBlocks) {
                 removeBlock (subblock, false, false, true);
             }
@@ -584,7 +585,7 @@ namespace Renvofen {
 
         public void removeBlockObj (Transform objTF) {
             Vector3 objPos = objTF.position;
-            removeBlock (objTF.GetComponent<Block> (), false, false, true);
+            removeBlock (getBlockAt (objPos), false, false, true);
             Destroy (objTF.gameObject);
         }
 

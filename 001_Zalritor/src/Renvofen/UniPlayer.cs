@@ -277,6 +277,7 @@ namespace Renvofen
 		void buildBlueprint ()
 		{
 			if( entryCar ) {
+				if( entryCar.isBuilt ) return; // a built craft is not built again
 
 				print("buildBlueprint:entryCar: " + entryCar.transform);
 				uc.chunkCollapseToPrefab(inChunk, entryCar.tf, UniCraft.ChunkfabType.Car, true);
@@ -298,6 +299,7 @@ namespace Renvofen
 				entryCar.init();
 
 				entryCar.transform.Translate(0, 3, 0);
+				txtPressKey.text = "Press 'E' to Enter Vehicle";
 
 			} else {
 
@@ -491,7 +493,7 @@ namespace Renvofen
 				inChunkPos = inChunk.pos;
 			}
 			
-			if( renvofenMode && curToolSlotNum == 1 ) {
+			if( renvofenMode && curBlockType == BlockType.terraform ) {
 				if( Mathf.Abs(Input.mouseScrollDelta.y) != 0 ) {
 					toolRadius += Input.mouseScrollDelta.y * 0.25f;
 					toolRadius = Mathf.Clamp(toolRadius, 0.75f, 12);
@@ -505,7 +507,7 @@ namespace Renvofen
 				bool forceTerramorph = Input.GetKey(KeyCode.T);
 
 				if( renvofenMode ) {
-					if( forceTerramorph || curToolSlotNum == 1 ) {
+					if( forceTerramorph || curBlockType == BlockType.terraform ) {
 						if( Input.GetMouseButton(0) ) {
 							isSculpting = true;
 							Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
@@ -518,7 +520,7 @@ namespace Renvofen
 						}
 					}
 
-					if( forceTerramorph || curToolSlotNum == 1 ) {
+					if( forceTerramorph || curBlockType == BlockType.terraform ) {
 						if( Input.GetMouseButton(1) ) {
 							isSculpting = true;
 							Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);

@@ -111,7 +111,8 @@ namespace UnityEngine
             get { return held.Count > 0 || mouseHeld[0] || mouseHeld[1] || mouseHeld[2]; }
         }
 
-        public static Vector3 mousePosition { get { return mouse; } }
+        // a locked cursor stays at the screen's centre, as in Unity
+        public static Vector3 mousePosition { get { return Cursor.lockState == CursorLockMode.Locked ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0f) : mouse; } }
         public static Vector2 mouseScrollDelta { get { return new Vector2(0f, axis("Mouse ScrollWheel")); } }
 
         public static float GetAxis(string axisName) { return axis(axisName); }
