@@ -1,5 +1,5 @@
 // The race map (Race): the circuit's path points (Paths), the stoplight, the start and finish prefabs with the finish box,
-// the race HUD (CanvasRace) and the shared results panel; Game runs GameManagerRace. Cars, bots and debris come from Scenes.Map.
+// the race HUD (CanvasRace), the shared results panel and the pause menu; Game runs GameManagerRace. Cars, bots and debris come from Scenes.Map.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -74,6 +74,7 @@ namespace Zalritor.Host {
 			bots.botSpawnDelay = 0;
 			bots.forceCarChoiceNum = 1;
 			debrisAndChat(gameObj, canvas);
+			pauseMenu(); // the race's MENU opens it
 
 			// the road generator lays the path points when the map wakes (RoadPave); here the oval does
 			GameObject paths = obj("Paths");

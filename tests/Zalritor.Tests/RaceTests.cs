@@ -27,7 +27,7 @@ public class RaceTests {
 		Assert.Equal(GameState.FinishRace, Game.s.gameState);
 		Assert.Contains(me, finished);
 		Assert.True(finished.Count > 1, "no bot finished ahead");
-		string results = w.run("frames 2", "show");
+		string results = w.run("frames 700", "show"); // past the arena's 10 s to a next round: the results wait for the player
 		List<string> names = Regex.Matches(results, @"text Text_Name: (.*)").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList();
 		Assert.Equal(finished, names.Take(finished.Count));
 		Assert.Equal(Game.totalRacers, names.Count);
@@ -63,19 +63,28 @@ public class RaceTests {
 		}
 	}
 
-	// online: the lobby's CREATE NEW makes a race room that the garage's Go enters; the client hosts it
+	// online: the lobby's CREATE NEW makes a race room that the garage's Go enters; the client hosts it; the race's MENU
+	// opens the pause menu; back from the results the room is left and a new one is raced
 	[Fact]
 	public void aRaceRoomCreatedInTheLobbyRunsFromTheGarageToTheClientsRank() {
 		using (var w = new World("Splash")) {
 			w.run("frames 5", "click Play as Guest");
 			for (int i = 0; i < 100 && !w.run("frames 10", "show").Contains("[ CREATE NEW ]"); i++) { } // logged in, in the lobby
-			w.run("click [ CREATE NEW ]", "frames 2", "click bMap1", "frames 80");
-			Assert.Contains("scene Race", w.run("click btn_garage_Go", "frames 60", "show"));
-			Assert.True(PhotonNetwork.isMasterClient);
-			Assert.Equal("Race", PhotonNetwork.room.CustomProperties["levelName"]);
-			w.run("frames 320");
-			Assert.Equal(GameState.Racing, Game.s.gameState);
-			raceToTheResults(w, "Guest1");
+			for (int round = 0; round < 2; round++) {
+				w.run("click [ CREATE NEW ]", "frames 2", "click bMap1", "frames 80");
+				Assert.Contains("scene Race", w.run("click btn_garage_Go", "frames 60", "show"));
+				Assert.True(PhotonNetwork.isMasterClient);
+				Assert.Equal("Race", PhotonNetwork.room.CustomProperties["levelName"]);
+				w.run("frames 320");
+				Assert.Equal(GameState.Racing, Game.s.gameState);
+				string menu = w.run("click MENU", "frames 2", "show");
+				Assert.Contains("gui texture: toLobby", menu);
+				Assert.DoesNotContain("has no receiver", menu);
+				w.run("click MENU", "frames 2");
+				raceToTheResults(w, "Guest1");
+				Assert.False(PhotonNetwork.inRoom);
+				w.run("frames 200");
+			}
 		}
 	}
 }

@@ -189,7 +189,8 @@ namespace Zalritor {
 			showingResults = false;
 			// Restores normal time before loading, since showing results left it at 0.
 			Time.timeScale = 1f;
-            SceneManager.LoadScene("Splash");
+			if (PhotonNetwork.room != null) Game.s.gameManager.LeaveRoom(); // online: leaves the room, then loads Splash
+            else SceneManager.LoadScene("Splash");
 		}
 
 		#endregion

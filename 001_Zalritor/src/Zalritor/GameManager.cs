@@ -1332,7 +1332,7 @@ namespace Zalritor
                 }
             }
 
-            if(Game.isSinglePlayer && !dbResultsScreen)
+            if((Game.isSinglePlayer || Game.playMode == PlayMode.Race) && !dbResultsScreen)
             {
                 print ("SINGLEPLAYER: ignoring countdown, waiting for player continue");
                 yield break;

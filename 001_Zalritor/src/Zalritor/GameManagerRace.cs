@@ -515,7 +515,7 @@ namespace Zalritor {
     void OnGUI() {
       //---------
       if (GUI.Button(new Rect(0, 0, 50, 24), "MENU")){
-        g.cam.gameObject.SendMessage("toggleVisibleOptionMenu");
+        PauseMenu.s.toggleVisibleOptionMenu();
       }
 
 
