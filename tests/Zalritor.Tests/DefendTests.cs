@@ -11,21 +11,34 @@ public class DefendTests : System.IDisposable {
 		Game.isSinglePlayer = false;
 	}
 
+	// Two cows, each carried into the escape zone, each flown away by its own jet: the truck is back to its empty weight
+	// after each delivery, the cow count drops as each jet leaves, and the last rescue ends the round with its results.
 	[Fact]
-	public void aCowCarriedIntoTheEscapeZoneIsRescuedByTheJetAndPaysBucks() {
+	public void twoCowsCarriedIntoTheEscapeZoneAreFlownAwayByTwoJetsAndTheRoundEndsWithResults() {
 		using (var w = new World("Defend")) {
+			w.run("set Game GameManagerDefend totalVictims 2", "set Game BotManager totalBots 0"); // no UFO: the round ends by the rescues
 			string shown = w.run("frames 5", "show");
-			Assert.Contains("text numVictimsTxt: 6", shown);
+			Assert.Contains("text numVictimsTxt: 2", shown);
 			Assert.Contains("text numBucksTxt: $0", shown);
 			mgCar car = Game.s.client.drivingCar;
-			for (int i = 0; i < 30 && car.passengers.Count == 0; i++) w.run("frames 60"); // a cow runs to the car and jumps in
-			Assert.Single(car.passengers);
-			w.run("axis Vertical 1"); // drive north, past the barns, into the VictimEscapeZone
-			for (int i = 0; i < 20 && GameManagerDefend.s.numVictimsRescued == 0; i++) w.run("frames 30");
+			float emptyMass = car.rb.mass;
+			for (int rescued = 1; rescued <= 2; rescued++) {
+				for (int i = 0; i < 30 && car.passengers.Count == 0; i++) w.run("frames 60"); // a cow runs to the car and jumps in
+				Assert.Single(car.passengers);
+				w.run("axis Vertical 1"); // drive north, past the barns, into the VictimEscapeZone
+				for (int i = 0; i < 60 && car.passengers.Count > 0; i++) w.run("frames 5");
+				Assert.Equal(emptyMass, car.rb.mass);
+				for (int i = 0; i < 20 && GameManagerDefend.s.numVictimsRescued < rescued; i++) w.run("axis Vertical 0", "frames 30"); // the cow runs to the jet
+				Assert.Contains("text numRescuedTxt: " + rescued, w.run("show"));
+				w.run("axis Vertical -1");
+				for (int i = 0; i < 60 && car.tf.position.z > 40; i++) w.run("frames 5"); // back toward the barns
+				w.run("axis Vertical 0", "frames 800"); // the jet flies away
+				Assert.Equal("" + (2 - rescued), Object.FindObjectOfType<CanvasDefender>().numVictimsTxt.text); // the HUD count (the results then cover it)
+				Assert.Single(GameManagerDefend.s.escapeVehicles); // gone, and the next jet waits at the airport
+			}
 			shown = w.run("show");
-			Assert.Contains("text numRescuedTxt: 1", shown);
-			Assert.Contains("text numBucksTxt: $100", shown); // 50 + 1 rescued x 50
-			Assert.Equal(100, PlayerPrefs.GetInt("bucks"));
+			Assert.Contains("text resultTxt: All your cows are rescued!", shown);
+			Assert.Contains("text resultRescuedTxt: 2 Rescued = $250", shown); // 50 + 1 x 50, then 50 + 2 x 50
 			Assert.DoesNotContain(EngineHost.log, l => l.StartsWith("Exception"));
 		}
 	}

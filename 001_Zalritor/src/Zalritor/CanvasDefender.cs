@@ -104,7 +104,7 @@ public class CanvasDefender : CanvasGame
     // RESULT
     numEnemiesDestroyedTxt.text = string.Empty+GameManager.s.totalEnemiesKilled+"/"+BotManager.s.maxSpawnCount;
 
-    numVictimsTxt.text = string.Empty+(gmanDefend.totalVictims-gmanDefend.totalVictimsAbducted);
+    numVictimsTxt.text = string.Empty+gmanDefend.victims.Count;
     numRescuedTxt.text = string.Empty+gmanDefend.numVictimsRescued;
     numHomesTxt.text = string.Empty+gmanDefend.victimHomes.Count;
     numLifesTxt.text = string.Empty+gmanDefend.playerLivesRemaining;
@@ -122,7 +122,7 @@ public class CanvasDefender : CanvasGame
 
     int bucks = 0;
 
-    if(gmanDefend.playerLivesRemaining == 0 || gmanDefend.victimHomes.Count == 0 || gmanDefend.victims.Count == 0)
+    if(gmanDefend.playerLivesRemaining == 0 || gmanDefend.victimHomes.Count == 0 || gmanDefend.victims.Count == 0 && gmanDefend.numVictimsRescued < gmanDefend.totalVictims)
     {
       resultVictimsTxt.text = string.Empty+gmanDefend.numVictimsRescued+" Rescued = $"+gmanDefend.totalBucksEarnedForRescues.commas();
       resultRescuedTxt.text = string.Empty;

@@ -110,7 +110,9 @@ namespace Zalritor {
 		}
 
 		public void finishFlyAway (BotBrain botSavior){ //called from SoundManager.s.playSeqVoices3d using onFinish invoke
-			if(numVictimsRescued == totalVictims){
+			foreach(Player passenger in botSavior.player.drivingCar.passengers) victims.Remove(passenger.GetComponent<Victim>()); // saved: gone with the jet
+			canvas.updateStats();
+			if(victims.Count == 0){
 				endRound();//end game
 			}
 			botSavior.player.drivingCar.allPassengersJumpOut(true);

@@ -550,6 +550,7 @@ namespace Zalritor
             }//end foreach
 			
             passengers = new List<Player>();
+            rb.mass = emptyMass;
         }//end allPassengersJumpOut
 
         protected override void explode(InjuryCause deathCause)
@@ -1011,6 +1012,7 @@ namespace Zalritor
                             passenger.GetComponent<Victim>().enterEscapeZone(false);
                         }//end foreach
                         passengers = new List<Player>();
+                        rb.mass = emptyMass;
                     }//end if
                 }//end if
 
