@@ -135,7 +135,7 @@ namespace Zalritor.Host {
 			chat.inputField = obj("chatInput", canvas.transform).AddComponent<InputField>();
 		}
 
-		// Game with its managers, the HUD, the main camera, the ground, the team bases (none on Defend) and the bot spawns.
+		// Game with its managers, the HUD, the main camera, the ground, the team bases and the bot spawns.
 		// The caller adds the player's vehicle (or leaves it to the room) and the vacant car spots.
 		public static GameObject buildMapBase(string name) {
 			mapViewAndGround(new Vector3(0, 10, -80));
@@ -158,20 +158,15 @@ namespace Zalritor.Host {
 			bots.totalBots = 2;
 			debrisAndChat(gameObj, canvas);
 
-			bots.blueSpawnTF = baseTeam("blue", new Vector3(0, 0, 400), name != defendMap);
-			bots.redSpawnTF = baseTeam("red", new Vector3(0, 0, -400), name != defendMap);
+			Vector3 blueBase = name == defendMap ? new Vector3(400, 0, 0) : new Vector3(0, 0, 400); // Defend's rescue jets fly away north: its bases stand east and west
+			bots.blueSpawnTF = baseTeam("blue", blueBase, bots);
+			bots.redSpawnTF = baseTeam("red", -blueBase, bots);
 			return gameObj;
 		}
 
 		// A team base: its trigger, fireworks, team spawn, the aircraft carrier with its runway spawn, and the spot where
 		// BotManager brings in the bots that fight this team's enemies (the client's enemies spawn at the client's team spot).
-		// Defend's map has the spot only: its rescue jets fly away north, over where the blue carrier would stand.
-		static Transform baseTeam(string team, Vector3 pos, bool withBase) {
-			// the client's team spot: 200 units ahead of the client's start, facing it
-			GameObject botSpawn = obj("BotSpawn-" + team);
-			botSpawn.transform.position = new Vector3(0, 0.3f, team == "red" ? 140 : -260);
-			botSpawn.transform.rotation = Quaternion.LookRotation(team == "red" ? Vector3.back : Vector3.forward);
-			if (!withBase) return botSpawn.transform;
+		static Transform baseTeam(string team, Vector3 pos, BotManager bots) {
 			GameObject b = obj("BaseTeam-" + team);
 			b.transform.position = pos;
 			Quaternion facing = Quaternion.LookRotation(-pos.normalized);
@@ -190,6 +185,10 @@ namespace Zalritor.Host {
 			deck.isTrigger = true;
 			deck.size = new Vector3(20, 10, 120);
 			obj("spawnPos", b.transform).transform.localPosition = new Vector3(60, 0.3f, -50);
+			// the client's team spot: 200 units ahead of the client's start, facing it
+			GameObject botSpawn = obj("BotSpawn-" + team);
+			botSpawn.transform.position = new Vector3(0, 0.3f, team == "red" ? 140 : -260);
+			botSpawn.transform.rotation = Quaternion.LookRotation(team == "red" ? Vector3.back : Vector3.forward);
 			return botSpawn.transform;
 		}
 
