@@ -91,7 +91,7 @@ public class WorldTests {
 			Assert.Equal(8, named("Road").Length);
 			Assert.Contains(isects, i => Vector3.Distance(i.transform.position, car.position) < 8);
 			Assert.NotEmpty(named("Tree(Clone)")); // the tile is finished
-			Assert.NotEmpty(named("Tower(Clone)").Where(t => t.GetComponentInParent<TerrainManager>() != null)); // both kinds of building
+			Assert.Contains(named("Tower(Clone)"), t => t.GetComponentInParent<TerrainManager>() != null); // both kinds of building
 			// the blocks get their houses, beside the roads and not on them
 			GameObject[] houses = named("House(Clone)");
 			string where = string.Join(" ", houses.Select(h => h.transform.position));
