@@ -14,7 +14,6 @@ public class Skidmarks : MonoBehaviour {
 
 	[SerializeField] private float m_SlipLimit;
 
-	public static bool PlayingAudio;
 	public bool isMudWater;
 	
 	public float	skidmarkWidth	= 1;
