@@ -58,12 +58,14 @@ public class VoxelTests {
 			UniCraft uc = UniCraft.s;
 			for (int z = 5; z <= 7; z++) Assert.Equal(BlockType.cube, uc.getSolidBlock(new Vector3(8, 1, z)).type);
 			Assert.True(vertexCount("0:0:0 Chunk") > 0);
+			Mesh drawn = GameObject.Find("0:0:0 Chunk").GetComponent<MeshFilter>().sharedMesh;
 
 			// a corner on the first cube, turned one step with the wheel
 			w.run(press("Alpha3").Concat(new[] { "axis Mouse ScrollWheel 1", "frames 1", "axis Mouse ScrollWheel 0" }).Concat(click()).ToArray());
 			Block corner = uc.getSolidBlock(new Vector3(8, 2, 5));
 			Assert.Equal(BlockType.corner, corner.type);
 			Assert.Equal(1, corner.rot);
+			Assert.True(drawn == null, "a redraw destroys the chunk's previous mesh");
 
 			// the heat ray (right button) vaporises it
 			w.run(press("Alpha2").Concat(new[] { "mouse 640 360 1 down", "frames 20", "mouse 640 360 1 up", "frames 2" }).ToArray());
@@ -183,6 +185,36 @@ public class VoxelTests {
 	}
 
 	[Fact]
+	public void aBlueprintIsBuiltWhereNoChunkIsBuiltYetAndItsBlocksLeaveTheirChunk() {
+		using (World w = new World("UniCraft")) {
+			// the player moved where the chunk updater has built no chunk yet, then B
+			w.run(cubes);
+			w.run(new[] { "set UniPlayer Transform position 8,2.2,40", "frames 1" }.Concat(press("B")).ToArray());
+			Assert.Contains("text tool7: 7 Blueprint 1", w.run("show"));
+			Assert.Null(UniCraft.s.getSolidBlock(new Vector3(8, 1, 6)));
+			Assert.False(GameObject.Find("0:0:0 Chunk").GetComponent<MeshRenderer>().enabled, "the cubes' chunk shows them no more");
+		}
+	}
+
+	[Fact]
+	public void theTwoByTwoGridPlacesFourBlocksAsItsGhostShows() {
+		using (World w = new World("UniCraft")) {
+			// a cube on the 2x2 grid (quantizeGrid 2, its ghost scaled 2x2): four cubes, not nine
+			w.run(new[] { "set UniPlayer UniPlayer quantizeGrid 2", "frames 10" }.Concat(click()).Concat(look(0, -9.4f)).Concat(press("Alpha2")).Concat(click()).ToArray());
+			Assert.Equal(4, UniCraft.s.blocks.Values.Count(b => b.type == BlockType.cube));
+		}
+	}
+
+	[Fact]
+	public void chunksBuiltWithoutMeshesKeepTheirGroundBlocks() {
+		using (World w = new World("UniCraft")) {
+			// ground on and meshes off (editor settings): the chunk's grid keeps the ground blocks it was built with
+			w.run("set ChunkManager ChunkManager buildGround true", "set UniCraft UniCraft buildMeshes false", "frames 5");
+			Assert.Same(UniCraft.s.getBlockAt(new Vector3(3, 0, 3)), GameObject.Find("0:0:0 Chunk").GetComponent<Chunk>().blocks[3, 0, 3]);
+		}
+	}
+
+	[Fact]
 	public void theTerrainBuildsAroundTheCameraIsDugAndScrolls() {
 		using (World w = new World("UniCraft")) {
 			w.run("frames 5");
@@ -195,10 +227,12 @@ public class VoxelTests {
 			Assert.NotEqual(before, groundHeight("Chunk0,0,0"));
 			Assert.True(GameObject.Find("Chunk0,0,0").GetComponent<DynamicChunk>().isPlayerInfluenced);
 
-			// walking 20 m along +x moves the chunk window along
+			// walking 20 m along +x moves the chunk window along: the chunks left behind go with their meshes
 			float x0 = TerraGen.s.worldStartPosition.x;
+			Mesh left = GameObject.Find("Chunk-48,0,0").GetComponent<MeshFilter>().sharedMesh;
 			w.run(look(0, 11.5f).Concat(new[] { "key D down", "frames 150", "key D up", "frames 10" }).ToArray());
 			Assert.True(TerraGen.s.worldStartPosition.x > x0);
+			Assert.True(left == null, "the disposed chunk's mesh is destroyed");
 			Assert.Equal(36, Object.FindObjectsOfType<DynamicChunk>().Length);
 			Assert.All(Object.FindObjectsOfType<DynamicChunk>(), c => Assert.True(c.isDrawn, c.name + " has no mesh"));
 		}

@@ -112,7 +112,7 @@ namespace Renvofen {
 		void slowUpdate(){
 			foreach (BlockState blockState in blockStates.Values) {
 				if(blockState.celsius > ambientCelsius){
-				blockState.celsius = Mathf.Lerp(blockState.celsius,ambientCelsius,Time.deltaTime*4f);
+				blockState.celsius = Mathf.Lerp(blockState.celsius,ambientCelsius,0.1f*4f); // invoked every 0.1 s (Start)
 				}
 			}
 		}

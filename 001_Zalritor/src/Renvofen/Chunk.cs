@@ -90,7 +90,7 @@ namespace Renvofen
       {
         redrawBlocks(withDelay && !isPlayerInfluenced);
       }
-      else
+      else if (!inited) // (the blocks just added stay)
       {
         init();
       }
@@ -372,8 +372,8 @@ namespace Renvofen
                   if (leftBlock != null && rightBlock != null &&
                       leftBlock.type != BlockType.cube && rightBlock.type != BlockType.cube)
                   {
-                    if (leftBlock.type == BlockType.wedge && leftBlock.rot == 3 || leftBlock.type == BlockType.corner
-                    && leftBlock.rot == 2 && (rightBlock.type == BlockType.wedge && rightBlock.rot == 2 ||
+                    if ((leftBlock.type == BlockType.wedge && leftBlock.rot == 3 || leftBlock.type == BlockType.corner
+                    && leftBlock.rot == 2) && (rightBlock.type == BlockType.wedge && rightBlock.rot == 2 ||
                     rightBlock.type == BlockType.corner && rightBlock.rot == 2))
                     {
                       addGroundBlock(os_x, y, os_z, BlockType.tridge, 2);
@@ -716,6 +716,7 @@ namespace Renvofen
         // Assign to Mesh and Collider
         if (mdata.worldVertices.Count == 0)
         {
+          Destroy(mesh); // unused
           setEnabled(false);
           isDrawing = false;
           yield break; // exit coroutine immediately
@@ -728,7 +729,8 @@ namespace Renvofen
         mesh.RecalculateNormals();
         mesh.SetColors(mdata.colors);
 
-        // Set Mesh:
+        // Set Mesh (the previous draw's mesh goes):
+        Destroy(GetComponent<MeshFilter>().sharedMesh);
         GetComponent<MeshFilter>().mesh = mesh;
 
         // Set collider for strongholds and inner-dungeon
@@ -741,6 +743,10 @@ namespace Renvofen
         setEnabled(true);
 
         isDrawing = false;
+      }
+      else
+      {
+        redrawQueued = true; // drawn again after the running draw (LateUpdate)
       }
     }
   }

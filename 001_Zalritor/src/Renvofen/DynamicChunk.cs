@@ -54,6 +54,7 @@ namespace Renvofen
             // the local densities array.
             WorldMeshGenerator.FillMesh(ref mesh, (int)transform.position.x, (int)transform.position.y, (int)transform.position.z, terraGen, size, height, surfaceCrossValue);
 
+            Destroy(meshFilter.sharedMesh); // the previous build's
             meshFilter.mesh = mesh;
             // The collider shares the rendered mesh, so collision matches each rebuild.
             meshCollider.sharedMesh = meshFilter.mesh;
@@ -92,6 +93,7 @@ namespace Renvofen
 
         public void Dispose()
         {
+            Destroy(meshFilter.sharedMesh);
             Destroy(gameObject);
         }
 

@@ -85,6 +85,7 @@ namespace Renvofen {
 		
 		public void Dispose()
 		{
+			GameObject.Destroy(chunkMesh);
 			chunkMesh = null;
 			GameObject.Destroy(meshGameObject);
 		}

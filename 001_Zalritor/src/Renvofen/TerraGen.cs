@@ -174,8 +174,8 @@ namespace Renvofen
         {
             int worldX = Mathf.RoundToInt(x - worldStartPosition.x);
             int worldZ = Mathf.RoundToInt(z - worldStartPosition.z);
-            int chunkX = Mathf.RoundToInt((worldX) / chunkSize);
-            int chunkZ = Mathf.RoundToInt((worldZ) / chunkSize);
+            int chunkX = Mathf.FloorToInt(worldX / (float)chunkSize);
+            int chunkZ = Mathf.FloorToInt(worldZ / (float)chunkSize);
 
             if (chunkX >= 0 && chunkX < viewDist && y >= 0 && y < chunkHeight && chunkZ >= 0 && chunkZ < viewDist)
             {
@@ -194,10 +194,10 @@ namespace Renvofen
         {
             int worldX = Mathf.RoundToInt(x - worldStartPosition.x);
             int worldZ = Mathf.RoundToInt(z - worldStartPosition.z);
-            int chunkX = Mathf.RoundToInt(worldX / chunkSize);
-            int chunkZ = Mathf.RoundToInt(worldZ / chunkSize);
+            int chunkX = Mathf.FloorToInt(worldX / (float)chunkSize);
+            int chunkZ = Mathf.FloorToInt(worldZ / (float)chunkSize);
 
-            if (chunkX >= 0 && chunkX < viewDist && chunkZ >= 0 && chunkZ < viewDist)
+            if (chunkX >= 0 && chunkX < viewDist && y >= 0 && y < chunkHeight && chunkZ >= 0 && chunkZ < viewDist)
             {
                 worldChunks[chunkX, chunkZ].setDensity(Mathf.RoundToInt(x - worldStartPosition.x) % chunkSize, y,
                     Mathf.RoundToInt(z - worldStartPosition.z) % chunkSize, value, false);
@@ -220,7 +220,7 @@ namespace Renvofen
                 }
             }
 
-            if (uc.worldSizeLimit == 0) // no movement of chunks if we have world limits
+            if (uc.worldSizeLimit == 0 && worldChunks != null) // no movement of chunks if we have world limits (or no chunks)
             {
                 Vector3 posStart = GetPotentialStartPosition();
 

@@ -246,9 +246,9 @@ namespace Renvofen {
             }
             if (type == ChunkfabType.ToolGhost) return; // a preview touches no block of the world
             foreach (Block subblock in allConnectedBlocks) {
-                removeBlock (subblock, false, false, true);
+                removeBlock (subblock, false, true, true); // (their chunks are drawn without them: not only the player's chunk holds them)
             }
-            chunk.redrawBlocks (false);
+            if (chunk != null) chunk.redrawBlocks (false); // (the player may stand where no chunk is)
             curBlueprint.clear ();
             nonPhysicalBlueprint.clear ();
         }
@@ -358,7 +358,7 @@ namespace Renvofen {
                 newInst = (GameObject) Instantiate (blockPrefabs[3], pos, rot);
                 makePrefab = false;
                 if (isPhysical) {
-                    newInst.transform.parent = nearChunk.tf;
+                    newInst.transform.parent = nearChunk != null ? nearChunk.tf : worldTF; // (as a prefab block where no chunk is)
                     newInst.transform.name = newInst.GetComponent<BlockObj> ().name;
                 }
                 pos = newInst.transform.position;
@@ -433,7 +433,7 @@ namespace Renvofen {
             }
 
             if (makePrefab) {
-                Transform nearHolder = chunkManager.getChunkContaining (pos).transform;
+                Transform nearHolder = nearChunk != null ? nearChunk.transform : null;
                 if (nearHolder == null) {
                     nearHolder = worldTF;
                 }
@@ -590,7 +590,7 @@ namespace Renvofen {
         }
 
         public int getHeight (Vector3 v3) {
-            return getHeight ((int) v3.x, (int) v3.y);
+            return getHeight ((int) v3.x, (int) v3.z);
         }
 
         public int getHeight (Vector2 v2) {

@@ -304,7 +304,7 @@ namespace Renvofen
 			} else {
 
 				Transform BPTF = new GameObject("Blueprint").transform;
-				BPTF.parent = inChunk.transform;
+				BPTF.parent = inChunk != null ? inChunk.transform : uc.worldTF; // (the player may stand where no chunk is)
 				BPTF.transform.localPosition = Vector3.zero;
 
 				uc.chunkCollapseToPrefab(inChunk, BPTF, UniCraft.ChunkfabType.Blueprint, true);
@@ -764,7 +764,7 @@ namespace Renvofen
 										b.isPlayerCreated = true;
 										uc.addBlock( blockPos, toolPosTF.rotation, ref b, updateMesh, doStats );
 									} else {
-										foreach( Vector3 v in Block.flatDirection9Vs ) {
+										foreach( Vector3 v in Block.flatDirectionSquare4Vs ) {
 											Block b = new Block(1, curBlockType);
 											b.isPlayerCreated = true;
 											uc.addBlock(blockPos + v, toolPosTF.rotation, ref b, updateMesh, doStats);
