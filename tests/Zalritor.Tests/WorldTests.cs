@@ -106,8 +106,10 @@ public class WorldTests {
 	[Fact]
 	public void planetModeBendsEveryTileOntoThePlanetWithCircuitsAlike() {
 		using (var w = new World("WorldPlanet")) {
-			w.run("frames 500");
+			w.run("set Zone Zone centerBuildings Tower", "frames 500");
 			Assert.True(Game.s.hasPlanet);
+			foreach (TerrainManager tm in Object.FindObjectsOfType<TerrainManager>()) // each tile's centre building stands at its own centre
+				Assert.Contains(tm.GetComponentsInChildren<Building>(), b => b.transform.position.x == tm.transform.position.x + 256 && b.transform.position.z == tm.transform.position.z + 256);
 			Assert.Equal(6, GameObject.Find("Planet 0,0").GetComponent<PlanetManager>().terrainManagers.Count);
 			Assert.Equal(6, Object.FindObjectsOfType<MeshRenderer>().Count(m => m.name.EndsWith("(planet)")));
 			int[] points = Object.FindObjectsOfType<BezierSpline>().Select(s => s.keyPoints.Length).Distinct().ToArray();

@@ -855,7 +855,7 @@ public class TerrainManager : MonoBehaviour
             placeBuildings(spline, tp.zone.buildings, tp.zone.buildingDensity, BuildingType.Standard);
             if (tp.zone.centerBuildings.Length > 0)
             {
-                placeCenterBuilding(0, (Vector3.one * terrainSize) / 2);
+                placeCenterBuilding(0, tf.position + (Vector3.one * terrainSize) / 2); // the tile's centre in world space
             }
 
             placeSideRoadObjs(spline); // this has to happen after the road pave so they are ready to be on ground
