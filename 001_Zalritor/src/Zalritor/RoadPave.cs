@@ -528,8 +528,11 @@ public class RoadPave
 
 		if (terrainAbove != null && Mathf.Abs(terrainAbove.edgeBankingAngles[1]) != notAssigned){
 				bankingAngleAbove = terrainAbove.edgeBankingAngles[1]*terrainAbove.paveDir;
-		}else if (terrainAbove != null){
-            Debug.Log("WARNING: "+tm.name+" bankingAngleAbove not available for "+terrainAbove.name);
+		}else{
+            if (terrainAbove != null){
+                Debug.Log("WARNING: "+tm.name+" bankingAngleAbove not available for "+terrainAbove.name);
+            }
+			bankingAngleAbove = Mathf.Atan2(lookAtPos2.x, lookAtPos2.z)/Mathf.PI;
 		}
 
 		if (terrainBelow != null && Mathf.Abs(terrainBelow.edgeBankingAngles[0]) != notAssigned){
