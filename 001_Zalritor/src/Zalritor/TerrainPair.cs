@@ -173,7 +173,8 @@ public class TerrainPair{
         B.copyHeightsFromTerrain(dummy);
         B.applyHeightsToTerrainData();
 
-        // The temporary terrain is only needed until its heights have been copied into B.
+        // The temporary terrain and its data are only needed until its heights have been copied into B.
+        GameObject.Destroy(dummy.terrainData);
         GameObject.Destroy(dummyGO);
     }
 }}

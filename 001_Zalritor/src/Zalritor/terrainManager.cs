@@ -231,19 +231,18 @@ public class TerrainManager : MonoBehaviour
                 {
                     highest = allHeights[x, y];
                 }
-                else if (allHeights[x, y] < lowest)
+                if (allHeights[x, y] < lowest)
                 {
                     lowest = allHeights[x, y];
                 }
             }
         }
 
-        float highestInverse = 1 / highest;
         for (int y = 0; y < allHeights.GetLength(0); y++)
         {
             for (int x = 0; x < allHeights.GetLength(1); x++)
             {
-                allHeights[x, y] = allHeights[x, y] * highestInverse - lowest;
+                allHeights[x, y] = Mathf.InverseLerp(lowest, highest, allHeights[x, y]); // lowest to 0, highest to 1
             }
         }
     }
@@ -1019,7 +1018,7 @@ public class TerrainManager : MonoBehaviour
 
             foreach (MapBuilding b in queueConstructBuildings)
             {
-                addMapBuilding(b.pos, b.lookAtPos, b.idNum, buildingType);
+                addMapBuilding(b.pos, b.lookAtPos, b.idNum, BuildingType.Standard); // queued by ProcRoad with an id of zone.buildings
             }
 
             queueConstructBuildings = new List<MapBuilding>();
