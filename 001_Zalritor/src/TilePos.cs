@@ -62,7 +62,7 @@ public class TilePos : System.Object{
 		return (v() == p.v());
 	}
 	public bool Equals(TilePos otherTilePos){
-		return (v() == otherTilePos.v());
+		return (System.Object)otherTilePos != null && (v() == otherTilePos.v());
 	}
 	public static bool operator == (TilePos a, TilePos b)
 	{

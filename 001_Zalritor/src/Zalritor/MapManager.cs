@@ -98,7 +98,7 @@ namespace Zalritor{
     void Start(){
       g = Game.s;
 
-      if (ClientData.s != null){
+      if (ClientData.s != null && MapMagic.MapMagic.instance != null){
         terrainSize = baseTerrainSize;
         if (increaseTerrainSizeByMapID){
           terrainSize += 100 * (ClientData.chosenMapID*3);

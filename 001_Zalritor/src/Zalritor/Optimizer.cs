@@ -179,14 +179,14 @@ namespace Zalritor
             if (t.heightmapPixelError < 100f)
               t.heightmapPixelError += 2f;
 
-            // Trees and foliage stop drawing only below -15, with basemapDistance already at or
-            // below minBaseMapDistance and no greater than 0.
+            // Below -15, once basemapDistance is at or below minBaseMapDistance, it drops to 0, and
+            // the next such pass stops drawing trees and foliage.
             if (t.basemapDistance > minBaseMapDistance)
               t.basemapDistance *= 0.7f;
             else if (dif < -15)
             {
               if (t.basemapDistance > 0)
-                { }
+                t.basemapDistance = 0;
               else
                 t.drawTreesAndFoliage = false;
             }

@@ -34,7 +34,7 @@ public class TerrainPair{
             return (objAsPart.A == A || objAsPart.A == B) && (objAsPart.B == A || objAsPart.B == B);
     }
     public bool Equals(TerrainPair terrainPair){
-        return (terrainPair.A == A || terrainPair.A == B) && (terrainPair.B == A || terrainPair.B == B);
+        return (object)terrainPair != null && (terrainPair.A == A || terrainPair.A == B) && (terrainPair.B == A || terrainPair.B == B);
     }
     
     public static bool operator == (TerrainPair a, TerrainPair b){
