@@ -424,7 +424,7 @@ namespace Zalritor {
                             }
                         }
 
-                        if( collisionPanic < 0.02f ) {
+                        if( collisionPanic < 0.02f && g.client ) {
                             float diffY = g.client.tf.position.y - botTargetPos.y;
                             tempOffsetTargetPos.y = diffY * getUnderClientRate; //stay under the player to benefit from speed
                         }
