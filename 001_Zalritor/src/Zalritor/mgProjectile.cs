@@ -279,8 +279,8 @@ namespace Zalritor {
                             extraDamage = 0;
                         } else {
                             hitSomeone = true;
-                            p.drivingCar.assignRecentHitInfo(tf.position - pentity.tf.position, velocity);
-                            extraDamage *= p.drivingCar.armorCoef;
+                            p.curEntity.assignRecentHitInfo(tf.position - pentity.tf.position, velocity);
+                            extraDamage *= p.curEntity.armorCoef;
                         }                        
                         bool damageClient = false, damageBot = false;
                         if (pentity.player != null && pentity.player.isClient) {
