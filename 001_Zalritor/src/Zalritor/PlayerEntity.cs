@@ -389,7 +389,7 @@ namespace Zalritor
 		public void updateHealth(float newHealth, InjuryCause injuryCause=InjuryCause.None)
 		{
 			if (newHealth != health)
-				addHealth(newHealth - health);
+				addHealth(newHealth - health, injuryCause);
 		}
 		
 		
@@ -471,7 +471,7 @@ namespace Zalritor
 				g.cam.healthBar.SetActive(b);
 		}
 
-		void onDestroy()
+		void OnDestroy()
 		{
 			if (g.hasPlanet) g.planet.removeRigidbody(rb);
 		}
