@@ -32,4 +32,13 @@ public class SoccerTests {
 			Assert.InRange(Object.FindObjectsOfType<mgProjectile>().Length, 1, 2 * Mathf.CeilToInt(1 / 0.13f));
 		}
 	}
+
+	// the cows' counter runs on over reloads of the pitch: the tenth cow and later still run at their targets
+	[Fact]
+	public void cowsOfAPitchLoadedAgainStillRunForward() {
+		using (var w = soccer("SoccerCow")) {
+			for (int i = 0; i < 5; i++) w.run("load SoccerCow", "frames 1");
+			Assert.All(Object.FindObjectsOfType<SoccerCow>(), c => Assert.True(c.speed > 0, "speed " + c.speed));
+		}
+	}
 }
