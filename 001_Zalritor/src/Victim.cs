@@ -421,7 +421,7 @@ public class Victim : MonoBehaviour, IPassenger{
 		curEntity.assignTarget(null);
 		rb.velocity = savior.drivingCar.rb.velocity;
 		rb.AddForce((tf.forward+Vector3.up)*rb.mass*2,ForceMode.Impulse);
-		rb.detectCollisions = true;
+		rb.detectCollisions = false;
 		Game.s.informBottom("", 0.1f);//***** Necessary because Game Client displays holdText
 	}//*****************************
 	private void FixedUpdate(){

@@ -13,7 +13,8 @@ namespace Zalritor {
 		void Start () {
 			Transform t = transform;
 			DebriManager debriManager = Game.s.debriManager;
-			for(int i=0; i<maxChunks; i++){
+			int chunks = Random.Range(minChunks, maxChunks+1);
+			for(int i=0; i<chunks; i++){
 				float xOffset = Random.Range(-area, area);
 				float yOffset = Random.Range(-area, area);
 				float zOffset = Random.Range(-area, area);

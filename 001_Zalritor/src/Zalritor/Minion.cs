@@ -62,7 +62,7 @@ namespace Zalritor
             if (Time.time - lastOuchClipTime < 0.2f)
                 return;
 
-            audioSrc.PlayOneShot(ouchClips[Random.Range(0, ouchClips.Length - 1)]);
+            audioSrc.PlayOneShot(ouchClips[Random.Range(0, ouchClips.Length)]);
             audioSrc.pitch = Random.Range(0.8f, 1.6f);
             lastOuchClipTime = Time.time;
         }
