@@ -138,4 +138,42 @@ public class DriveTests : System.IDisposable {
 			Assert.True(BotManager.s.bots[0].curEntity.health < 100);
 		}
 	}
+
+	// a car left by its player still skids, skid chunks turned off, a vacant car not flagged pick-up: nothing throws
+	[Fact]
+	public void aCarLeftByItsPlayerSkidChunksOffAndAnUnflaggedVacantCarThrowNothing() {
+		using (var w = farm()) {
+			w.run("set Game BotManager totalBots 0", "set Game DebriManager skidChunksEnabled false", "frames 150", "set PickupCar(Clone) mgCar isPickUp false",
+				"set PlayerCar Zalritor.Player canExitCar true", "set PlayerCar UnityEngine.Transform position -100,0.3,-12", "axis Vertical 1", "frames 200");
+			Assert.Null(Game.s.client.drivingCar); // the death took the player out of the car
+			Assert.DoesNotContain(EngineHost.log, l => System.Text.RegularExpressions.Regex.IsMatch(l, "Exception.* at (SuperWheel|DebriManager|CarManager)"));
+		}
+	}
+
+	// the gun's rotating part turns toward where the mouse points
+	[Fact]
+	public void theGunTurnsToTheMouse() {
+		using (var w = farm()) {
+			w.run("add AimGun Zalritor.Gun", "add Barrel Transform", "set AimGun Zalritor.Gun rotateObj Barrel", "set AimGun Zalritor.Gun speedRot 5", "mouse 1200 360", "frames 60");
+			Assert.InRange(GameObject.Find("Barrel").transform.rotation.eulerAngles.y, 10f, 90f);
+		}
+	}
+
+	// a lake the jet has left does not lift it while it is in another, lower lake
+	[Fact]
+	public void onlyTheLakeTheJetIsInActsOnIt() {
+		using (var w = farm()) {
+			Game.chosenCarNum = 2;
+			w.run("load Farm", "set Game BotManager totalBots 0");
+			foreach (string[] l in new[] { new[] { "High", "100", "10" }, new[] { "Low", "200", "-10" } })
+				w.run("add " + l[0] + " Zalritor.Lake", "add " + l[0] + " BoxCollider", "set " + l[0] + " BoxCollider isTrigger true", "set " + l[0] + " BoxCollider size 60,40,60",
+					"set " + l[0] + " Transform position " + l[1] + ",0,0", "add " + l[0] + "Surface Transform", "set " + l[0] + "Surface Transform position 0," + l[2] + ",0",
+					"set " + l[0] + " Zalritor.Lake waterSurfaceTF " + l[0] + "Surface");
+			w.run("frames 30", "set PlayerCar Transform position 100,0.3,0", "frames 3");
+			Transform jet = GameObject.Find("PlayerCar").transform;
+			Assert.InRange(jet.position.y, 6.5f, 8f); // the high lake keeps it at most maxDepth under its surface
+			w.run("set PlayerCar Transform position 150,0.3,0", "frames 2", "set PlayerCar Transform position 200,0.3,0", "frames 3");
+			Assert.InRange(jet.position.y, 0f, 3f);
+		}
+	}
 }

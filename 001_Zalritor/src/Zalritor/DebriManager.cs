@@ -44,7 +44,7 @@ public class DebriManager : MonoBehaviour {
 		}
 	}//****************
 	void FixedUpdate(){
-		if(xtraGrav>0){
+		if(xtraGrav>0 && rbs!=null){
 			Vector3 force = gravityDir*xtraGrav*physicsGravMag;
 			for(int i=0;i<rbs.Length;++i){
 				if(!rbs[i].IsSleeping()){

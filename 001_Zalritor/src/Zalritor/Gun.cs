@@ -24,8 +24,8 @@ namespace Zalritor {
 			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 			Vector3 targetPos = Camera.main.transform.position + ray.direction * 1000;
 			Quaternion targetRot = Quaternion.LookRotation(targetPos - tf.position, getLocalRotAxis(tf, rotateObjAxis) );
-			rotateObj.transform.rotation = Quaternion.Slerp(tf.rotation, targetRot, speedRot * Time.deltaTime);
-			rotateObj.transform.localEulerAngles = new Vector3(tf.localEulerAngles.x, tf.localEulerAngles.y, 0);
+			rotateObj.transform.rotation = Quaternion.Slerp(rotateObj.transform.rotation, targetRot, speedRot * Time.deltaTime);
+			rotateObj.transform.localEulerAngles = new Vector3(rotateObj.transform.localEulerAngles.x, rotateObj.transform.localEulerAngles.y, 0);
 		}
 
 		public static Vector3 getLocalRotAxis (Transform localTF, Axis axis) {

@@ -1,8 +1,8 @@
 /*
  * Tracks when the client's car is inside a lake trigger and keeps the car and camera near the
  * water surface. Every lake adds itself to the shared lakes list in Start. The trigger callbacks
- * set the car's isInLake flag. FixedUpdate acts only while that flag is set and the car is below
- * the surface.
+ * set the car's isInLake flag and the lake's own playerIsInWater. FixedUpdate acts only while both
+ * are set and the car is below this lake's surface.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -73,6 +73,7 @@ namespace Zalritor {
 		
 			if(!car) { return; }
 			car.isInLake = true;
+			playerIsInWater = true;
 		}
 
 		void OnTriggerExit (Collider col) {
@@ -80,12 +81,13 @@ namespace Zalritor {
 			if(col.transform.name != "NetSphere"){ return; }
 			if(!car) { return; }
 			car.isInLake = false;
+			playerIsInWater = false;
 		}
 	
 		void FixedUpdate() {
 			if(car == null){ return; }		//No car has been found: quit function
 		
-			if(car.isInLake == true){
+			if(car.isInLake == true && playerIsInWater){
 				if(car.tf.position.y > waterY){
 					return;
 				}

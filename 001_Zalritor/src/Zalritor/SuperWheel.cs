@@ -229,7 +229,7 @@ public class SuperWheel : MonoBehaviour {
 
 		if(skidGroundSpeed >= skidThresh || (car.isBraking && Mathf.Abs(car.relativeVelocity.z) > 1))
 		{
-			if (car.player.isClient)
+			if (car.player && car.player.isClient)
 				car.carSound.Skid(Mathf.Clamp01(skidGroundSpeed * skidSoundVol));
 		}
 		if(springPressure > 0)
