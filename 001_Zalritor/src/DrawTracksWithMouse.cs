@@ -100,5 +100,5 @@ public class DrawTracksWithMouse : MonoBehaviour
 		}
 	}// onupdate
 
-	void OnDestroy() { Destroy(splatMap); }
+	void OnDestroy() { Destroy(splatMap); Destroy(drawMat); }
 }

@@ -12,8 +12,9 @@ public class SunController : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        // eulerAngles gives 0 to 360, so a tilt of -10 reads as 350, outside the slider's range.
+        // eulerAngles gives 0 to 360, so a tilt of -10 reads as 350 and is taken back to -10 for the slider's range.
         erot = transform.rotation.eulerAngles;
+        if (erot.x > 180f) erot.x -= 360f;
     }
 
     void OnGUI()

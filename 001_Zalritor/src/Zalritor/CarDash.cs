@@ -47,7 +47,7 @@ namespace Zalritor {
             turboBubblesOVRT.offsetMin = turboBubblesRT.offsetMin;
             turboBubblesOVRT.offsetMax = turboBubblesRT.offsetMax;
             
-            float turboJuice = Game.s.client.drivingCar.turboJuice;
+            float turboJuice = car.turboJuice;
             turboJuiceTxt.text = "" + Mathf.RoundToInt(turboJuice);
             turboSlider.value = turboJuice / 100;
 

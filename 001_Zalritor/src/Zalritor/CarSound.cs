@@ -232,7 +232,8 @@ public class CarSound : MonoBehaviour
         // A new jump cancels any fade in progress and restores the full jump volume.
         this.fadeJumpVol = false;
         this._jumpVol = this.jumpVol;
-        AudioSource.PlayClipAtPoint(jumpSound, transform.position, _jumpVol);
+        sndJump.volume = _jumpVol;
+        sndJump.PlayOneShot(jumpSound);
     }
     public void stopJump () {
         // sound fade out instead of stop():

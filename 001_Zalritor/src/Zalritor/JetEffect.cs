@@ -31,6 +31,7 @@ public class JetEffect : MonoBehaviour {
         _halo = GetComponent("Halo") as Behaviour;
 
         if (!isPlayer) _lensFlare.enabled = false;
+        if (!isPlayer && _halo != null) _halo.enabled = false;
 
         if (car.player) this.InvokeRepeating("slowUpdate", 0.1f, 0.1f);
     }

@@ -14,10 +14,10 @@ namespace Zalritor
     {
       Vector3 pointDir;
       Vector3 diff = (pointAt.position - col.transform.position);
-      // The direction is normalized before y is zeroed, so a height difference lowers the speed:
-      // diff (3,4,0) becomes (0.6,0.8,0), then (0.6,0,0), giving 78 units per second.
+      // y is zeroed before the direction is normalized, so a height difference keeps the speed:
+      // diff (3,4,0) becomes (3,0,0), then (1,0,0), giving 130 units per second.
+      diff.y = 0;
       pointDir = diff.normalized;
-      pointDir.y = 0;
       PlayerEntity pEnt = col.transform.root.GetComponent<PlayerEntity>();
       if (pEnt)
       {
