@@ -97,7 +97,7 @@ namespace PhpServerStandIn {
 				case "playerUpdate.php": return playerUpdate(form);
 				case "getLeaders.php":
 					return string.Join("~", accounts.Values.Where(a => !a.banned).OrderByDescending(a => a.xp).Take(199)
-						.Select(a => a.nickname.Replace(",", " ") + "," + a.xp + "," + a.countryCode));
+						.Select(a => a.nickname.Replace(",", " ") + "," + a.xp + (a.countryCode == null ? "" : "," + a.countryCode))); // no country: two fields
 				case "reportPlayer.php":
 					reports.Add(form);
 					Console.WriteLine("  server reportPlayer.php: " + string.Join("  ", form.Select(kv => kv.Key + "=" + kv.Value)));

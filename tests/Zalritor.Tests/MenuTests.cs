@@ -61,15 +61,17 @@ public class MenuTests {
 	public void leadersListServerRowsWithLevelAndFlagAndNewsShows() {
 		using (var w = new World("Splash")) {
 			w.server.accounts["ann"] = new PhpServerStandIn.Account { login = "ann", password = "x", nickname = "Ann", xp = 5000, countryCode = "RO" };
+			w.server.accounts["cy"] = new PhpServerStandIn.Account { login = "cy", password = "x", nickname = "Cy", xp = 10, countryCode = null };
 			asGuest(w);
 			w.run("click bLeaders", "frames 70");
 			var rows = SplashUI.s.leaderBtnsParentTF.Cast<Transform>().ToList();
-			Assert.Equal(2, rows.Count);
+			Assert.Equal(3, rows.Count); // Cy's row has two fields (no country): listed with the unknown flag
+			Assert.Equal("XX", rows[1].Find("Image_Flag").GetComponent<Image>().sprite.name);
 			Assert.Equal("Ann", rows[0].Find("Text_Name").GetComponent<Text>().text);
 			Assert.Equal("1", rows[0].Find("Text_Rank").GetComponent<Text>().text);
 			Assert.Equal("" + Game.calcLevel(5000), rows[0].Find("Text_Level").GetComponent<Text>().text);
 			Assert.Equal("RO", rows[0].Find("Image_Flag").GetComponent<Image>().sprite.name);
-			Assert.Equal("Guest1", rows[1].Find("Text_Name").GetComponent<Text>().text);
+			Assert.Equal("Guest1", rows[2].Find("Text_Name").GetComponent<Text>().text);
 			w.server.news = "Season two starts Friday";
 			Assert.Contains("text newsText: Season two starts Friday", w.run("click bNews", "frames 70", "show"));
 		}

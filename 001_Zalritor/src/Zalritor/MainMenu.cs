@@ -187,7 +187,7 @@ namespace Zalritor {
 						break; //not too many needed
 					if (s.Split (","[0]).Length > 1) { //at least two vars
 						var lPlayerName = s.Split (","[0]) [0];
-						var _country = s.Split (","[0]) [2];
+						var _country = s.Split (","[0]).Length > 2 ? s.Split (","[0]) [2] : string.Empty; //no country: the unknown flag below
 						Sprite flagSpr = null;
 						if (countryDetection != null) {
 							flagSpr = countryDetection.LoadFlagSprite (_country);
@@ -657,6 +657,7 @@ namespace Zalritor {
 			yield return www.SendWebRequest ();
 			if (mgExtensions.hasError(www)) {
 				splashUI.newsText.text = www.error + "\n(Sorry)\n Cannot connect at this time.\nPlease try again later.";
+				www.Dispose ();
 			} else {
 				splashUI.newsText.text = mgExtensions.text(www); 
 				www.Dispose ();
