@@ -24,6 +24,7 @@ namespace PhpServerStandIn {
 		public readonly List<string> lobbyChat = new List<string>();
 		public readonly Dictionary<string, string> lobbyPlayers = new Dictionary<string, string>();
 		public string news = "Welcome! No news today.";
+		public bool createdIPAccountReply; // on: a new guest address's first login only creates its account and answers createdIPAccount
 		public string url { get; private set; }
 		HttpListener listener;
 		int guests;
@@ -120,6 +121,7 @@ namespace PhpServerStandIn {
 				if (g == null) {
 					g = new Account { login = address, password = address, nickname = "Guest" + (++guests) };
 					accounts[address] = g;
+					if (createdIPAccountReply) return "createdIPAccount";
 				}
 				if (g.banned) return "banned";
 				return g.login + "~" + g.xp + "~" + g.nickname;

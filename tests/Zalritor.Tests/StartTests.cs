@@ -45,4 +45,14 @@ public class StartTests {
 			Assert.Contains("tNickname: Boy", shown);
 		}
 	}
+
+	// the server first answers a new guest with createdIPAccount: the retry is a guest login again and logs in
+	[Fact]
+	public void aGuestWhoseAccountIsCreatedFirstLogsInOnTheRetry() {
+		using (var w = new World()) {
+			w.server.createdIPAccountReply = true;
+			toSplash(w);
+			Assert.Contains("tNickname: Guest1", w.run("click Play as Guest", "frames 450", "show"));
+		}
+	}
 }

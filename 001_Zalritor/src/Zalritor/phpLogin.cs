@@ -494,7 +494,7 @@ namespace Zalritor{
 						break;
 					case "createdIPAccount":
 						guiMode = "login";
-						phpLogin.isGuest = false;
+						phpLogin.isGuest = true; // the retry is the guest's login again, now that its account exists
 						www.Dispose();
 						StartCoroutine(Login());
 						yield break;
