@@ -413,7 +413,7 @@ namespace Zalritor
 			string newText = this.inputField.text;
 			this.inputField.text = string.Empty;
 			
-			if (newText.Length > 0)
+			if (newText.Length > 0 && !phpLogin.chatBanned)
 			{
 				newText = System.Text.RegularExpressions.Regex.Replace(newText, "~", "-");
 				newText = Badwords.Clean(newText, "♥");

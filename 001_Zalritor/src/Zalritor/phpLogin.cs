@@ -623,6 +623,7 @@ namespace Zalritor{
 			phpLogin.logged = false;
 			phpLogin.lockForms = false;
 			phpLogin.initXP = 0;
+			phpLogin.chatBanned = false; // the next player's login is not chat-banned by this one's
 			if( phpLogin.loggedWithIP.Length > 0 ) {
 				phpLogin.loggedWithIP = string.Empty;
 				phpLogin.formLogin = string.Empty;
