@@ -39,7 +39,7 @@ class btn_garage_Arrow2 : MonoBehaviour
     /// Maps 1-based display positions to 1-based car numbers, and its length must equal the number
     /// of car prefabs.
     /// </summary>
-    public int[] arrayOrder = new int[] { 9, 5, 3, 7, 1, 10, 12, 2, 8, 6, 4 };
+    public int[] arrayOrder = new int[] { 9, 5, 3, 7, 1, 10, 11, 2, 8, 6, 4 };
 
     void Start()
     {
