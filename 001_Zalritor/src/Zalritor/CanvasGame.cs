@@ -50,13 +50,10 @@ namespace Zalritor
 
             txtClock.text = string.Empty;
 
-            // The click listener is attached only when the button starts out visible. Otherwise
-            // the button is hidden.
-            if (Game.fullscreenBtnEnabled && !Screen.fullScreen)
-            {
-                bFullscreen.onClick.AddListener(() => { setFullScreen(); });
-            }
-            else
+            // The click listener serves the button whenever it shows, also when slowUpdate shows it
+            // later; the button starts hidden unless it is enabled and the game is windowed.
+            bFullscreen.onClick.AddListener(() => { setFullScreen(); });
+            if (!Game.fullscreenBtnEnabled || Screen.fullScreen)
             {
                 bFullscreen.gameObject.SetActive(false);
             }

@@ -81,12 +81,11 @@ namespace Zalritor {
 				bSingleplayer.onClick.AddListener(() => {setTab("Multiplayer");});
 			}
 
-			if(Game.fullscreenBtnEnabled && !Screen.fullScreen){
-				bFullscreen.onClick.AddListener(() =>{
-					g.applyPlayerPreferredScreenResolutionToFullScreen();
-					bFullscreen.gameObject.SetActive(false);
-				});
-			}else{
+			bFullscreen.onClick.AddListener(() =>{ // also for the button slowUpdate shows later
+				g.applyPlayerPreferredScreenResolutionToFullScreen();
+				bFullscreen.gameObject.SetActive(false);
+			});
+			if(!Game.fullscreenBtnEnabled || Screen.fullScreen){
 				bFullscreen.gameObject.SetActive(false);
 			}
 		
