@@ -24,6 +24,7 @@ namespace PhpServerStandIn {
 		public readonly List<string> lobbyChat = new List<string>();
 		public readonly Dictionary<string, string> lobbyPlayers = new Dictionary<string, string>();
 		public string news = "Welcome! No news today.";
+		public bool createdIPAccountReply; // on: a new guest address's first login only creates its account and answers createdIPAccount
 		public string url { get; private set; }
 		HttpListener listener;
 		int guests;
@@ -97,7 +98,7 @@ namespace PhpServerStandIn {
 				case "playerUpdate.php": return playerUpdate(form);
 				case "getLeaders.php":
 					return string.Join("~", accounts.Values.Where(a => !a.banned).OrderByDescending(a => a.xp).Take(199)
-						.Select(a => a.nickname.Replace(",", " ") + "," + a.xp + "," + a.countryCode));
+						.Select(a => a.nickname.Replace(",", " ") + "," + a.xp + (a.countryCode == null ? "" : "," + a.countryCode))); // no country: two fields
 				case "reportPlayer.php":
 					reports.Add(form);
 					Console.WriteLine("  server reportPlayer.php: " + string.Join("  ", form.Select(kv => kv.Key + "=" + kv.Value)));
@@ -120,6 +121,7 @@ namespace PhpServerStandIn {
 				if (g == null) {
 					g = new Account { login = address, password = address, nickname = "Guest" + (++guests) };
 					accounts[address] = g;
+					if (createdIPAccountReply) return "createdIPAccount";
 				}
 				if (g.banned) return "banned";
 				return g.login + "~" + g.xp + "~" + g.nickname;
