@@ -8,6 +8,24 @@ using Zalritor;
 // J13 arena rounds online and J18 pause, report and anti-cheat: from the lobby through the garage into an arena room
 // on the Photon stand-in, against the PHP server stand-in.
 public class ArenaTests {
+	// the save server gone, the leave still reaches Splash: the failed save is shown, and its XP kept for the next save
+	[Fact]
+	public void aLeaveWhoseSaveFailsStillReachesSplash() {
+		using (World w = toArena("bMap2")) {
+			w.run("axis Vertical 1");
+			for (int i = 0; i < 40 && Game.s.flagRed.ownerCar == null; i++) w.run("frames 10");
+			w.run("axis Vertical -1");
+			for (int i = 0; i < 60 && Game.s.teamBlueFlags == 0; i++) w.run("frames 10");
+			Assert.True(Game.s.client.getXPearned() > 0);
+			w.server.Dispose();
+			string shown = w.run("axis Vertical 0", "key Escape down", "frames 1", "key Escape up", "mouse 150 605", "frames 1", "mouse 150 605 0 down", "frames 1", "mouse 150 605 0 up", "frames 600", "show");
+			Assert.Contains("scene Splash", shown);
+			Assert.Contains("** ERROR: Save Failed! **", shown);
+			Assert.DoesNotContain("Data Saved", shown);
+			Assert.True(phpLogin.curXP > phpLogin.initXP);
+		}
+	}
+
 	// logs in as a new account and waits in the lobby for its room list
 	static World lobby() {
 		World w = new World("Splash");

@@ -888,7 +888,10 @@ namespace Zalritor
                     g.informBottom("** ERROR: Save Failed! **", 2f);
                     print("savePlayerData DB ERROR:" + www.error + ":" + mgExtensions.text(www));
                     yield return new WaitForSeconds(4f);
-                    startSavePlayerData();
+                    if (leavingRoom)
+                        savingData = false; //the leave goes on (OnLeftRoom, Reconnect); initXP stays below curXP, so the next save sends this XP
+                    else
+                        startSavePlayerData();
                 }
                 else
                 {						
