@@ -451,7 +451,7 @@ namespace Zalritor {
 
             var playerPreferredScreenResolutionIndexStr = PlayerPrefs.GetInt("ScreenResIndexPlusOne" + title);
 
-            if (playerPreferredScreenResolutionIndexStr == 0) {
+            if (playerPreferredScreenResolutionIndexStr == 0 || playerPreferredScreenResolutionIndexStr > screenResolutions.Length) { // none kept, or kept for a longer list
                 setPlayerPreferredScreenResolutionIndex(screenResolutions.Length);
             } else {
                 playerPreferredScreenResolutionIndexPlusOne = (int)playerPreferredScreenResolutionIndexStr;
@@ -465,6 +465,7 @@ namespace Zalritor {
 
         public void applyPlayerPreferredScreenResolutionToFullScreen() {
             var index = playerPreferredScreenResolutionIndexPlusOne - 1;
+            if (index < 0) { Screen.fullScreen = true; return; } // no 16:9 resolution listed: fullscreen at the current one
             Screen.SetResolution(s.screenResolutions[index].width, s.screenResolutions[index].height, true);
         }
         #endregion Start
@@ -689,7 +690,7 @@ namespace Zalritor {
             }
         }
         public void flagCaptured(PlayerEntity winPlayerEntity) {
-            winPlayerEntity.player.flagsWon++;
+            if (winPlayerEntity != null) winPlayerEntity.player.flagsWon++;
             StartCoroutine(setGameState(GameState.FlagCaptured));
             if (winPlayerEntity != null) {
                 if (winPlayerEntity.flagAttached != null) {
