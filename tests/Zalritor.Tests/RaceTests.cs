@@ -7,13 +7,28 @@ using Xunit;
 using Zalritor;
 
 public class RaceTests {
-	// the driver's typed input: throttle, and steering toward the path point just ahead
-	static void drive(World w) {
+	// a car that cuts back to the line a third of the way round has not done its lap: each path point counts once
+	[Fact]
+	public void aCarCuttingBackToTheLineAThirdOfTheWayRoundRacesOn() {
+		using (var w = new World("Splash")) {
+			w.run("frames 5", "click bNewGame", "frames 2", "click bSPGo", "frames 80", "click btn_garage_Go", "frames 350");
+			Assert.Equal(GameState.Racing, Game.s.gameState);
+			mgCar car = Game.s.client.drivingCar;
+			for (int i = 0; i < 300 && car.curPathNum < 11; i++) drive(w);
+			for (int i = 0; i < 300 && Game.s.gameState == GameState.Racing && car.tf.position.z > -60; i++) drive(w, Paths.s.points[0].position, 0.3f);
+			Assert.Equal(GameState.Racing, Game.s.gameState);
+			Assert.True(Mathf.Abs(car.tf.position.x) < 2, "not in the finish box: " + car.tf.position);
+			Assert.Equal(1, car.curLap);
+		}
+	}
+
+	// the driver's typed input: throttle, and steering toward the path point just ahead (or toward the point given)
+	static void drive(World w, Vector3? to = null, float throttle = 0.7f) {
 		mgCar car = Game.s.client.drivingCar;
-		Vector3 goal = Paths.s.points[Mathf.Min(car.curPathNum + 2, Paths.s.points.Count - 1)].position - car.tf.position;
+		Vector3 goal = (to ?? Paths.s.points[Mathf.Min(car.curPathNum + 2, Paths.s.points.Count - 1)].position) - car.tf.position;
 		float angle = (Mathf.Atan2(goal.x, goal.z) - Mathf.Atan2(car.tf.forward.x, car.tf.forward.z)) * Mathf.Rad2Deg;
 		angle = (angle + 540) % 360 - 180;
-		w.run("axis Vertical 0.7", string.Format(CultureInfo.InvariantCulture, "axis Horizontal {0}", Mathf.Clamp(angle / 20, -1, 1)), "frames 5");
+		w.run(string.Format(CultureInfo.InvariantCulture, "axis Vertical {0}", throttle), string.Format(CultureInfo.InvariantCulture, "axis Horizontal {0}", Mathf.Clamp(angle / 20, -1, 1)), "frames 5");
 	}
 
 	// drives the client's car over the line; the results list every racer in finishing order, the client at its rank
