@@ -112,7 +112,7 @@ public class Flag : MonoBehaviour
         }
         else
         {
-            clothMaterial.color = new Color(clothMaterial.color.r, clothMaterial.color.g, clothMaterial.color.b, 0.2f);
+            clothMaterial.color = new Color(clothMaterial.color.r, clothMaterial.color.g, clothMaterial.color.b, 1f);
             if(hideTrailWhileGrabbed) trailFX.SetActive(true);
         }
     }

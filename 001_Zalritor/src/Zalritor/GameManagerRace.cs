@@ -110,7 +110,7 @@ namespace Zalritor {
       myProps.Add("avatarConfig", PlayerPrefs.GetString(MTAvatar.prefName));
 
       PhotonNetwork.player.SetCustomProperties(myProps);
-      if ((Game.chosenCarNum-1) > GameData.s.settings.carPrefabs.Length) {
+      if ((Game.chosenCarNum-1) >= GameData.s.settings.carPrefabs.Length) {
         print(">>>>>>>>>>>>>>>>>>>>>>>> WARNING :  chosenCar does not exist!");
         Game.chosenCarNum = 1;
       }

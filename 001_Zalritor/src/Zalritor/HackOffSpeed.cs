@@ -53,13 +53,14 @@ namespace Zalritor
 		
 		IEnumerator sendingReport(string type)
 		{
-			if (g == null)
+			while (g == null)
 			{
 				yield return new WaitForSeconds(0.5f);
+				g = Game.s;
 			}
 
 			
-			if (g.client == null)
+			while (g.client == null)
 			{
 				yield return new WaitForSeconds(0.5f);
 			}
