@@ -320,6 +320,7 @@ namespace Renvofen
         }
       }  else
       {
+        Destroy(_chunk.GetComponent<MeshFilter>().sharedMesh); // its mesh goes with it
         Destroy(_chunk.gameObject);
         
       }

@@ -488,7 +488,7 @@ namespace Zalritor
         /// </summary>
         public void ejectPlayer()
         {
-            if (!player.canExitCar)
+            if (player == null || !player.canExitCar) // (a car with no player, as the car janitor finds, has none to eject)
             {
                 print("WARNING: ejectPlayer() called but player.canExitCar==false!  (ABORT)");
                 return;
