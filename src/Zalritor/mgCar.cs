@@ -1148,9 +1148,9 @@ namespace Zalritor
                 if (Game.isSinglePlayer)
                 {
                     GameManagerRace.s.saveClientXP();
-                    PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", PlayerPrefs.GetInt(phpLogin.formLogin + "-numberOfRacesDone") + 1); // opens the next map (MainMenu.2.cs checkLock) and Continue
+                    PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", PlayerPrefs.GetInt(phpLogin.formLogin + "-numberOfRacesDone") + 1); // opens the next map (MenuPanels.cs checkLock) and Continue
                     string phasesKey = phpLogin.formLogin + (GameData.s.settings.mapNames.IndexOf(Game.chosenMapName) + 1) + "-phasesCompleted";
-                    PlayerPrefs.SetInt(phasesKey, Mathf.Max(PlayerPrefs.GetInt(phasesKey), Game.chosenPhase)); // opens the next phase (MainMenu.2.cs checkLockPhase)
+                    PlayerPrefs.SetInt(phasesKey, Mathf.Max(PlayerPrefs.GetInt(phasesKey), Game.chosenPhase)); // opens the next phase (MenuPanels.cs checkLockPhase)
                 }
                 else
                 {
