@@ -76,7 +76,7 @@ namespace Renvofen {
 
 			if(newState == 1){//vaporize
 				Vector3 pos = b.pos;
-				GameObject fx = Instantiate(vaporFX,b.pos,Quaternion.identity) as GameObject;
+				GameObject fx = Instantiate(vaporFX,b.pos,Quaternion.identity);
 				removeBlock(b);
 			}
 
@@ -102,7 +102,7 @@ namespace Renvofen {
 		}
 
 		void spawnFallingBlock(Block copyBlock){
-			GameObject fB = Instantiate(uc.blockPrefabs[(int)copyBlock.type - 1], copyBlock.pos, Block.RotationTypes[(int) copyBlock.rot]) as GameObject;
+			GameObject fB = Instantiate(uc.blockPrefabs[(int)copyBlock.type - 1], copyBlock.pos, Block.RotationTypes[(int) copyBlock.rot]);
 			fB.AddComponent<Rigidbody>();
 			fB.GetComponent<Rigidbody>().mass = 10;
 			FallingBlock fallB = fB.AddComponent<FallingBlock>();

@@ -128,7 +128,7 @@ namespace Renvofen
                     Vector3 ray = rayz[r];
                     Vector3 vertex = vertices[i];
                     Vector3 start = vertex + ray;
-                    Vector3 rayf = ray * (float)amboRayCellDist;
+                    Vector3 rayf = ray * amboRayCellDist;
                     float ret = 1f;
                     rayf *= t;
                     // Each pass reads the occlusion_amt entry after s as a weight, and every

@@ -355,7 +355,7 @@ namespace Renvofen {
             if (newBlock.type == BlockType.wheel) {
                 newBlock.isPlayerCreated = true;
                 newBlock.isInvisible = true;
-                newInst = (GameObject) Instantiate (blockPrefabs[3], pos, rot);
+                newInst = Instantiate (blockPrefabs[3], pos, rot);
                 makePrefab = false;
                 if (isPhysical) {
                     newInst.transform.parent = nearChunk != null ? nearChunk.tf : worldTF; // (as a prefab block where no chunk is)
@@ -438,7 +438,7 @@ namespace Renvofen {
                     nearHolder = worldTF;
                 }
                 print ("Instantiate: " + blockPrefabs[((int) newBlock.type) - 1].name);
-                newInst = (GameObject) Instantiate (blockPrefabs[((int) newBlock.type) - 1], pos, rot);
+                newInst = Instantiate (blockPrefabs[((int) newBlock.type) - 1], pos, rot);
                 Destroy (newInst.GetComponent<MeshRenderer> ());
                 Destroy (newInst.GetComponent<MeshFilter> ());
                 newInst.isStatic = true;
@@ -451,7 +451,7 @@ namespace Renvofen {
             }
             if (newInst != null) {
                 if (!isPhysical) {
-                    foreach (Behaviour behave in newInst.GetComponents (typeof (Behaviour))) {
+                    foreach (Behaviour behave in newInst.GetComponents<Behaviour> ()) {
                         if (behave.GetType () != typeof (Renderer)) {
                             behave.enabled = false;
                         }
