@@ -88,7 +88,7 @@ namespace Renvofen
 				blockNum++;
 				Block block = new Block ();
 				block.type = (BlockType)PlayerPrefs.GetInt (blueprintNum + "-" + blockNum + "type");
-				if ((int)block.type == 0) {
+				if (block.type == BlockType.none) {
 					block = null;
 					break;
 				} else {
@@ -120,7 +120,7 @@ namespace Renvofen
 			while (true) {
 				blockNum++;
 				BlockType bType = (BlockType)PlayerPrefs.GetInt (blueprintNum + "-" + blockNum + "type");
-				if ((int)bType == 0) {
+				if (bType == BlockType.none) {
 					break;
 				}
 				Block block = new Block ();

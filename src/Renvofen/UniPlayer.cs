@@ -337,7 +337,7 @@ namespace Renvofen
 		public bool addToInventory (UniTool _uniTool)
 		{
 			for( int i = 0; i < toolInventory.Length; i++ ) {
-				if( toolInventory[i] == null || toolInventory[i].blockType == 0 ) {
+				if( toolInventory[i] == null || toolInventory[i].blockType == BlockType.none ) {
 					toolInventory[i] = _uniTool;
 					uniCanvas.insertToolIcon(i+1, _uniTool);
 					return true;
@@ -350,7 +350,7 @@ namespace Renvofen
 		void selectTool (int keynum)
 		{
 			UniTool ut = toolInventory[keynum-1];
-			if( ut == null || ut.blockType == 0 ) {
+			if( ut == null || ut.blockType == BlockType.none ) {
 				print("Tool not available!");
 				return;
 			}
