@@ -718,9 +718,8 @@ namespace Renvofen
 
 							if( curRotationNum == 0 ) {
 								// if hitnorm is on floor or ceiling, use the previous rotation, else align to the hit normal:
-								Vector3 hitNrm = hit2.normal;
 								
-								if( hitNrm.y != 0 )  {
+								if( hit2.normal.y != 0 )  {
 									curRotationNum = prevRotationNum;
 								} else {
 									curRotationNum = Block.getRotationNum(toolPosTF.localRotation) + 1;
