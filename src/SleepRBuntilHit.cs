@@ -22,7 +22,7 @@ public class SleepRBuntilHit : MonoBehaviour {
 		rb.constraints = RigidbodyConstraints.None;
 
 		if (fx && col.contacts.Length > 0){
-			GameObject impl = Instantiate(fx, col.contacts[0].point, Quaternion.identity) as GameObject;
+			GameObject impl = Instantiate(fx, col.contacts[0].point, Quaternion.identity);
 			Destroy(impl, 2f);
 		}
 		if (removeAfterSecs > 0)

@@ -13,7 +13,7 @@ public class calvetorSound : MonoBehaviour
     public void Start()
     {
         if (GetComponent(typeof(AudioSource)))
-            audioSource = (AudioSource) GetComponent(typeof(AudioSource));
+            audioSource = GetComponent<AudioSource>();
         if (audioSource && sounds.Length > 0)
         {
             audioSource.clip = sounds[UnityEngine.Random.Range(0, sounds.Length)];

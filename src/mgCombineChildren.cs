@@ -80,7 +80,7 @@ public class mgCombineChildren : MonoBehaviour {
 					gameObject.AddComponent( typeof(MeshFilter) );
 				if( !GetComponent("MeshRenderer") ) 
 					gameObject.AddComponent<MeshRenderer>();
-				MeshFilter meshFilter = (MeshFilter)GetComponent( typeof(MeshFilter) );
+				MeshFilter meshFilter = GetComponent<MeshFilter>();
 				meshFilter.mesh = MeshCombineUtility.Combine( instances, generateTriangleStrips );
 				GetComponent<Renderer>().material = (Material)de.Key;
 				GetComponent<Renderer>().enabled = true;
@@ -98,7 +98,7 @@ public class mgCombineChildren : MonoBehaviour {
 				go.AddComponent( typeof(MeshFilter) );
 				go.AddComponent<MeshRenderer>();
 				go.GetComponent<Renderer>().material = (Material)de.Key;
-				MeshFilter meshFilter = (MeshFilter)go.GetComponent( typeof(MeshFilter) );
+				MeshFilter meshFilter = go.GetComponent<MeshFilter>();
 				meshFilter.mesh = MeshCombineUtility.Combine( instances, generateTriangleStrips );
 			}
 		}
