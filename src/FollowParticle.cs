@@ -13,8 +13,7 @@ public class FollowParticle : MonoBehaviour
     private void LateUpdate()
     {
         this.InitializeIfNeeded();
-        int num = this.m_System.GetParticles(this.m_Particles);
-        if (num > 0)
+        if (this.m_System.GetParticles(this.m_Particles) > 0)
         {
             base.transform.position = this.m_Particles[0].position;
         }

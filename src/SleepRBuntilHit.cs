@@ -22,8 +22,7 @@ public class SleepRBuntilHit : MonoBehaviour {
 		rb.constraints = RigidbodyConstraints.None;
 
 		if (fx && col.contacts.Length > 0){
-			GameObject impl = Instantiate(fx, col.contacts[0].point, Quaternion.identity);
-			Destroy(impl, 2f);
+			Destroy(Instantiate(fx, col.contacts[0].point, Quaternion.identity), 2f);
 		}
 		if (removeAfterSecs > 0)
 			Destroy(gameObject, removeAfterSecs);

@@ -294,8 +294,7 @@ public class Victim : MonoBehaviour, IPassenger{
 				if(Time.time-startTempTargetTime<tempTargetDur*2){
 					tempTargetDir = prevTempTurnDir==Vector3.right?tf.right:-tf.right;
 				}else{
-					float ang = Mathf.Atan2(dirToTarget.x, dirToTarget.z) / Mathf.PI;
-					turnAng = ang;
+					turnAng = Mathf.Atan2(dirToTarget.x, dirToTarget.z) / Mathf.PI;
 					if(turnAng>0){
 						prevTempTurnDir = Vector3.right;
 						tempTargetDir = tf.right;

@@ -20,8 +20,7 @@ class mgMarsCamOrbit : MonoBehaviour {
 
 	void FixedUpdate()
 	{
-		var pos = tf.position;
-		if (pos.z < 0) {
+		if (tf.position.z < 0) {
 			vel += 0.0004f;
 		}
 		else {
