@@ -321,12 +321,12 @@ public class Victim : MonoBehaviour, IPassenger{
 		}
 
 	}//***********************
-	private void setPhysicsActive(bool _bool, float detectCollisionsDelay=0){
-		print (id+" setPhysicsActive: "+_bool+"   detectCollisionsDelay="+detectCollisionsDelay);
-		physicsActive = _bool;
+	private void setPhysicsActive(bool active, float detectCollisionsDelay=0){
+		print (id+" setPhysicsActive: "+active+"   detectCollisionsDelay="+detectCollisionsDelay);
+		physicsActive = active;
 		rb.isKinematic = !physicsActive;
 		CancelInvoke("delayedCollisionsActivate");
-		if (_bool && detectCollisionsDelay>0){
+		if (active && detectCollisionsDelay>0){
 			Invoke("delayedCollisionsActivate",detectCollisionsDelay);
 		}else{
 			rb.detectCollisions = physicsActive;
