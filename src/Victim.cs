@@ -294,8 +294,7 @@ public class Victim : MonoBehaviour, IPassenger{
 				if(Time.time-startTempTargetTime<tempTargetDur*2){
 					tempTargetDir = prevTempTurnDir==Vector3.right?tf.right:-tf.right;
 				}else{
-					float ang = Mathf.Atan2(dirToTarget.x, dirToTarget.z) / Mathf.PI;
-					turnAng = ang;
+					turnAng = Mathf.Atan2(dirToTarget.x, dirToTarget.z) / Mathf.PI;
 					if(turnAng>0){
 						prevTempTurnDir = Vector3.right;
 						tempTargetDir = tf.right;
@@ -322,12 +321,12 @@ public class Victim : MonoBehaviour, IPassenger{
 		}
 
 	}//***********************
-	private void setPhysicsActive(bool _bool, float detectCollisionsDelay=0){
-		print (id+" setPhysicsActive: "+_bool+"   detectCollisionsDelay="+detectCollisionsDelay);
-		physicsActive = _bool;
+	private void setPhysicsActive(bool active, float detectCollisionsDelay=0){
+		print (id+" setPhysicsActive: "+active+"   detectCollisionsDelay="+detectCollisionsDelay);
+		physicsActive = active;
 		rb.isKinematic = !physicsActive;
 		CancelInvoke("delayedCollisionsActivate");
-		if (_bool && detectCollisionsDelay>0){
+		if (active && detectCollisionsDelay>0){
 			Invoke("delayedCollisionsActivate",detectCollisionsDelay);
 		}else{
 			rb.detectCollisions = physicsActive;
