@@ -447,7 +447,6 @@ namespace Zalritor
                 if (colorIndex > 0)
                 {
                     //-1 since first index 0 is random
-                    MainMenu m = FindObjectOfType(typeof(MainMenu)) as MainMenu;
                     MainMenu.carColorChoice = MainMenu.carColorChoices[colorIndex - 1];
                     assignColor(MainMenu.carColorChoice);
                 }//end if
@@ -525,7 +524,7 @@ namespace Zalritor
                 teamNum = 0;
             }//end if
 
-            GameObject g = (GameObject)Instantiate(gun.weapons[weaponNum].projectilePrefab.GetComponent<mgProjectile>().damageBlasts[teamNum]);
+            GameObject g = Instantiate(gun.weapons[weaponNum].projectilePrefab.GetComponent<mgProjectile>().damageBlasts[teamNum]);
             g.transform.position = Vector3.Lerp(pos, tf.position, 0.6f);
             
             InheritVelocity iv = g.AddComponent<InheritVelocity>();
@@ -581,7 +580,7 @@ namespace Zalritor
             GameObject tmpFX = null;
             if (fx_explode)
             {
-                tmpFX = (GameObject)Instantiate(fx_explode, deathPos, Quaternion.identity);
+                tmpFX = Instantiate(fx_explode, deathPos, Quaternion.identity);
                 if (deathCause == InjuryCause.Projectile &&
                     recentHitInfo!=null &&
                     recentHitInfo.velocity != Vector3.zero)
@@ -609,7 +608,7 @@ namespace Zalritor
                     {
                         vel = superWheels[i].transform.position + new Vector3(0, 1, 0);
                     }//end if
-                    GameObject g = (GameObject)Instantiate(go, vel, Quaternion.identity);
+                    GameObject g = Instantiate(go, vel, Quaternion.identity);
                     if (blastObjRndForce != 0)
                     {
                         g.GetComponent<Rigidbody>().AddForce((g.transform.position-transform.position).normalized * blastObjRndForce);
@@ -2116,7 +2115,7 @@ namespace Zalritor
             }//end if
             if (cOnWater > 0 && Vector3.Distance(prevWakeSegPos, tf.position) > 3f + UnityEngine.Random.Range(1f, 3f))
             {
-                GameObject wakeSegGO = (GameObject)Instantiate(wakeSeg, tf.position, tf.rotation);
+                GameObject wakeSegGO = Instantiate(wakeSeg, tf.position, tf.rotation);
                 wakeSegGO.GetComponent<WakeSeg>().setParent(this);
 
                 wakeSegGO.transform.position = new Vector3(tf.position.x, g.water.transform.position.y + 0.2f, tf.position.z);
