@@ -398,19 +398,19 @@ namespace Zalritor
 
         void jump(bool fromGround)
         {
-            float mass = 100f;
+            float forceCoef = 100f;
 
             if (fromGround)
             {
                 //static jump
-                mass *= jumpInitForce;
+                forceCoef *= jumpInitForce;
                 cJumpFrames = 0;
                 carSound.jump();
                 rb.angularVelocity = new Vector3(0, 0, 0);
                 cJumpLock = 10;
             }//end if
             
-            rb.AddForce(tf.up * jumpForce * rb.mass * mass);
+            rb.AddForce(tf.up * jumpForce * rb.mass * forceCoef);
         }//end jump
 
         public override void insertPlayer(Player _player)
@@ -524,10 +524,10 @@ namespace Zalritor
                 teamNum = 0;
             }//end if
 
-            GameObject g = Instantiate(gun.weapons[weaponNum].projectilePrefab.GetComponent<mgProjectile>().damageBlasts[teamNum]);
-            g.transform.position = Vector3.Lerp(pos, tf.position, 0.6f);
+            GameObject blast = Instantiate(gun.weapons[weaponNum].projectilePrefab.GetComponent<mgProjectile>().damageBlasts[teamNum]);
+            blast.transform.position = Vector3.Lerp(pos, tf.position, 0.6f);
             
-            InheritVelocity iv = g.AddComponent<InheritVelocity>();
+            InheritVelocity iv = blast.AddComponent<InheritVelocity>();
             iv.init(rb.velocity, 0.99f);
         }//end showDamageBlast
 
@@ -577,20 +577,20 @@ namespace Zalritor
                 jetParams.explode();
             }//end if
 
-            GameObject tmpFX = null;
+            GameObject explosionFX = null;
             if (fx_explode)
             {
-                tmpFX = Instantiate(fx_explode, deathPos, Quaternion.identity);
+                explosionFX = Instantiate(fx_explode, deathPos, Quaternion.identity);
                 if (deathCause == InjuryCause.Projectile &&
                     recentHitInfo!=null &&
                     recentHitInfo.velocity != Vector3.zero)
                 {
                     Vector3 explodeVel = Vector3.Lerp(recentHitInfo.velocity, rbDeathVel, 0.5f);
-                    Explosion ex = tmpFX.GetComponent<Explosion>();
+                    Explosion ex = explosionFX.GetComponent<Explosion>();
                     ex.init(ex.force, ex.playerForceCoef, ex.radius, ex.damageCoef, explodeVel);
                 }//end if
 
-                foreach (Rigidbody explodable in tmpFX.transform.GetComponentsInChildren<Rigidbody>())
+                foreach (Rigidbody explodable in explosionFX.transform.GetComponentsInChildren<Rigidbody>())
                 {
                     explodable.velocity += rbDeathVel * 0.4f;
                 }//end if                
@@ -602,19 +602,19 @@ namespace Zalritor
                 int i = 0;
                 foreach (GameObject go in blastObjs)
                 {
-                    Vector3 vel = deathPos + new Vector3(0, 1, 0) +
+                    Vector3 spawnPos = deathPos + new Vector3(0, 1, 0) +
                         UnityEngine.Random.onUnitSphere * 2;
                     if (go.tag == "BlastTire")
                     {
-                        vel = superWheels[i].transform.position + new Vector3(0, 1, 0);
+                        spawnPos = superWheels[i].transform.position + new Vector3(0, 1, 0);
                     }//end if
-                    GameObject g = Instantiate(go, vel, Quaternion.identity);
+                    GameObject blastObj = Instantiate(go, spawnPos, Quaternion.identity);
                     if (blastObjRndForce != 0)
                     {
-                        g.GetComponent<Rigidbody>().AddForce((g.transform.position-transform.position).normalized * blastObjRndForce);
-                        g.GetComponent<Rigidbody>().AddForce(UnityEngine.Random.onUnitSphere * blastObjRndForce);
+                        blastObj.GetComponent<Rigidbody>().AddForce((blastObj.transform.position-transform.position).normalized * blastObjRndForce);
+                        blastObj.GetComponent<Rigidbody>().AddForce(UnityEngine.Random.onUnitSphere * blastObjRndForce);
                     }//end if
-                    g.GetComponent<Rigidbody>().velocity += rbDeathVel;
+                    blastObj.GetComponent<Rigidbody>().velocity += rbDeathVel;
                     i++;
                 }//end for
             }//end if
@@ -945,19 +945,19 @@ namespace Zalritor
             {
                 return false;
             }//end if
-            foreach (Renderer tmpMR in colorRenderers)
+            foreach (Renderer colorRenderer in colorRenderers)
             {
-                foreach (Material firstMat in tmpMR.materials)
+                foreach (Material mat in colorRenderer.materials)
                 {
                     meshNum++;
-                    if (firstMat.name.Substring(0, 7) == "ColorMe")
+                    if (mat.name.Substring(0, 7) == "ColorMe")
                     {
                         if (meshNum == 1)
                         {
                             isFirst = true;
                         }//end if
-                        firstMat.color = newColor;
-                        print("assignColor " + firstMat.name + ": mat.color=" + firstMat.color);
+                        mat.color = newColor;
+                        print("assignColor " + mat.name + ": mat.color=" + mat.color);
                     }
                 }//end foreach                
             }//end for
@@ -1788,8 +1788,7 @@ namespace Zalritor
             
             if (scaleWithDist && !player.isClient)
             {
-                float tmpf = distToCam * 0.0001f * scaleWithDistCoef;
-                float s = Mathf.Clamp(1 + tmpf, 1, scaleWithDistMax);
+                float s = Mathf.Clamp(1 + distToCam * 0.0001f * scaleWithDistCoef, 1, scaleWithDistMax);
                 tf.localScale = new Vector3(s, s, s);
             }//end if
 
@@ -1933,22 +1932,22 @@ namespace Zalritor
             //==================== end jet apply forces ================
 
             isOffroad = false;
-            int cWheelsInAir = 0;
+            int cWheelsOffroad = 0;
             if (superWheels != null)
             {
-                foreach (SuperWheel t in superWheels)
+                foreach (SuperWheel wheel in superWheels)
                 {
-                    if (t.onGround)
+                    if (wheel.onGround)
                     {
                         isOffroad = true;
-                        cWheelsInAir++;
+                        cWheelsOffroad++;
                     }//end if
                 }
             }//end if
 
             if (isOffroad && g.isSlowerOffroad)
             {
-                for (int i = 1; i <= cWheelsInAir; i++)
+                for (int i = 1; i <= cWheelsOffroad; i++)
                 {
                     rb.velocity = new Vector3((rb.velocity.x * g.slowerOffroadCoef), rb.velocity.y, (rb.velocity.z * g.slowerOffroadCoef));
                 }//end for
