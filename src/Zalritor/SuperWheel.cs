@@ -69,13 +69,13 @@ public class SuperWheel : MonoBehaviour {
 		terrainManager = FindObjectOfType<TerrainManager>();
 		// With useRayCol set the wheel collider lookup is skipped and radius keeps its serialized
 		// value.
-		car = tf.root.GetComponent<mgCar>() as mgCar;
+		car = tf.root.GetComponent<mgCar>();
 		tiresPushPoint = tf.parent.Find("TiresPushPoint");
 				
 		if(!car.useRayCol)
 		{
 		if(wheelCol == null){
-			wheelCol = GetComponent<WheelCollider>() as WheelCollider;
+			wheelCol = GetComponent<WheelCollider>();
 
 			if(wheelCol == null)
 			{
@@ -176,7 +176,7 @@ public class SuperWheel : MonoBehaviour {
 				onRoadOrGround = true;
 			
 			hitPoint = hitpoint.point;
-			expForce = (float)hitpoint.force;
+			expForce = hitpoint.force;
 			hitNormal = hitpoint.normal;
 			
 			if (car.carType == CarType.Jet && !car.jetParams.isOnRunway) {
@@ -215,7 +215,7 @@ public class SuperWheel : MonoBehaviour {
 				wheelPosGoal.y += wheelCol.radius * 0.4f;
 			}
 			if(hitpoint.force > 0)
-					springPressure = 1 + ((float)hitpoint.force * 0.001f * springPressureCoef);
+					springPressure = 1 + (hitpoint.force * 0.001f * springPressureCoef);
 			else
 					springPressure = 1;
 
@@ -311,10 +311,10 @@ public class SuperWheel : MonoBehaviour {
 		}
 		if(isSteerWheel)
 		{
-		Vector3 tmpy = wheelGraphic.parent.localEulerAngles;
-		tmpy.y = car.steer * 40.0f;	
+		Vector3 steerAngles = wheelGraphic.parent.localEulerAngles;
+		steerAngles.y = car.steer * 40.0f;	
 		// The steering parent eases toward steer times 40 degrees of yaw instead of snapping.
-		wheelGraphic.parent.localRotation = Quaternion.Slerp(Quaternion.Euler(wheelGraphic.parent.localEulerAngles), Quaternion.Euler(tmpy), Time.deltaTime * 5);
+		wheelGraphic.parent.localRotation = Quaternion.Slerp(Quaternion.Euler(wheelGraphic.parent.localEulerAngles), Quaternion.Euler(steerAngles), Time.deltaTime * 5);
 		}
 		
 		wheelPosGoal.x = wheelGraphic.localPosition.x;
