@@ -624,10 +624,10 @@ namespace Zalritor
 				xp += pentityKilled.player.curLevel*4;	//award the 2nd player slightly more xp than the first, so the 2nd player wants to kill the 1st!
 				// Client level 3 against victim level 5 gives diff -2 and adds 10; client 5
 				// against victim 3 subtracts 2.
-				int diff = (int)(g.client.curLevel-pentityKilled.player.curLevel);
+				int diff = g.client.curLevel-pentityKilled.player.curLevel;
 				
 				if (diff > 0) xp -= diff;		//aim for someone your same level
-				else if (diff < 0) xp += ((int)-diff * 5);	//bonus for killing a higher ranking guy!
+				else if (diff < 0) xp += (-diff * 5);	//bonus for killing a higher ranking guy!
 			}
 			
 			// 4 prior kills add 400; the bonus caps at 1000 from 10 kills.
@@ -797,11 +797,11 @@ namespace Zalritor
 				// healthBarMinSize plus healthBarScaleCoef.
 				healthbarsize = healthBarMinSize + scale * healthBarScaleCoef;
 				
-				Vector3 v3 = new Vector3(healthbarsize, healthbarsize * 0.7f, healthbarsize);
+				Vector3 barScale = new Vector3(healthbarsize, healthbarsize * 0.7f, healthbarsize);
 				// A lower armorCoef lengthens the bar: 0.4 adds 1.25 and the default 1.0 adds 0.5.
-				v3.z = v3.z + (1 / armorCoef) * 0.5f;
+				barScale.z = barScale.z + (1 / armorCoef) * 0.5f;
 				
-				healthBarObj.transform.localScale = v3;
+				healthBarObj.transform.localScale = barScale;
 				
 				// With the negative default healthBarYPosCoef, bigger bars sit lower; size 4 gives
 				// 10 - 8 = 2 units above the player.
@@ -833,23 +833,23 @@ namespace Zalritor
 			
 			if (obj.GetComponent<Renderer>()) obj.GetComponent<Renderer>().enabled=_bool;
 			
-			Transform tmpTF;
+			Transform child;
 			for(int i=0; i < obj.transform.childCount; i++)
 			{
-				tmpTF = obj.transform.GetChild(i);
-				if (tmpTF.GetComponent<Renderer>()) tmpTF.GetComponent<Renderer>().enabled=_bool;
+				child = obj.transform.GetChild(i);
+				if (child.GetComponent<Renderer>()) child.GetComponent<Renderer>().enabled=_bool;
 				
-				for(int j=0; j < tmpTF.transform.childCount; j++)
+				for(int j=0; j < child.transform.childCount; j++)
 				{
-					Transform tmpTF2 = tmpTF.transform.GetChild(j);
-					if (tmpTF2.GetComponent<Renderer>()) tmpTF2.GetComponent<Renderer>().enabled=_bool;
+					Transform grandchild = child.transform.GetChild(j);
+					if (grandchild.GetComponent<Renderer>()) grandchild.GetComponent<Renderer>().enabled=_bool;
 					
-					for(int k=0; k < tmpTF2.transform.childCount; k++)
+					for(int k=0; k < grandchild.transform.childCount; k++)
 					{
-						Transform tmpTF3;
+						Transform greatGrandchild;
 						
-						tmpTF3 = tmpTF2.transform.GetChild(k);
-						if (tmpTF3.GetComponent<Renderer>()) tmpTF3.GetComponent<Renderer>().enabled=_bool;
+						greatGrandchild = grandchild.transform.GetChild(k);
+						if (greatGrandchild.GetComponent<Renderer>()) greatGrandchild.GetComponent<Renderer>().enabled=_bool;
 					}
 				}
 			}
