@@ -116,11 +116,11 @@ namespace Zalritor{
 			// instantiate the entity
 			if(!isBot){
 				if(Game.netOff){
-					curEntity = FindObjectOfType(typeof(PlayerEntity)) as PlayerEntity;
+					curEntity = FindObjectOfType<PlayerEntity>();
 					print("Game.netOff!");
 				}
 				else{
-					GameObject curEntityObj = (GameObject)Instantiate(GameData.s.settings.carPrefabs[_chosenEntityNum-1], tf.position, tf.rotation);
+					GameObject curEntityObj = Instantiate(GameData.s.settings.carPrefabs[_chosenEntityNum-1], tf.position, tf.rotation);
 					curEntity = curEntityObj.GetComponent<PlayerEntity>();
 				}
 			}
