@@ -515,7 +515,7 @@ namespace Zalritor {
                     player.drivingCar.flagAttached.drop();
                 }
                 flag.attachTo(grabPlayer.drivingCar);                       // This makes the flag stick to the player's car.
-                grabPlayer.drivingCar.flagAttached = flag as Flag;       // This reference helps the carSpecs know what flag is with the car.
+                grabPlayer.drivingCar.flagAttached = flag;       // This reference helps the carSpecs know what flag is with the car.
             } else {
                 Debug.LogError("OOPS! flag grabber photonID is missing!");
             }
