@@ -126,11 +126,11 @@ namespace Zalritor
 
             if (!player.isBot)
             {
-                int layerMask1 = 1 << LayerMask.NameToLayer("Player");
+                int playerMask = 1 << LayerMask.NameToLayer("Player");
                 int ignoreMask = 1 << LayerMask.NameToLayer("Ignore Raycast");
                 int projMask = 1 << LayerMask.NameToLayer("Projectile");
                 int trackWallMask = 1 << LayerMask.NameToLayer("TrackWall");
-                layerMask = ~(layerMask1 | ignoreMask | projMask | trackWallMask);
+                layerMask = ~(playerMask | ignoreMask | projMask | trackWallMask);
             }
 
 
