@@ -416,9 +416,8 @@ public class CarSound : MonoBehaviour
 
         float v;
 
-        Vector3 vv = col.relativeVelocity;
         // The strength is the relative speed divided by 100 and capped at 1, so 50 m/s gives 0.5.
-        v = Mathf.Clamp01(vv.magnitude * 0.01f);
+        v = Mathf.Clamp01(col.relativeVelocity.magnitude * 0.01f);
 
         if (col.contacts.Length > 0) {
             // Scales the strength by how head-on the hit is. A 50 m/s hit at 60° to the contact
@@ -430,9 +429,9 @@ public class CarSound : MonoBehaviour
                 // Grass is chosen by the tag on the other object's root. The effect is turned to
                 // face along the normal and destroyed after two seconds.
                 if (col.transform.root.tag == "Grass") {
-                    fx = ((GameObject)Instantiate(this.car.fx_grass, col.contacts[0].point, Quaternion.identity));
+                    fx = Instantiate(this.car.fx_grass, col.contacts[0].point, Quaternion.identity);
                 } else {
-                    fx = ((GameObject)Instantiate(this.car.fx_spark, col.contacts[0].point, Quaternion.identity));
+                    fx = Instantiate(this.car.fx_spark, col.contacts[0].point, Quaternion.identity);
                 }
                 fx.transform.LookAt(fx.transform.position + col.contacts[0].normal);
                 Destroy(fx, 2f);
