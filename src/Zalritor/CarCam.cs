@@ -105,7 +105,7 @@ namespace Zalritor {
                 viewModeInfantry = true;
             }
 
-            planet = FindObjectOfType(typeof(mgPlanet)) as mgPlanet;
+            planet = FindObjectOfType<mgPlanet>();
             usePlanetY = planet != null;
             if (usePlanetY) {
                 useLocalY = true;
@@ -155,9 +155,7 @@ namespace Zalritor {
                 } else if (g.gameState == GameState.Results) {
                     // point at winning base
                     if (g.winningBase && g.winningTeam.Length > 0 && g.winningBase.transform != null) {
-                        Vector3 newcammpos = camTF.position;
-                        newcammpos = g.winningBase.transform.position + (Vector3.up * 50 - g.winningBase.transform.right * 450).normalized * GameData.s.settings.eventCamDist;
-                        camTF.position = newcammpos;
+                        camTF.position = g.winningBase.transform.position + (Vector3.up * 50 - g.winningBase.transform.right * 450).normalized * GameData.s.settings.eventCamDist;
                         camTF.LookAt(g.winningBase.transform.position + Vector3.up * GameData.s.settings.eventCamDist * 0.1f);
                     }
                     return;
@@ -380,9 +378,7 @@ namespace Zalritor {
 
         void showEventCam () {
             eventCam.enabled = true;
-            Vector3 newcampos = eventCam.transform.position;
-            newcampos = winningBaseT.position + (Vector3.up * 50 - winningBaseT.right * 450).normalized * GameData.s.settings.eventCamDist;
-            eventCam.transform.position = newcampos;
+            eventCam.transform.position = winningBaseT.position + (Vector3.up * 50 - winningBaseT.right * 450).normalized * GameData.s.settings.eventCamDist;
             eventCam.transform.LookAt(winningBaseT.position + Vector3.up * GameData.s.settings.eventCamDist * 0.1f);
         }
 
