@@ -348,14 +348,14 @@ namespace Zalritor
                 props.Add("createdByLevel", phpLogin.curLevel);
 
                 if (uSky.uSkyTimeManager.s)
-                    props.Add("timeOfDay", (float)uSky.uSkyTimeManager.s.getTime());
+                    props.Add("timeOfDay", uSky.uSkyTimeManager.s.getTime());
             
                 props.Add("flagCapturesDropBothFlags", g.flagCapturesDropBothFlags);
 
                 int totalBasePositionChecks = 0;
                 GameObject basePos = GameObject.Find("basePos");
                 if (basePos)
-                    totalBasePositionChecks = (int)(basePos.transform.childCount /2);
+                    totalBasePositionChecks = basePos.transform.childCount /2;
             
                 props.Add("basePosNum_red", UnityEngine.Random.Range(1, totalBasePositionChecks + 1));
                 props.Add("basePosNum_blue", UnityEngine.Random.Range(1, totalBasePositionChecks + 1));
@@ -549,7 +549,7 @@ namespace Zalritor
 
         void assignEnemiesOfLocalPlayer()
         {
-            PlayerEntity[] entities = (PlayerEntity[])FindObjectsOfType(typeof(PlayerEntity));
+            PlayerEntity[] entities = FindObjectsOfType<PlayerEntity>();
         
             foreach (PlayerEntity enty in entities)
             {
@@ -1305,7 +1305,7 @@ namespace Zalritor
                 Color clr = (teamName == "red") ? clr_brightRed2 : clr_brightBlue2;
                 Sprite flagSprite = null;
 
-                GameObject go = (GameObject)Instantiate(playerResultPrefab);
+                GameObject go = Instantiate(playerResultPrefab);
                 if (flagSprite != null)
                     go.transform.Find("Image_Flag").GetComponent<UnityEngine.UI.Image>().sprite = flagSprite;
 
