@@ -449,12 +449,12 @@ namespace Zalritor {
             }
             screenResolutions = resolutions.ToArray();
 
-            var playerPreferredScreenResolutionIndexStr = PlayerPrefs.GetInt("ScreenResIndexPlusOne" + title);
+            var savedResIndexPlusOne = PlayerPrefs.GetInt("ScreenResIndexPlusOne" + title);
 
-            if (playerPreferredScreenResolutionIndexStr == 0 || playerPreferredScreenResolutionIndexStr > screenResolutions.Length) { // none kept, or kept for a longer list
+            if (savedResIndexPlusOne == 0 || savedResIndexPlusOne > screenResolutions.Length) { // none kept, or kept for a longer list
                 setPlayerPreferredScreenResolutionIndex(screenResolutions.Length);
             } else {
-                playerPreferredScreenResolutionIndexPlusOne = (int)playerPreferredScreenResolutionIndexStr;
+                playerPreferredScreenResolutionIndexPlusOne = savedResIndexPlusOne;
             }
         }
 
@@ -554,9 +554,9 @@ namespace Zalritor {
             }
             TextMesh informTxt;
             if (informBottom) {
-                informTxt = (TextMesh)Instantiate(infoTxtBottom, infoTxtBottom.transform.position, infoTxtBottom.transform.rotation);
+                informTxt = Instantiate(infoTxtBottom, infoTxtBottom.transform.position, infoTxtBottom.transform.rotation);
             } else {
-                informTxt = (TextMesh)Instantiate(infoTxt, infoTxt.transform.position, infoTxt.transform.rotation);
+                informTxt = Instantiate(infoTxt, infoTxt.transform.position, infoTxt.transform.rotation);
             }
             Vector3 localPos_informTxt = informTxt.transform.localPosition;
             localPos_informTxt.y -= ySpacing;
@@ -625,7 +625,7 @@ namespace Zalritor {
                 yield break;
             }
             string txt = "-" + Mathf.Abs(dmg);
-            TextMesh informTxt = (TextMesh)Instantiate(infoTxt, infoTxt.transform.position, infoTxt.transform.rotation);
+            TextMesh informTxt = Instantiate(infoTxt, infoTxt.transform.position, infoTxt.transform.rotation);
             if (vel != Vector3.zero) {
                 InheritVelocity inheritVelocity = informTxt.gameObject.AddComponent<InheritVelocity>();
                 inheritVelocity.init(vel, .98f);
