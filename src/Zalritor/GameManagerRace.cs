@@ -145,8 +145,8 @@ namespace Zalritor {
       //SPAWN : START AND FINISH
       Instantiate(raceStartObj, g.paths.points[0].position, g.client.tf.rotation);
       //finishObj just for show, in this stage. will be used when game ends
-      GameObject shortCutObj = (GameObject)Instantiate(raceFinishObj, g.paths.points[0].position, g.client.tf.rotation);
-      finishBox = shortCutObj.GetComponentInChildren<FinishBox>();
+      GameObject finishObj = Instantiate(raceFinishObj, g.paths.points[0].position, g.client.tf.rotation);
+      finishBox = finishObj.GetComponentInChildren<FinishBox>();
 
       if (Game.chosenPhase == Game.kPhaseFreeRoam) {
         g.client.drivingCar.netcar.startRace(); //the NetCar is on the car (online the Player is apart from it)
@@ -373,7 +373,7 @@ namespace Zalritor {
 
     //find carinfo by actorID using search
     CarInfo getCarByActorID(int actorID) {
-      CarInfo[] carInfos = FindObjectsOfType(typeof(CarInfo)) as CarInfo[];
+      CarInfo[] carInfos = FindObjectsOfType<CarInfo>();
       foreach (CarInfo curCarInfo in carInfos) {
         if (actorID == curCarInfo.actorID) {
           return curCarInfo;
@@ -451,10 +451,10 @@ namespace Zalritor {
 
       if (sortedCarInfoList != null && sortedCarInfoList.Length > 0) {
         print("APPENDING sortedPlayerList, count is now:" + sortedCarInfoList.Length);
-        sortedCarInfoList = sortedCarInfoList.Union(FindObjectsOfType(typeof(CarInfo)) as CarInfo[]).ToArray();
+        sortedCarInfoList = sortedCarInfoList.Union(FindObjectsOfType<CarInfo>()).ToArray();
       } else {
         print("ALERT! sortedPlayerList has no information yet, so creating one based on typeof(CarInfo)'s in the room!");
-        sortedCarInfoList = FindObjectsOfType(typeof(CarInfo)) as CarInfo[];
+        sortedCarInfoList = FindObjectsOfType<CarInfo>();
       }
       //    //Sort List Based on rank won
       Array.Sort(sortedCarInfoList, new CarInfoPlayerCompare());
@@ -546,7 +546,6 @@ namespace Zalritor {
       // SKIN
       GUI.skin = customSkin;
       activeStyle = new GUIStyle(GUI.skin.button);
-      GUIStyle customButtonActive = activeStyle;
 
       GUIStyle curSkinGUIHeaderBig = GUI.skin.GetStyle("headerBig");
       GUIStyle curSkinGUIHeader = GUI.skin.GetStyle("header");
