@@ -133,7 +133,7 @@ namespace Zalritor {
 
 		public Player spawnBot(int carChoiceNum, string teamAssignment, Transform botSpawnTF=null) {
 			isEnabled = true;
-			GameObject botObj = (GameObject) Instantiate(GameData.s.settings.carPrefabs[carChoiceNum-1]);
+			GameObject botObj = Instantiate(GameData.s.settings.carPrefabs[carChoiceNum-1]);
 			Player botPlayer = botObj.AddComponent<Player>();
 			botPlayer.init(false, cBotSpawn, cBotSpawn, carChoiceNum, true);
 			botPlayer.nickname = "Bot " + cBotSpawn;

@@ -48,7 +48,7 @@ public class CarManager : MonoBehaviour {
                 }
 
                 // spawn 1 car per SpawnCar:
-                GameObject gcar = (GameObject)Instantiate(carPrefabs[carType], spawnCarGO.transform.position, spawnCarGO.transform.rotation);
+                GameObject gcar = Instantiate(carPrefabs[carType], spawnCarGO.transform.position, spawnCarGO.transform.rotation);
                 gcar.GetComponent<PlayerEntity>().netID = cCarNetID;
 
                 // A new empty GameObject holds the spawn pose as it is at this moment, apart from
@@ -115,7 +115,7 @@ public class CarManager : MonoBehaviour {
         _damagedCar.addHealth(_dmg, PlayerEntity.InjuryCause.None);
         // additional server action:
         // damage statistics to other players...
-        g.informDmg((int)Mathf.FloorToInt(_dmg), _damagedCar.tf.position, _damagedCar.rb.velocity);
+        g.informDmg(Mathf.FloorToInt(_dmg), _damagedCar.tf.position, _damagedCar.rb.velocity);
     }
 
 

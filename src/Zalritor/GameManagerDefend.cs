@@ -72,7 +72,7 @@ namespace Zalritor {
 				int victimHomesIndex = 0;
 				victims = new List<Victim>();
 				for(int i=0; i<totalVictims; i++){
-					GameObject vg = (GameObject)Instantiate(victimPrefab);
+					GameObject vg = Instantiate(victimPrefab);
 					Victim victim = vg.GetComponent<Victim>();
 					Building homeB = victimHomes[victimHomesIndex].GetComponent<Building>();
 					victim.homeBuilding = homeB;

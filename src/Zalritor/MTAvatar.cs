@@ -98,7 +98,7 @@ namespace Zalritor
 			}
 
 
-			allFabsObj = (GameObject)Instantiate(this.allFabs);
+			allFabsObj = Instantiate(this.allFabs);
 			allFabsObj.transform.parent 		= this.transform;
 			allFabsObj.transform.localPosition 	= Vector3.zero;
 			allFabsObj.transform.localRotation 	= Quaternion.identity;
