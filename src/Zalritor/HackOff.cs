@@ -135,7 +135,7 @@ namespace Zalritor
 			
 			form.AddField("nickname", this.g.client.nickname);
 			form.AddField("level", this.g.client.curLevel);
-			form.AddField("reportSpeed", ((Player)this.GetComponent<Player>()).GetComponent<HackOff>().topAvgSpeed);
+			form.AddField("reportSpeed", this.GetComponent<Player>().GetComponent<HackOff>().topAvgSpeed);
 			form.AddField("reportLogin",(string)this.photonView.owner.CustomProperties["login"]);
 			form.AddField("reportLevel", this.player.curLevel);
 			form.AddField("reportXP", this.player.curXP);
