@@ -131,9 +131,9 @@ namespace Zalritor {
             }
 
 
-            int l = 1 << LayerMask.NameToLayer( "Ground" );
-            int l2 = 1 << LayerMask.NameToLayer( "Default" );
-            layerMask = l | l2;
+            int groundMask = 1 << LayerMask.NameToLayer( "Ground" );
+            int defaultMask = 1 << LayerMask.NameToLayer( "Default" );
+            layerMask = groundMask | defaultMask;
 
             cFrame = id;
 
@@ -551,8 +551,7 @@ namespace Zalritor {
             float x = Mathf.Clamp( car.steer * 200f, -150f, 150f );
 
             float y = ( botTargetPos.y - tf.position.y ) * 10;
-            Vector2 v2 = new Vector2( x, y );
-            return v2;
+            return new Vector2( x, y );
         }
 
 
@@ -593,8 +592,8 @@ namespace Zalritor {
             car.stopFreezeMode();
             car.isPickUp = false;
 
-            Transform tf = GameManagerDefend.s.escapeVehicleSpawnTF;
-            flyAwayGoalPos = tf.position + tf.forward * 10000f + Vector3.up * 100;
+            Transform escapeSpawnTF = GameManagerDefend.s.escapeVehicleSpawnTF;
+            flyAwayGoalPos = escapeSpawnTF.position + escapeSpawnTF.forward * 10000f + Vector3.up * 100;
 
             GameManagerDefend.s.startFlyAway( this );
         }
