@@ -321,9 +321,7 @@ namespace Zalritor
 				yield break;
 			}
 			
-			string results = mgExtensions.text(www);
-			
-			this.lobbyNicknames = results.Split("~"[0]);
+			this.lobbyNicknames = mgExtensions.text(www).Split("~"[0]);
 			
 			string nicknamesTxt = string.Empty;
 			if(this.lobbyNicknames.Length > 0) {
