@@ -90,7 +90,7 @@ namespace Zalritor {
 				lobbyWidth = 714;
 				lobbyHeight = 355;
 			}
-			countryDetection = FindObjectOfType (typeof(CountryDetection)) as CountryDetection;
+			countryDetection = FindObjectOfType<CountryDetection> ();
 
 			//splash screen only
 			if (SceneManager.GetActiveScene ().name == "Splash") {

@@ -244,7 +244,7 @@ namespace Zalritor {
 
 
 			// SET ALL BUTTONS TO NOT BE HILIGHTED
-			EventSystem curES = FindObjectOfType(typeof(EventSystem)) as EventSystem;
+			EventSystem curES = FindObjectOfType<EventSystem>();
 			curES.SetSelectedGameObject(bLobby.gameObject);
 			setTab ("Lobby");
 

@@ -115,8 +115,8 @@ namespace Zalritor{
 			URL_playerSetCountryCode = phpPath + "playerSetCountryCode.php";
 			guiMode = "login";
 			newIdNetAccount = false;
-			_phpLogin = FindObjectOfType( typeof( phpLogin ) ) as phpLogin;
-			splashUI = FindObjectOfType( typeof( SplashUI ) ) as SplashUI;
+			_phpLogin = FindObjectOfType<phpLogin>();
+			splashUI = FindObjectOfType<SplashUI>();
 			if( useIdNet ) {
 				guiMode = "loginIDNET";
 			}
