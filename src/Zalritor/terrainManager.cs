@@ -560,7 +560,7 @@ public class TerrainManager : MonoBehaviour
                     if (applySoftShoulderBlend)
                     {
                         distFromCenterCoef = procRoad.softShoulderBlend.Evaluate(distFromCenterCoef);
-                        height = Mathf.Lerp(height, (float)allHeights[z, x], distFromCenterCoef);
+                        height = Mathf.Lerp(height, allHeights[z, x], distFromCenterCoef);
                     }
 
                     allHeights[z, x] = height;
