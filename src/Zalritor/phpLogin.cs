@@ -203,7 +203,6 @@ namespace Zalritor{
 			GUI.skin = customSkin;
 
 			// STATUS BOX
-			float statusBoxX = this.statusBoxX;
 			Rect r = new Rect( (Screen.width*statusBoxX-this.formTextWidth)/ 2, Screen.height*statusBoxY+this.height, formTextWidth, this.height/3 );
 			GUILayout.BeginArea( r );
 			GUI.skin.textArea.alignment = TextAnchor.UpperCenter;

@@ -658,7 +658,6 @@ public class TerrainManager : MonoBehaviour
     {
         print("paintRoadTexture");
         BezierSpline spline = GetComponent<BezierSpline>();
-        Terrain terrain = this.terrain;
 
         // to store new splatmap values
         float[,,] splatmap = td.GetAlphamaps(0, 0, td.alphamapWidth, td.alphamapHeight);
@@ -918,8 +917,7 @@ public class TerrainManager : MonoBehaviour
             int idNum = UnityEngine.Random.Range(0, tp.zone.sideRoadObjs.Length);
 
             GameObject roadObjGO = Instantiate(tp.zone.sideRoadObjs[idNum]);
-            Quaternion orig = roadObjGO.transform.localRotation;
-            var originalRot = orig.eulerAngles;
+            var originalRot = roadObjGO.transform.localRotation.eulerAngles;
 
             roadObjGO.transform.parent = mapManager.worldTF;
             roadObjGO.transform.position = markerTF.position;
