@@ -278,8 +278,8 @@ namespace Zalritor
 					pathPos.y = buildPos.y;
 
 					if (!MapManager.s.nodeExistsAt (buildPos)) {
-						int zoneID = Random.Range(0, terrainManager.tp.zone.buildings.Length);
-						MapBuilding building = new MapBuilding (buildPos, pathPos, zoneID, terrainManager);
+						int idNum = Random.Range(0, terrainManager.tp.zone.buildings.Length);
+						MapBuilding building = new MapBuilding (buildPos, pathPos, idNum, terrainManager);
 						terrainManager.queueConstructBuilding (building);
 					}
 				}
