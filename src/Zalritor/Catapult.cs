@@ -66,7 +66,7 @@ namespace Zalritor {
 			isLaunching=true;
 			anim.Stop();anim.Play();
 
-			launchingProjectile=Instantiate(projectileObj, launchPos.position, launchPos.rotation) as GameObject;
+			launchingProjectile=Instantiate(projectileObj, launchPos.position, launchPos.rotation);
 			// Invoke finds the method by its name as a string, so renaming ReleaseProjectile stops
 			// the release without a compile error.
 			Invoke("ReleaseProjectile", releaseTimeProjectile);

@@ -31,7 +31,7 @@ public class DebriManager : MonoBehaviour {
 		skidChunks = new GameObject[totalSkidChunks];
 		rbs = new Rigidbody[totalSkidChunks];
 		for (int i=0;i<skidChunks.Length;i++){
-			skidChunks[i] = Instantiate(skidChunkPrefab) as GameObject;
+			skidChunks[i] = Instantiate(skidChunkPrefab);
 			skidChunks[i].transform.parent = debriParent;
 			skidChunks[i].transform.position = Vector3.down*(i+9999);
 			Rigidbody rb = skidChunks[i].GetComponent<Rigidbody>();

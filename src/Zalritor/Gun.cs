@@ -17,7 +17,7 @@ namespace Zalritor {
 		void Update () {
 
 			if( Input.GetMouseButtonDown(0) ){
-				GameObject proj = (GameObject)Instantiate(projectileObj, launchPosTF.position, Quaternion.identity);
+				GameObject proj = Instantiate(projectileObj, launchPosTF.position, Quaternion.identity);
 				proj.transform.LookAt(proj.transform.position + transform.forward);
 			}
 

@@ -91,7 +91,7 @@ namespace Zalritor
 			teamName = _teamName;
 			if (!player.isClient)
 			{
-				nameTextObj = Instantiate(g.nameTextPrefab) as GameObject;
+				nameTextObj = Instantiate(g.nameTextPrefab);
 				nameTextObj.transform.SetParent(g.canvasUI.transform);						//add name tag to canvasUI
 				nameText = nameTextObj.GetComponent<Text>();								//get the ref
 				nameText.text = player.nickname;											//set the text content

@@ -51,7 +51,7 @@ public class Skidsmoke : MonoBehaviour {
 		
 		tireTadius = col.radius;
 		superWheel = GetComponent<SuperWheel>();
-		smoke = Instantiate(smokePrefab) as GameObject;
+		smoke = Instantiate(smokePrefab);
 		smoke.transform.parent 				= tf;		
 		// Lowering the smoke by the tyre radius puts the emitter at the ground contact rather than
 		// the hub.

@@ -90,7 +90,7 @@ namespace Zalritor {
                 if (shellObj && distFromCam < 60) {
                     Vector3 dir = tf.up + tf.right;
                     Vector3 shellPos = tf.position + dir * 0.3f;
-                    GameObject shellInstance = (GameObject)Instantiate(shellObj, tf.position + dir, UnityEngine.Random.rotation);
+                    GameObject shellInstance = Instantiate(shellObj, tf.position + dir, UnityEngine.Random.rotation);
                     shellInstance.transform.localScale = new Vector3(shellScale, shellScale, shellScale);
                     Rigidbody shellRig = shellInstance.GetComponent<Rigidbody>();
                     shellRig.velocity = gun.rb.velocity;
