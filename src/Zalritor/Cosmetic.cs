@@ -11,7 +11,7 @@ public class Cosmetic : MonoBehaviour {
 	
 	void Start () {
 		if(Game.s.isInGarage)
-            ((FindObjectOfType(typeof(MainMenu)) as MainMenu)).carName = typeName;
+            FindObjectOfType<MainMenu>().carName = typeName;
 	}
 }
 

@@ -21,7 +21,7 @@ namespace Zalritor {
 		// Use this for initialization
 		void Awake ()
 		{
-			g = FindObjectOfType(typeof(Game)) as Game;
+			g = FindObjectOfType<Game>();
 			triggerLocked = false;
 		}
 

@@ -13,7 +13,7 @@ namespace Zalritor {
 		
 		// Use this for initialization
 		void Start () {
-			mainMenu=FindObjectOfType(typeof(MainMenu)) as MainMenu;
+			mainMenu=FindObjectOfType<MainMenu>();
 			
 			startBtn.onClick.AddListener (() => {   
 				Game.chosenMapName="SoccerCow";

@@ -24,7 +24,7 @@ namespace Zalritor {
 
 		void clicked(){
 			MainMenu.carColorChoice = MainMenu.carColorChoices [colorID - 1];
-			mgCar car = GameObject.FindObjectOfType(typeof(mgCar)) as mgCar;
+			mgCar car = GameObject.FindObjectOfType<mgCar>();
 			car.assignColor(MainMenu.carColorChoice);
 			print("car.carTypeNum="+car.typeNum);
 			PlayerPrefs.SetInt(phpLogin.formLogin+"-carColor"+car.typeNum,colorID); // <- this line is "where" player choice is saved
