@@ -55,7 +55,7 @@ public class Explosion : MonoBehaviour {
 
 		// The push is heavily scaled down: the defaults 3000 * 0.0001 give an applied force of
 		// 0.3.
-		appliedForce *= (float) playerForceCoef;
+		appliedForce *= playerForceCoef;
 
 		if(hit.transform.root.tag == "Player")
 		{
@@ -69,7 +69,7 @@ public class Explosion : MonoBehaviour {
 		if(p) {
 			// Damage is negative and proportional to the applied force. It is dealt once per
 			// collider in range, so a unit with several colliders is hit several times.
-			float amount = -(float)damageCoef * appliedForce * 0.00003f;
+			float amount = -damageCoef * appliedForce * 0.00003f;
 			p.addHealth(amount, PlayerEntity.InjuryCause.None);
 		}
 		}
@@ -95,11 +95,11 @@ public class Explosion : MonoBehaviour {
 		}
 
 		// The effect spawns raised by scaleFX and scaled by it, then is parented to the explosion.
-		fxPrefab = Instantiate(fxPrefabs[rndIndex], transform.position + Vector3.up * scaleFX, Quaternion.identity) as GameObject;
+		fxPrefab = Instantiate(fxPrefabs[rndIndex], transform.position + Vector3.up * scaleFX, Quaternion.identity);
 		fxPrefab.transform.localScale = Vector3.one * scaleFX;
 		fxPrefab.transform.parent = tf;
 		
-		if(inheritVel != Vector3.zero) { InheritVelocity inhVelScript = fxPrefab.AddComponent(typeof(InheritVelocity)) as InheritVelocity;
+		if(inheritVel != Vector3.zero) { InheritVelocity inhVelScript = fxPrefab.AddComponent<InheritVelocity>();
 		// The effect drifts with the source's velocity through InheritVelocity, with 0.95 passed
 		// as its second value.
 		inhVelScript.init(inheritVel, 0.95f);

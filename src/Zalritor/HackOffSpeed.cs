@@ -71,7 +71,7 @@ namespace Zalritor
 			form.AddField("type", type);
 			form.AddField("nickname", g.client.nickname);
 			form.AddField("level", g.client.curLevel);
-			form.AddField("reportSpeed", ((Player)g.client.GetComponent<Player>()).GetComponent<HackOff>().topAvgSpeed);
+			form.AddField("reportSpeed", g.client.GetComponent<Player>().GetComponent<HackOff>().topAvgSpeed);
 			form.AddField("reportLevel", g.client.curLevel);
 			form.AddField("reportXP", g.client.curXP);
 			form.AddField( "game", Game.title);
