@@ -132,8 +132,7 @@ namespace Zalritor {
 				ClientData.s.Bucks += bucksEarned-bucks;
 			}
 			scoreTxt.text = "+$"+bucksEarned.commas();
-			string res = string.Empty;
-			resultTxt.text = res; 
+			resultTxt.text = string.Empty; 
 
 		}
 

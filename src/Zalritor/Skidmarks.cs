@@ -52,8 +52,7 @@ public class Skidmarks : MonoBehaviour {
 	
 		void FixedUpdate () {
 			WheelHit hit;
-			WheelCollider wheelcollider = wheelCol;
-			wheelcollider.GetGroundHit (out hit);
+			wheelCol.GetGroundHit (out hit);
 			
 			// Either slip axis alone can trigger the effect, e.g. sidewaysSlip -0.6 with a limit
 			// of 0.5 counts because the absolute value is compared.
