@@ -36,11 +36,11 @@ namespace Zalritor {
 			if (asrc.isPlaying && asrc.time < 0.3f) return;
 			float v = Mathf.Clamp(Mathf.Abs(hinge.velocity),minVel,maxVel);
 			if (v > minVel) {
-				// Speed is clamped to 10–800, so with 5 clips a speed of 400 gives cranio 0.5,
+				// Speed is clamped to 10–800, so with 5 clips a speed of 400 gives speedRatio 0.5,
 				// clip 2 and volume 5.
-				float cranio = v / maxVel;
-				int i = Mathf.FloorToInt(cranio * (totalClips-1)); 
-				asrc.PlayOneShot(Game.s.gaudio.doorHingeClips[i],10f*Mathf.Clamp01(cranio));
+				float speedRatio = v / maxVel;
+				int i = Mathf.FloorToInt(speedRatio * (totalClips-1)); 
+				asrc.PlayOneShot(Game.s.gaudio.doorHingeClips[i],10f*Mathf.Clamp01(speedRatio));
 			}
 		}
 	}
