@@ -163,13 +163,13 @@ public class TerrainMeshGenerator
 
         List<Vector2> UVs = new List<Vector2>();
         Vector2 uv00 = new Vector2(0, 0);
-        Vector2 uv10 = new Vector2(0, 1);
-        Vector2 uv01 = new Vector2(1, 1);
+        Vector2 uv01 = new Vector2(0, 1);
+        Vector2 uv11 = new Vector2(1, 1);
 
         for (int i = 0; i < verticies.Count; i += 3)
         {
-            UVs.Add(uv10);
             UVs.Add(uv01);
+            UVs.Add(uv11);
             UVs.Add(uv00);
         }
 
