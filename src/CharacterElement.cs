@@ -1,4 +1,4 @@
-// The game's CharacterElement: one serializable entry of a CharacterElementHolder's list.
+// One serializable entry of a CharacterElementHolder's list.
 using System;
 
 [Serializable]

@@ -1,4 +1,4 @@
-// The game's db: static debug drawing (marker cubes, line bars), warnings and a stopwatch bench.
+// Static debug drawing (marker cubes, line bars), warnings and a stopwatch bench.
 using System.Collections.Generic;
 using UnityEngine;
 

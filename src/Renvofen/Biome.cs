@@ -1,4 +1,4 @@
-// The game's Biome: TerraGen's density styles (kept in Renvofen so MapMagic.Biome is not shadowed).
+// TerraGen's density styles (kept in Renvofen so MapMagic.Biome is not shadowed).
 namespace Renvofen
 {
 	public enum Biome

@@ -1,4 +1,4 @@
-// The game's BlockType: block kinds, numbered so that (int)type-1 indexes Block.names and UniCraft.blockPrefabs.
+// Block kinds, numbered so that (int)type-1 indexes Block.names and UniCraft.blockPrefabs.
 namespace Renvofen
 {
 	public enum BlockType

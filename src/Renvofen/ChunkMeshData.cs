@@ -1,4 +1,4 @@
-// The game's ChunkMeshData: vertex, triangle, uv and colour lists of a block or a whole chunk mesh.
+// Vertex, triangle, uv and colour lists of a block or a whole chunk mesh.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The game's Contouring3D: the standard marching-cubes edge table and triangle table.
+// The standard marching-cubes edge table and triangle table.
 public static class Contouring3D
 {
     // For each of the 256 corner cases, a 12-bit mask of the cube edges the surface crosses.

@@ -1,4 +1,4 @@
-// The game's FallingBlock: a block knocked loose falls as a rigidbody and, once at rest, goes back into the block grid.
+// A block knocked loose falls as a rigidbody and, once at rest, goes back into the block grid.
 using UnityEngine;
 
 namespace Renvofen

@@ -1,4 +1,4 @@
-// The game's MCTables: the occlusion weights DynamicChunk reads along each ambient-occlusion ray.
+// The occlusion weights DynamicChunk reads along each ambient-occlusion ray.
 namespace Renvofen
 {
 	public static class MCTables

@@ -1,4 +1,4 @@
-// The game's MeshGen: builds one block's faces (cube, wedge, tridge, corner), turned by the block's rotation and culled against solid cube neighbours.
+// Builds one block's faces (cube, wedge, tridge, corner), turned by the block's rotation and culled against solid cube neighbours.
 using UnityEngine;
 
 namespace Renvofen

@@ -1,4 +1,4 @@
-// The game's UniCanvas: the build-mode tool bar, one slot per inventory tool with the selected slot highlighted.
+// The build-mode tool bar, one slot per inventory tool with the selected slot highlighted.
 using UnityEngine;
 using UnityEngine.UI;
 

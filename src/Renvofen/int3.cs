@@ -1,4 +1,4 @@
-// The game's int3: an integer grid position with value equality.
+// An integer grid position with value equality.
 using UnityEngine;
 
 public struct int3

@@ -1,4 +1,4 @@
-// The game's mgRigidbodyFirstPersonController: walks a rigidbody player with the movement axes, looks with the mouse, jumps, and takes pushes.
+// Walks a rigidbody player with the movement axes, looks with the mouse, jumps, and takes pushes.
 using UnityEngine;
 
 namespace Renvofen

@@ -1,4 +1,4 @@
-// The game's Asteroid: a shootable rock, destroyed once its health is used up.
+// A shootable rock, destroyed once its health is used up.
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// The game's BezierControlPointMode: whether a spline's handles around a joining point are kept in line.
+// Whether a spline's handles around a joining point are kept in line.
 namespace Zalritor
 {
 	public enum BezierControlPointMode

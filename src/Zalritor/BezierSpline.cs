@@ -1,4 +1,4 @@
-// The game's BezierSpline: a chain of cubic Bezier segments (three control points per segment) in the object's local space, plus the turn (atan) along it.
+// A chain of cubic Bezier segments (three control points per segment) in the object's local space, plus the turn (atan) along it.
 using UnityEngine;
 
 namespace Zalritor

@@ -1,4 +1,4 @@
-// The game's Building: a map building (house, victim home, centre piece) that projectiles can knock down.
+// A map building (house, victim home, centre piece) that projectiles can knock down.
 using UnityEngine;
 
 namespace Zalritor

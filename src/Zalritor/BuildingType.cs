@@ -1,4 +1,4 @@
-// The game's BuildingType: which zone pool a map building is taken from.
+// Which zone pool a map building is taken from.
 namespace Zalritor
 {
 	public enum BuildingType

@@ -1,4 +1,4 @@
-// The game's CountryDetection: keeps the player's country (the machine's region) under CountryCode, shows its flag on
+// Keeps the player's country (the machine's region) under CountryCode, shows its flag on
 // the lobby's player panel, and hands out flag sprites by country code (blank placeholders named by code).
 using System.Collections.Generic;
 using System.Globalization;

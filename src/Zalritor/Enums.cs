@@ -1,4 +1,4 @@
-// The game's enums (states, modes, teams, sound and car types, axes, menu states).
+// Enums (states, modes, teams, sound and car types, axes, menu states).
 namespace Zalritor {
 
     // int-backed: stored in and unboxed from the room property "curGameState".

@@ -1,4 +1,4 @@
-// The game's HitBox: a "Blood" collider of a body that passes projectile hits to its entity.
+// A "Blood" collider of a body that passes projectile hits to its entity.
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// The game's IPassenger: something a vehicle carries in its hold zone and can make jump out.
+// Something a vehicle carries in its hold zone and can make jump out.
 namespace Zalritor {
     public interface IPassenger {
         void jumpOutOfHoldZone(bool doRemoveFromList);

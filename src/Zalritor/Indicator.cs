@@ -1,4 +1,4 @@
-// The game's Indicator: the base component of the HUD indicators (ModernIndicator).
+// The base component of the HUD indicators (ModernIndicator).
 using UnityEngine;
 
 namespace Zalritor {

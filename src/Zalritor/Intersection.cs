@@ -1,4 +1,4 @@
-// The game's Intersection: a square road crossing on a terrain tile, with up to four connected crossings and the roads to them.
+// A square road crossing on a terrain tile, with up to four connected crossings and the roads to them.
 using UnityEngine;
 
 namespace Zalritor

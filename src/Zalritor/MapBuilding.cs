@@ -1,4 +1,4 @@
-// The game's MapBuilding: a building to be placed on a terrain tile, optionally turned to face a point.
+// A building to be placed on a terrain tile, optionally turned to face a point.
 using UnityEngine;
 
 namespace Zalritor

@@ -1,4 +1,4 @@
-// The game's MapNode: something that takes up room on the road map (an intersection, a stretch of road, a building).
+// Something that takes up room on the road map (an intersection, a stretch of road, a building).
 using UnityEngine;
 
 namespace Zalritor

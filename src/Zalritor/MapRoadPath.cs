@@ -1,4 +1,4 @@
-// The game's MapRoadPath: a map node on a stretch of road between two intersections.
+// A map node on a stretch of road between two intersections.
 using UnityEngine;
 
 namespace Zalritor

@@ -1,4 +1,4 @@
-// The game's Mesher: bends a terrain tile's height map onto one face of a cube-sphere planet as a mesh.
+// Bends a terrain tile's height map onto one face of a cube-sphere planet as a mesh.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The game's NetCar: a car's network front, sending the race and car-seat RPCs of mgNetPlayer (done locally in single player).
+// A car's network front, sending the race and car-seat RPCs of mgNetPlayer (done locally in single player).
 using UnityEngine;
 
 namespace Zalritor {

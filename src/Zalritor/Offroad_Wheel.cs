@@ -1,4 +1,4 @@
-// The game's Offroad_Wheel: one wheel entry of OffroadCarController.Wheels.
+// One wheel entry of OffroadCarController.Wheels.
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// The game's Orb: a pickup orb, holding what it gives back when sucked in (PlayerEntity.suckOrb).
+// A pickup orb, holding what it gives back when sucked in (PlayerEntity.suckOrb).
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// The game's PlanetManager: one planet, gathering its terrain tiles and bending each onto it.
+// One planet, gathering its terrain tiles and bending each onto it.
 using System.Collections.Generic;
 using UnityEngine;
 

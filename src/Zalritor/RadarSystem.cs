@@ -1,4 +1,4 @@
-// The game's RadarSystem: an entity's radar display, shown or hidden through its renderers.
+// An entity's radar display, shown or hidden through its renderers.
 using UnityEngine;
 
 namespace Zalritor {

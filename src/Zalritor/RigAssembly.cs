@@ -1,4 +1,4 @@
-// The game's RigAssembly: numbers the collider-carrying parts of an entity's rig.
+// Numbers the collider-carrying parts of an entity's rig.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The game's RoadGenerator: a MapMagic node that levels a straight road, with blended shoulders, along z through the middle of each tile's height map.
+// A MapMagic node that levels a straight road, with blended shoulders, along z through the middle of each tile's height map.
 using System.Collections.Generic;
 using MapMagic;
 

@@ -1,4 +1,4 @@
-// The game's RoadType: how MapManager lays roads on new terrain tiles.
+// How MapManager lays roads on new terrain tiles.
 namespace Zalritor
 {
 	public enum RoadType

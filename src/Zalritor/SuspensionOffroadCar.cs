@@ -1,4 +1,4 @@
-// The game's SuspensionOffroadCar: the off-road car's suspension component (fetched by OffroadCarController, not yet used).
+// The off-road car's suspension component (fetched by OffroadCarController, not yet used).
 using UnityEngine;
 
 namespace Zalritor {

@@ -1,4 +1,4 @@
-// The game's TerrainProto: the terrain settings a chunk manager or terrain tile generates with, and the zone it belongs to.
+// The terrain settings a chunk manager or terrain tile generates with, and the zone it belongs to.
 namespace Zalritor
 {
 	[System.Serializable]

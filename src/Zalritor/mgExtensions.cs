@@ -1,4 +1,4 @@
-// The game's mgExtensions: small helpers and extension methods for web requests, numbers, vectors and transforms.
+// Small helpers and extension methods for web requests, numbers, vectors and transforms.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;

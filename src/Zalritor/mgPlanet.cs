@@ -1,4 +1,4 @@
-// The game's mgPlanet: a round world that pulls its registered rigidbodies to its centre and thins the air with the player's altitude.
+// A round world that pulls its registered rigidbodies to its centre and thins the air with the player's altitude.
 using System.Collections.Generic;
 using UnityEngine;
 

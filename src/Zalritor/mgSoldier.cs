@@ -1,4 +1,4 @@
-// The game's mgSoldier: the root of a gun owner on foot, naming its Player.
+// The root of a gun owner on foot, naming its Player.
 using UnityEngine;
 
 namespace Zalritor {
