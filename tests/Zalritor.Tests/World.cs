@@ -20,7 +20,7 @@ public sealed class World : IDisposable {
 		EngineHost.reset();
 		EngineHost.log.Clear(); // the log is the engine's, not the world's: an earlier test's lines would show in this one
 		UnityEngine.Random.InitState(2); // else the sequence goes on from earlier tests (first seeded by the clock): bots play out differently
-		freshStatics(typeof(Game).Assembly.GetTypes(), typeof(Screen), typeof(QualitySettings), typeof(RenderSettings), typeof(Cursor));
+		freshStatics(typeof(Game).Assembly.GetTypes(), typeof(Screen), typeof(QualitySettings), typeof(RenderSettings), typeof(Cursor), typeof(Commands)); // Commands: the log lines shown so far
 		prefs = prefsFolder ?? Path.Combine(Path.GetTempPath(), "zalritor-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(prefs);
 		EngineHost.prefsFolder = prefs;
